@@ -1,0 +1,10 @@
+namespace RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.FormulaBuilder
+{
+    public enum EditorSyntax
+    {
+        InnerTextFormat,
+        ValueFormula,
+        NestedValueFormula,
+        RawFormula,
+    }
+}

@@ -1,0 +1,8 @@
+namespace RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Variables
+{
+    public enum ColumnVariableType
+    {
+        Column,
+        Variable
+    }
+}
