@@ -133,5 +133,42 @@ namespace RalsaZo.Atlas.CommonServer
         public virtual void Logoff(Guid sessionId)
         {
         }
+
+        // The operations below are left to the concrete server service of each data platform.
+        public abstract List<Entity> EntityList(Guid sessionId, bool refresh);
+
+        public abstract List<Entity> EnumList(Guid sessionId);
+
+        public abstract List<Entity> ExtendedDataTypesList(Guid sessionId);
+
+        public abstract Entity Entity(Guid sessionId, string tableName, bool refresh);
+
+        public abstract Entity Enum(Guid sessionId, int enumId);
+
+        public abstract Entity ExtendedDataType(Guid sessionId, int edtId);
+
+        public abstract int EnumNameToId(Guid sessionId, string enumName);
+
+        public abstract int EnumValueNameToId(Guid sessionId, string enumName, string enumValueName);
+
+        public abstract int TypeNameToId(Guid sessionId, string typeName);
+
+        public abstract Dictionary<string, string> LabelSearch(Guid sessionId, string language, string searchCriteria);
+
+        public abstract List<TransactionLog> UploadData(Guid sessionId, List<IQueryResult> dataList);
+
+        public abstract IQueryResult RunQuery(Guid sessionId, IServerQuery query);
+
+        public abstract Dictionary<string, string> GetLabelsByLanguage(Guid sessionId, List<string> labelIdentifier, string language);
+
+        public abstract string SharedDataPath();
+
+        public abstract IQueryResult GetDateIntervalWithNewSystemDate(Guid sessionId, string dataareaId, DateTime systemDate);
+
+        public abstract DateTime GetSystemDate(Guid sessionId);
+
+        public abstract void SetSystemDate(Guid sessionId, DateTime systemDate);
+
+        public abstract void SaveServerCache();
     }
 }

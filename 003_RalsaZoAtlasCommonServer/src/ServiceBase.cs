@@ -241,7 +241,7 @@ namespace RalsaZo.Atlas.CommonServer
 
         public bool SaveCache { get; set; }
 
-        public virtual void OnOnlineUserListChanged(List<User> onlineUsers)
+        public virtual void OnOnlineUserListChanged(List<RalsaZo.Atlas.Common.LicensingUtilities.User> onlineUsers)
         {
             throw new NotImplementedException();
         }

@@ -13,9 +13,19 @@ namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared
     [DataContract(Namespace = "http://www.vendor.example/JetUploader10")]
     public class LicensePoolLicense
     {
-        public static readonly Dictionary<LicenseCapabilities, string> LicenseCapabilitiesLabel;
+        public static readonly Dictionary<LicenseCapabilities, string> LicenseCapabilitiesLabel = new Dictionary<LicenseCapabilities, string>
+        {
+            {LicenseCapabilities.Designer, "Designer"},
+            {LicenseCapabilities.Standard, "Standard"},
+            {LicenseCapabilities.ManagementService, "Management Service"},
+            {LicenseCapabilities.DynamicsAx, "Dynamics AX"},
+            {LicenseCapabilities.OData, "OData"}
+        };
 
-        private static readonly LicenseCapabilities[] Servers;
+        private static readonly LicenseCapabilities[] Servers =
+        {
+            LicenseCapabilities.ManagementService, LicenseCapabilities.DynamicsAx, LicenseCapabilities.OData
+        };
 
         public LicensePoolLicense(License license)
         {

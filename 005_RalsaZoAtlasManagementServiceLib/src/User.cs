@@ -47,7 +47,7 @@ namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared
         /// </summary>
         public static User GetCurrentUser(ChannelSecurityMode applicationConfigSecurityMode)
         {
-            if (!applicationConfigSecurityMode.Equals(ChannelSecurityMode.Windows))
+            if (!applicationConfigSecurityMode.Equals(ChannelSecurityMode.ActiveDirectory))
             {
                 return new User
                 {

@@ -40,6 +40,7 @@ namespace RalsaZo.Atlas.ServerServiceUtils
                 // The config is loaded before any argument runs. CacheClear and the final save
                 // both use this instance.
                 ServiceConfig = Config.Load(currentPath);
+                ArgumentsProcess();
 
                 // A two-part argument applies even when it appears after a one-part command on the
                 // command line.
@@ -149,7 +150,7 @@ namespace RalsaZo.Atlas.ServerServiceUtils
             {
                 var serverConfig = Common.ServiceConfig.ServiceConfig.Create(arguments);
 
-                var dpODTV4 = serverConfig.DataPlatform.Equals(DataPlatform.ODataV4.ToString());
+                var dpODTV4 = serverConfig.DataPlatform.Equals(DataPlatform.OData.ToString());
                 var configDataPlatform = ServerServiceLibrary.Resources.Install.DataPlatformConfig(ServerServiceLibrary.Resources.Install.ConfigDataPlatform(serverConfig));
                 // The files are written before registering, so that the registration step finds
                 // them.
@@ -160,8 +161,8 @@ namespace RalsaZo.Atlas.ServerServiceUtils
                         InstallGeneric.FileWrite(serverConfig.ServicePath, configDataPlatform.ConfigFilename, "ManagementService_RalsaZo_Atlas_ManagementWindowsService_exe_config");
 
                     // write config.xml file
-                    if (!File.Exists(Path.Combine(serverConfig.ServicePath, "config.xml")))
-                        InstallGeneric.FileWrite(serverConfig.ServicePath, "config.xml", "ManagementService_Config_xml");
+                    if (!File.Exists(Path.Combine(serverConfig.ServicePath, "Config.xml")))
+                        InstallGeneric.FileWrite(serverConfig.ServicePath, "Config.xml", "ManagementService_Config_xml");
                 }
 
                 //register service

@@ -26,7 +26,7 @@ namespace RalsaZo.Atlas.ServerServiceUtils
                 var dataPlatformGroup = DataPlatforms.DataPlatformGroup(dataPlatform);
                 switch (dataPlatformGroup)
                 {
-                    case DataPlatformGroup.ODataV4:
+                    case DataPlatformGroup.OData:
                         return new ServerServiceLibrary.OData.Resources.Install();
                     case DataPlatformGroup.Generic:
                         return new InstallGeneric();

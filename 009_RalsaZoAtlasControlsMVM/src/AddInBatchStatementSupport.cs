@@ -4,7 +4,6 @@
  */
 using RalsaZo.Atlas.Common.PCL.Batch.Visitors;
 using RalsaZo.Atlas.Common.PCL.Batch.Statements;
-using RalsaZo.Atlas.Client.Shared.Batch.DTO;
 
 namespace RalsaZo.Atlas.Controls.MVM
 {

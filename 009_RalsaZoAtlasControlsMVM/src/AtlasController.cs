@@ -663,7 +663,7 @@ namespace RalsaZo.Atlas.Controls.MVM
             return new UniqueNameResolver
             {
                 ContentNameExists = cName => Core.ContentNameExists(cName)
-            }.GetUniqueContentName(contentName);
+            }.GetUniqueContentName(contentName, true);
         }
 
         public List<UploadQuery> GetUploadQueries()
@@ -1130,7 +1130,7 @@ namespace RalsaZo.Atlas.Controls.MVM
         /// </summary>
         public bool IsReferenceExist(string referenceName)
         {
-            var parameter = new ResolveControlParameter((referenceName ?? string.Empty).Replace("=", "")) { IsCheckExistOnly = true };
+            var parameter = new ResolveControlParameter((referenceName ?? string.Empty).Replace("=", ""), false, true, false) { IsCheckExistOnly = true };
             return Core.GetReferenceResolver().GetControlValues(parameter).IsResolved;
         }
         /// <summary>
@@ -1266,7 +1266,7 @@ namespace RalsaZo.Atlas.Controls.MVM
                     var saved = manager.GetSavedQueries();
                     var graph = AtlasAddIn.CreateQueryDependencyGraph();
                     graph.Load(saved.Where(query => query.IsRefreshOnOpen));
-                    var param = new RefreshParameter(graph.GetSortedQueries().ToList(), AtlasAddIn.IsMasterDetailRefreshSupported);
+                    var param = new RefreshParameter(graph.GetSortedQueries().ToList(), AtlasAddIn.IsMasterDetailRefreshSupported, false);
                 }
             }
             catch (Exception e)

@@ -11,59 +11,18 @@ using GalaSoft.MvvmLight.Messaging;
 using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.Batch;
-using RalsaZo.Atlas.Common.PCL.Data;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
-using RalsaZo.Atlas.Common.PCL.Query.Document;
-using RalsaZo.Atlas.Common.PCL.Sharing;
-using RalsaZo.Atlas.Common.PCL.Upload.PostAction;
-using RalsaZo.Atlas.Controls.MVM.AddMore;
 using RalsaZo.Atlas.Controls.MVM.DocumentQueryManager;
-using RalsaZo.Atlas.Controls.MVM.Home;
 using RalsaZo.Atlas.Controls.MVM.Properties;
-using RalsaZo.Atlas.Controls.MVM.Properties.Usage;
-using RalsaZo.Atlas.Controls.MVM.ReportWizard;
-using RalsaZo.Atlas.Controls.MVM.ReportWizard.Pages;
-using RalsaZo.Atlas.Controls.MVM.ReportWizard.Pages.FilterPage;
-using RalsaZo.Atlas.Controls.MVM.Snippets;
-using RalsaZo.Atlas.Controls.MVM.SuggestionList;
-using RalsaZo.Atlas.Controls.MVM.ToolBox;
-using RalsaZo.Atlas.Controls.MVM.Updated;
-using RalsaZo.Atlas.Controls.MVM.Updated.BatchProcessor.Runtime;
-using RalsaZo.Atlas.Controls.MVM.Updated.BatchProcessor.Runtime.Items;
-using RalsaZo.Atlas.Controls.MVM.Updated.BatchProcessor.Steps.ShowMessage;
-using RalsaZo.Atlas.Controls.MVM.Updated.BatchProcessor.Steps.Upload;
-using RalsaZo.Atlas.Controls.MVM.Updated.GridUploader;
-using RalsaZo.Atlas.Controls.MVM.Updated.QueryUploader;
-using RalsaZo.Atlas.Controls.MVM.Updated.QueryViewer.PreviewComponents.RecordForm;
-using RalsaZo.Atlas.Controls.MVM.Updated.QueryViewer.PreviewComponents.SummaryResults;
-using RalsaZo.Atlas.Controls.MVM.Updated.UploadInspector;
-using RalsaZo.Atlas.Controls.MVM.Updated.UploadTemplate;
-using RalsaZo.Atlas.Controls.MVM.Updated.UploadTemplate.ColumnView.ListView;
-using RalsaZo.Atlas.Controls.MVM.Updated.UploadTemplate.GraphView;
-using RalsaZo.Atlas.Controls.MVM.Updated.UploadTemplate.MapMappingView;
 using RalsaZo.Atlas.Controls.MVM.VerifyConnection;
-using RalsaZo.Atlas.Controls.QueryDiagram.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalsaZo.Atlas.Client.Shared;
-using RalsaZo.Atlas.Client.Shared.AtlasViewProvider;
-using RalsaZo.Atlas.Client.Shared.SourcesProvider;
 using RalsaZo.Atlas.Common.Extensions;
-using QueryEntityRelationshipJsonConverter = RalsaZo.Atlas.Common.Json.QueryEntityRelationshipJsonConverter;
-using RalsaZo.Atlas.Common.Capabilities;
-using RalsaZo.Atlas.Client.Shared.AddIn;
-using RalsaZo.Atlas.Client.Shared.ToolBox;
-using RalsaZo.Atlas.Client.Shared.ToolBox.BuiltIn;
 using RalsaZo.Atlas.CommonClient.AddIn.Common;
 using RalsaZo.Atlas.CommonClient.AddIn.Upload;
-using RalsaZo.Atlas.Common.PCL.PresentationLayer.Build;
-using Telerik.Windows.Controls;
-using RalsaZo.Atlas.Common.Serialization;
-using RalsaZo.Atlas.Common.AddIn.Upload;
-using RalsaZo.Atlas.Controls.MVM.DocumentQueryManager.DocumentExplorer;
-using Telerik.Windows.DragDrop;
 
 namespace RalsaZo.Atlas.Controls.MVM
 {
@@ -201,7 +160,7 @@ namespace RalsaZo.Atlas.Controls.MVM
             // rewrite.
             if (!oldTitle.Equals(newTitle))
             {
-                ReferenceOperations.UpdateReferencesInQueries(oldTitle, newTitle, queries);
+                ReferenceOperations.UpdateReferencesInQueries(oldTitle, newTitle, queries, null, null, null);
             }
         }
     }

@@ -3,8 +3,6 @@
  * capability equals Designer exactly.
  */
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.Capabilities;
-using RalsaZo.Atlas.Controls.MVM.Home;
 
 namespace RalsaZo.Atlas.Controls.MVM
 {

@@ -14,5 +14,7 @@ namespace RalsaZo.Atlas.Controls.MVM
 		ReportSummary,
 		Table,
 		Lookup,
+		Grid,
+		Calculated,
 	}
 }

@@ -6,14 +6,8 @@ using System;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.PCL.Authorization;
-using RalsaZo.Atlas.Common.PCL.MetadataProvider;
-using RalsaZo.Atlas.Common.PCL.MetadataRetrieval;
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.Common.PCL.Query.SelectSet;
-using RalsaZo.Atlas.Common.PCL.Query.Sorting;
 using RalsaZo.Atlas.Common.PCL.ServiceType;
-using RalsaZo.Atlas.Common.Shared.Authorization;
 
 namespace RalsaZo.Atlas.Controls.MVM
 {
@@ -59,8 +53,8 @@ namespace RalsaZo.Atlas.Controls.MVM
             Service service;
             switch (platform)
             {
-                case DataPlatform.AX:
-                case DataPlatform.D365:
+                case DataPlatform.Ax7:
+                case DataPlatform.OData:
                     service = new ODataService();
                     break;
 
@@ -92,7 +86,7 @@ namespace RalsaZo.Atlas.Controls.MVM
         /// <summary>
         /// Puts name first and defaults the platform to AX; it delegates to the other overload.
         /// </summary>
-        public static ServiceViewModel CreateServiceSample(string name, DataPlatform dataPlatform = DataPlatform.AX)
+        public static ServiceViewModel CreateServiceSample(string name, DataPlatform dataPlatform = DataPlatform.Ax7)
         {
             return CreateServiceSample(dataPlatform, name);
         }

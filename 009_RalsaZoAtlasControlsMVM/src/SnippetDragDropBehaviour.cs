@@ -141,7 +141,7 @@ namespace RalsaZo.Atlas.Controls.MVM
                 {
                     // Keeps the workbook active, opens the Data tab, and first selects the content
                     // control whose title matches the query.
-                    var showOptions = new ShowInspectorOption(keepWorkbookActive: true, gotoQuery: true)
+                    var showOptions = new ShowInspectorOption(true, true)
                     {
                         ActiveTab = InspectorTab.Data,
                         IsSnippet = false

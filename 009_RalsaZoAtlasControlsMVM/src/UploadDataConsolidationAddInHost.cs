@@ -10,12 +10,8 @@ using RalsaZo.Atlas.Client.Shared;
 using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
-using RalsaZo.Atlas.Common.Tagging;
 using RalsaZo.Atlas.CommonClient.AddIn.Upload;
 using RalsaZo.Atlas.CommonClient.AddIn.Common;
-using RalsaZo.Atlas.CommonClient.AddIn.ResultRenderer;
-using RalsaZo.Atlas.CommonClient.AddIn.Upload.RowGenerator;
-using RalsaZo.Atlas.CommonClient.AddIn.ToolBox;
 
 namespace RalsaZo.Atlas.Controls.MVM
 {

@@ -1,5 +1,5 @@
 using System;
-using RalsaZo.Atlas.Common.PCL.Constants;
+using static RalsaZo.Atlas.Common.PCL.Constants;
 using RalsaZo.Atlas.Common.PCL;
 
 namespace Setup_VM

@@ -53,7 +53,7 @@ namespace Setup_VM
         }
         public int TopRowHeader => 6000;
 
-        public bool IsValid
+        public virtual bool IsValid
         {
             get => _isValid;
             set

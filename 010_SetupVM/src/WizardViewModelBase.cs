@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using WixSharp.UI;
 
 namespace Setup_VM
 {
@@ -91,7 +90,7 @@ namespace Setup_VM
             if (CurrentPageIndex < Pages.Count - 1)
                 CurrentPage = Pages[CurrentPageIndex + 1];
             else RequestFinish();
-            Messenger.Default.Send(true, Messages.Message.CursorBusy);
+            Messenger.Default.Send(false, Messages.Message.CursorBusy);
         }
 
         protected bool CancelButtonEnabled() => CancelEnabled;

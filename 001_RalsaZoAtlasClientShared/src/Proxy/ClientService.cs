@@ -12,6 +12,7 @@ using RalsaZo.Atlas.Common.PCL.ServiceType;
 using RalsaZo.Atlas.Contracts.Contract;
 using RalsaZo.Atlas.ManagementServiceLibrary.Shared;
 using RalsaZo.Atlas.ManagementServiceLibrary.Shared.Contract;
+using RalsaZo.Atlas.ManagementServiceLibrary.Shared.Proxy;
 using Microsoft.Practices.Unity;
 
 namespace RalsaZo.Atlas.Client.Shared.Proxy
@@ -21,9 +22,10 @@ namespace RalsaZo.Atlas.Client.Shared.Proxy
         static ClientService()
         {
             Container = new UnityContainer();
-            // Only the client service interface is registered here; IManagementService must be
-            // registered in Container elsewhere, or resolution fails.
+            // Both proxies are registered without a lifetime manager, so each Resolve builds a
+            // new instance.
             Container.RegisterType<IAtlasClientService,ClientServiceResilientProxy>();
+            Container.RegisterType<IManagementService, ManagementResilientProxy>();
         }
         
         
@@ -299,7 +301,7 @@ namespace RalsaZo.Atlas.Client.Shared.Proxy
             {
                 // With Windows security the Active Directory user with domain is queried,
                 // otherwise the machine user name.
-                services = mgmtService.GetAllowedServices(applicationConfig.SecurityMode == ChannelSecurityMode.Windows
+                services = mgmtService.GetAllowedServices(applicationConfig.SecurityMode == ChannelSecurityMode.ActiveDirectory
                     ? MachineInfo.GetAdUserNameWithDomain(applicationConfig.SecurityMode)
                     : MachineInfo.GetMachineUserName());
 

@@ -21,7 +21,6 @@ using System.Security.Principal;
 using System.ServiceModel.Description;
 using RalsaZo.Atlas.Common.PCL.ServiceType;
 using RalsaZo.Atlas.Contracts.Contract;
-using RalsaZo.Atlas.ManagementServiceLibrary.Shared.Services.Client;
 using RalsaZo.Atlas.Contracts.Proxy;
 using RalsaZo.Atlas.Common.CustomWCFAttributes;
 using ClientConfig = RalsaZo.Atlas.Common.Config.ClientConfig;
@@ -161,6 +160,42 @@ namespace RalsaZo.Atlas.Client.Shared.Proxy
                 if (Proxy.IsLoggedOn())
                 {
                     return Proxy.GetSystemDate(connectionName);
+                }
+
+                throw new LoginRequiredException();
+            }
+        }
+
+        public IQueryResult GetDateInterval(string connectionName, string dataAreaId)
+        {
+            try
+            {
+                return Proxy.GetDateInterval(connectionName, dataAreaId);
+            }
+            catch (CommunicationException exception)
+            {
+                WriteLog(RECOVERY_MESSAGE, exception);
+                if (Proxy.IsLoggedOn())
+                {
+                    return Proxy.GetDateInterval(connectionName, dataAreaId);
+                }
+
+                throw new LoginRequiredException();
+            }
+        }
+
+        public IQueryResult GetDateIntervalWithNewSystemDate(string connectionName, string dataAreaId, DateTime systemDate)
+        {
+            try
+            {
+                return Proxy.GetDateIntervalWithNewSystemDate(connectionName, dataAreaId, systemDate);
+            }
+            catch (CommunicationException exception)
+            {
+                WriteLog(RECOVERY_MESSAGE, exception);
+                if (Proxy.IsLoggedOn())
+                {
+                    return Proxy.GetDateIntervalWithNewSystemDate(connectionName, dataAreaId, systemDate);
                 }
 
                 throw new LoginRequiredException();

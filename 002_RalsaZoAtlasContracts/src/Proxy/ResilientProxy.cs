@@ -62,13 +62,13 @@ namespace RalsaZo.Atlas.Contracts.Proxy
 
             switch (securityMode)
             {
-                case ChannelSecurityMode.Transport:
+                case ChannelSecurityMode.ActiveDirectory:
                     binding.Security.Mode = SecurityMode.Transport;
                     binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.Windows;
                     binding.Security.Transport.ProtectionLevel = ProtectionLevel.EncryptAndSign;
                     binding.Security.Message.ClientCredentialType = MessageCredentialType.Windows;
                     break;
-                case ChannelSecurityMode.Message:
+                case ChannelSecurityMode.Certificate:
                     // Message mode still uses transport security on the wire; the client is
                     // identified by the certificate set in InitializeAtlasServerClient, not by
                     // Windows credentials.
@@ -94,7 +94,7 @@ namespace RalsaZo.Atlas.Contracts.Proxy
         /// Close when the channel can still shut down cleanly; otherwise Abort, because Close on a
         /// faulted channel throws.
         /// </summary>
-        public void CloseProxy()
+        public virtual void CloseProxy()
         {
             if (Proxy != null)
             {
@@ -151,7 +151,7 @@ namespace RalsaZo.Atlas.Contracts.Proxy
             EndpointAddress endpointAddress = null;
             // Transport and None check the server against the SPN identity; Message checks it
             // against a DNS identity equal to the host name.
-            if (securityMode == ChannelSecurityMode.Transport ||
+            if (securityMode == ChannelSecurityMode.ActiveDirectory ||
                 securityMode == ChannelSecurityMode.None)
             {
                 endpointAddress =
@@ -175,13 +175,13 @@ namespace RalsaZo.Atlas.Contracts.Proxy
             // This relies on TProxy having a constructor that takes a binding and an address; with
             // none, CreateInstance throws.
             Proxy = Activator.CreateInstance(typeof(TProxy), binding, endpointAddress) as TProxy;
-            if (securityMode == ChannelSecurityMode.Transport)
+            if (securityMode == ChannelSecurityMode.ActiveDirectory)
             {
                 // With no user name the current Windows identity is sent.
                 if (!string.IsNullOrEmpty(userName))
                     Proxy.ClientCredentials.Windows.ClientCredential = new NetworkCredential(userName, password, domain);
             }
-            else if (securityMode == ChannelSecurityMode.Message)
+            else if (securityMode == ChannelSecurityMode.Certificate)
             {
                 // Loads the certificate from the LocalMachine personal store by subject name; this
                 // throws if no matching certificate is found.
@@ -191,7 +191,7 @@ namespace RalsaZo.Atlas.Contracts.Proxy
 
             // Must run before the first call, because the channel factory cannot change its
             // behaviours once it has been opened.
-            CustomWCFAttributes.DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(Proxy.ChannelFactory);
+            Common.CustomWCFAttributes.DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(Proxy.ChannelFactory);
 
             ShieldInstance();
         }

@@ -11,6 +11,7 @@ namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared.Contract
     using RalsaZo.Atlas.Common.Exceptions;
     using RalsaZo.Atlas.Common.PCL;
     using RalsaZo.Atlas.Common.PCL.ServiceType;
+    using User = RalsaZo.Atlas.Common.LicensingUtilities.User;
 
     /// <summary>
     /// WCF contract for the license server. Every member marked OperationContract is part of the

@@ -1,5 +1,4 @@
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.PCL.License;
 using RalsaZo.Atlas.Common.PCL.ServiceType;
 using System;
 using System.Collections.Generic;
@@ -293,6 +292,19 @@ namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared.Proxy
 	    public virtual bool AllocateServiceLicenseKey(Guid serviceId, string licenseKey)
         {
             return Channel.AllocateServiceLicenseKey(serviceId, licenseKey);
+        }
+
+        public List<LicensePoolLicense> UnAllocatedProductionServerLicenseKey()
+        {
+            return Channel.UnAllocatedProductionServerLicenseKey();
+        }
+
+        /// <summary>
+        /// Not an operation of the contract, so it cannot cross the channel.
+        /// </summary>
+        public void UnassignServiceLicenseKeyFromPool(List<Service> services)
+        {
+            throw new NotSupportedException();
         }
 
         public List<Server> ClearServiceLicenseKey(List<Guid> serviceId)

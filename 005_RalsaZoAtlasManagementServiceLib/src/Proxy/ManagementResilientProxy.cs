@@ -7,9 +7,9 @@ using RalsaZo.Atlas.Common.CustomWCFAttributes;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.Client;
 using RalsaZo.Atlas.Common.PCL.ServiceType;
-using RalsaZo.Atlas.Contracts.Helpers;
 using RalsaZo.Atlas.Contracts.Proxy;
 using RalsaZo.Atlas.ManagementServiceLibrary.Shared.Contract;
+using LicensingUtilities = RalsaZo.Atlas.Common.LicensingUtilities;
 
 namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared.Proxy
 {
@@ -120,7 +120,7 @@ namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared.Proxy
             // With certificate security the server is identified by a DNS identity equal to its
             // host name. Any other mode uses the configured SPN. The server's credentials must
             // match the chosen identity, or opening the channel fails.
-            if (SecurityMode == ChannelSecurityMode.CertificateSecureChannel)
+            if (SecurityMode == ChannelSecurityMode.Certificate)
             {
                 serverAddr = new EndpointAddress(
                     new Uri(string.Format(CultureInfo.CurrentCulture, "net.tcp://{0}:{1}/ManagementService", LicensingServerName, LicensingServerPort)),
@@ -145,7 +145,7 @@ namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared.Proxy
             // events arrive at the On* methods below.
             Proxy = new ManagementClient(new InstanceContext(this), server, serverAddr);
 
-            if (SecurityMode == ChannelSecurityMode.CertificateSecureChannel)
+            if (SecurityMode == ChannelSecurityMode.Certificate)
             {
                 // Searches LocalMachine\My by subject name. If no certificate or more than one
                 // matches, SetCertificate throws and the client is not built.
@@ -158,7 +158,7 @@ namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared.Proxy
 
             // When UserName is empty, nothing is set here and the Windows channel uses the
             // credentials of the current process.
-            if (SecurityMode == ChannelSecurityMode.WindowsAdSecureChannel && !string.IsNullOrEmpty(UserName))
+            if (SecurityMode == ChannelSecurityMode.ActiveDirectory && !string.IsNullOrEmpty(UserName))
             {
                 Proxy.ClientCredentials.Windows.ClientCredential = new NetworkCredential(UserName, Password, Domain);
             }
@@ -433,6 +433,16 @@ namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared.Proxy
         public virtual bool AllocateServiceLicenseKey(Guid serviceId, string licenseKey)
         {
             return Proxy.AllocateServiceLicenseKey(serviceId, licenseKey);
+        }
+
+        public virtual System.Collections.Generic.List<LicensePoolLicense> UnAllocatedProductionServerLicenseKey()
+        {
+            return Proxy.UnAllocatedProductionServerLicenseKey();
+        }
+
+        public virtual void UnassignServiceLicenseKeyFromPool(System.Collections.Generic.List<Service> services)
+        {
+            Proxy.UnassignServiceLicenseKeyFromPool(services);
         }
 
         public virtual System.Collections.Generic.List<Server> ClearServiceLicenseKey(System.Collections.Generic.List<Guid> serviceIdList)

@@ -61,7 +61,7 @@ namespace RalsaZo.Atlas.Common.ConfigXml
         {
             // A missing or non-numeric value falls back to the OData default batch size; a zero or
             // negative number is passed through as it is.
-            get => !int.TryParse(UploadBatchSizeElement.Value, out var intReturn) ? ServiceType.ODataService.UploadBatchSizeDefault : intReturn;
+            get => !int.TryParse(UploadBatchSizeElement.Value, out var intReturn) ? PCL.ServiceType.ODataService.UploadBatchSizeDefault : intReturn;
             set => UploadBatchSizeElement.Value = value.ToString();
         }
 

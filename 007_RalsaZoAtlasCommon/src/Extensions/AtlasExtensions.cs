@@ -1,6 +1,5 @@
 using RalsaZo.Atlas.Common.Logging;
 using RalsaZo.Atlas.Common.Metadata;
-using RalsaZo.Atlas.Common.Messages;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.Query;
 using System;

@@ -5,9 +5,9 @@ using RalsaZo.Atlas.Common.PCL.Query;
 
 namespace RalsaZo.Atlas.Common.Extensions
 {
-    public class QueryHelper
+    public static class QueryHelper
     {
-        public static void RenameAndUpdateReference(ClientQuery query, string newName)
+        public static void RenameAndUpdateReference(this ClientQuery query, string newName)
         {
             // References must be updated while the old title is still on the query, so this comes
             // before the rename.

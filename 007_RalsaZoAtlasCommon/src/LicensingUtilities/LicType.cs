@@ -11,6 +11,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
         Provisional,
         Training,
         Subscription,
-        Development
+        Development,
+        PaaSExemption
     }
 }

@@ -5,17 +5,13 @@ using global::System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Linq;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
-using System.ServiceModel.Description;
 using System.ServiceModel.Security;
 using System.Net;
 using RalsaZo.Atlas.LicensingProxy;
-using RalsaZo.Atlas.LicensingContracts;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.Linq;
-using System.Management;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.ServiceType;
 
@@ -340,7 +336,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
 
                     // The service reads these fields by position, and UpdateLicense sends the same
                     // positions. Keep the order in step with line 484.
-                    string[] customFields = { licenseDetails.FirstName, licenseDetails.LastName,
+                    object[] customFields = { licenseDetails.FirstName, licenseDetails.LastName,
                                               licenseDetails.Email, userName, userDomainName,
                                               serviceConfig, dataPlatform};
 
@@ -540,7 +536,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
                                 newLicenseDoc = new XmlDocument();
 								// Name, email and domain are sent as nulls; only the user name and
 								// service configuration are refreshed.
-								string[] customFields = { null, null, null, userName, null, serviceConfig };
+								object[] customFields = { null, null, null, userName, null, serviceConfig };
 								XmlElement license = proxy.UpdateLicense(licenseDoc[LICENSE_XML_ELEMENT], licenseDetails.BuildNum, customFields);
                             
                                 newLicenseDoc.LoadXml(license.OuterXml);
@@ -700,6 +696,18 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
             return err;
         }
 
+        /// <summary>
+        /// The licensing server's address as written, unless the setting ATLAS_LICENSING_SERVER (an
+        /// environment variable such as http://127.0.0.1:18731/) points the client at another host;
+        /// the path (/1, /2) is kept.
+        /// </summary>
+        private static Uri LicensingUri(string address)
+        {
+            var uri = new Uri(address);
+            var setting = Environment.GetEnvironmentVariable("ATLAS_LICENSING_SERVER");
+            return string.IsNullOrEmpty(setting) ? uri : new Uri(new Uri(setting), uri.AbsolutePath.TrimStart('/'));
+        }
+
         public static EndpointAddress ResolveAddressAndSetBinding(WSHttpBinding binding, bool clientSideAuthentication, bool disableSecurity)
         {
             EndpointAddress endpointAddress = null;
@@ -711,7 +719,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
             {
                 endpointAddress =
                     new EndpointAddress(
-                        new Uri("https://A62Licensing.vendor.example:443/1"),
+                        LicensingUri("https://A62Licensing.vendor.example:443/1"),
                         EndpointIdentity.CreateDnsIdentity("vendor.example"));
                 binding.Security.Mode = SecurityMode.Transport;
                 binding.Security.Message.ClientCredentialType = MessageCredentialType.None;
@@ -720,7 +728,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
             {
                 endpointAddress =
                     new EndpointAddress(
-                        new Uri("http://A62Licensing.vendor.example:80/1"),
+                        LicensingUri("http://A62Licensing.vendor.example:80/1"),
                         EndpointIdentity.CreateDnsIdentity("vendor.example"));
                 binding.Security.Mode = SecurityMode.None;
                 binding.Security.Message.ClientCredentialType = MessageCredentialType.None;
@@ -729,7 +737,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
             {
                 endpointAddress =
                     new EndpointAddress(
-                        new Uri("http://A62Licensing.vendor.example:80/2"),
+                        LicensingUri("http://A62Licensing.vendor.example:80/2"),
                         EndpointIdentity.CreateDnsIdentity("vendor.example"));
                 binding.Security.Mode = SecurityMode.None;
                 binding.Security.Message.ClientCredentialType = MessageCredentialType.Certificate;
@@ -856,7 +864,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
                 case DataPlatformGroup.AX:
                     switch (service.DataPlatform)
                     {
-                        case DataPlatform.Dynamics365ForOperations:
+                        case DataPlatform.Ax7:
                             // This relies on the service being an ODataService. Any other type
                             // gives null, and the Format call then throws.
                             var serviceDyn365Fo = (service as ODataService);

@@ -139,7 +139,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
         public static string GetAdUserNameWithDomain(ChannelSecurityMode channelSecurityMode)
         {
             string strUsername = string.Empty;
-            if (channelSecurityMode == ChannelSecurityMode.Windows)
+            if (channelSecurityMode == ChannelSecurityMode.ActiveDirectory)
                 strUsername = string.Format("{0}@{1}", GetUserName(), GetDomainName(channelSecurityMode));
             else
                 strUsername = GetUserName();
@@ -224,7 +224,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
         public static string GetDomainName(ChannelSecurityMode channelSecurityMode)
         {
             string strDomainName = string.Empty;
-            if (channelSecurityMode == ChannelSecurityMode.Windows)
+            if (channelSecurityMode == ChannelSecurityMode.ActiveDirectory)
                 strDomainName = Domain.GetDomain(new DirectoryContext(DirectoryContextType.Domain, Environment.UserDomainName)).Name;
             return strDomainName;
         }

@@ -1,6 +1,5 @@
 using Serilog;
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using Serilog.Events;

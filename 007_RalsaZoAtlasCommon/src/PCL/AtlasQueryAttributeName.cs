@@ -48,6 +48,12 @@ namespace RalsaZo.Atlas.Common.PCL
 
         FailureMethodCall,
 
-        CacheConnectionName
+        CacheConnectionName,
+
+        EnergyUnitField,
+
+        VolumeUnitField,
+
+        WeightUnitField
     }
 }

@@ -13,6 +13,16 @@ namespace RalsaZo.Atlas.Common.PCL
         Management,
 
         // Used primarily for retrieival of cached items (ignored in web application and not to be surface in UI)
-        Cache
+        Cache,
+
+        MsSql,
+
+        Unknown,
+
+        ScopeDb,
+
+        GP,
+
+        AX2012
     }
 }

@@ -24,6 +24,8 @@ namespace RalsaZo.Atlas.Common.PCL
         /// <summary>
         /// EntityMoniker,AXEnum,AXConfigKey,AXBaseEnum,AXEDT
         /// </summary>
-        Management
+        Management,
+
+        Generic
     }
 }

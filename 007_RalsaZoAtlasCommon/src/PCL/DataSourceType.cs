@@ -11,6 +11,14 @@ namespace RalsaZo.Atlas.Common.PCL
 
         Query,
 
-        Cache
+        Cache,
+
+        SYSTEMVIEW,
+
+        Enum,
+
+        Group,
+
+        InlineData
     }
 }

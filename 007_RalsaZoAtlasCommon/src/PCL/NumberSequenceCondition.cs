@@ -9,6 +9,12 @@ namespace RalsaZo.Atlas.Common.PCL
 
         OnceOnly,
 
-        EveryLine
+        EveryLine,
+
+        ReuseCreateMulti,
+
+        NumberSequenceExistsError,
+
+        Insert
     }
 }

@@ -31,6 +31,24 @@ namespace RalsaZo.Atlas.Common.PCL
         /// </summary>
         JournalHeader,
 
-        JournalLine
+        JournalLine,
+
+        Table,
+
+        Figure,
+
+        ContactPerson,
+
+        SqlStatement,
+
+        Upload,
+
+        Properties,
+
+        Filtered,
+
+        List,
+
+        Param
     }
 }

@@ -13,6 +13,8 @@ namespace RalsaZo.Atlas.Common.PCL
 
         Rows,
 
-        OverWrite
+        OverWrite,
+
+        ExpandAsNeeded
     }
 }

@@ -48,7 +48,7 @@ namespace RalsaZo.Atlas.Common.PCL
         /// Inverse mapping; double and decimal both become "Real", and DateTime always becomes
         /// "DateTime", never "Date".
         /// </summary>
-        public static string DataType(Type type)
+        public static string DataType(this Type type)
         {
             if (type == typeof(string))
             {
@@ -144,7 +144,7 @@ namespace RalsaZo.Atlas.Common.PCL
             return date;
         }
 
-        public static bool IsNumeric(string type)
+        public static bool IsNumeric(this string type)
         {
             if (string.IsNullOrEmpty(type))
             {
@@ -154,7 +154,7 @@ namespace RalsaZo.Atlas.Common.PCL
             return type.Equals("Real") || type.Equals("Integer") || type.Equals("Int64") || type.Equals("Int16");
         }
 
-        public static bool IsDate(string type)
+        public static bool IsDate(this string type)
         {
             if (string.IsNullOrEmpty(type))
             {

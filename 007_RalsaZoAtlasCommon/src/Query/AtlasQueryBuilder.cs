@@ -8,7 +8,6 @@ using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.Query;
 using RalsaZo.Atlas.Common.SQLite;
-using Perceiveit.Data;
 using Perceiveit.Data.Query;
 
 namespace RalsaZo.Atlas.Common.Query
@@ -343,7 +342,7 @@ namespace RalsaZo.Atlas.Common.Query
 
         private DBClause BuildColumnClause(FieldOutputField outputField, out bool needFieldAlias)
         {
-            var clause = GetDbField(outputField);
+            DBClause clause = GetDbField(outputField);
 
             needFieldAlias = false;
             var aggregation = outputField.Aggregation;

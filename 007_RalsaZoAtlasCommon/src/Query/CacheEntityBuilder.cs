@@ -147,7 +147,7 @@ namespace RalsaZo.Atlas.Common.Query
                     .SetLabel(columnLabel)
                     .SetFieldType(fieldType)
                     .SetUnique(unique)
-                    .SetVisible(true)
+                    .SetVisible()
                     .SetHelpText(string.Empty)
                     .SetDataSourceKey(dataSourceKey);
                 cacheFields.Add(entityField);

@@ -4,7 +4,8 @@ using System.Runtime.Serialization;
 using System.Threading;
 
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.PCL.AxConstants;
+using static RalsaZo.Atlas.Common.PCL.AxConstants;
+using RalsaZo.Atlas.Common.Reporting;
 using RalsaZo.Atlas.Common.PCL.Query;
 
 namespace RalsaZo.Atlas.Common.Query

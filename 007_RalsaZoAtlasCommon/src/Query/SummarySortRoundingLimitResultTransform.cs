@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.Query;
+using RalsaZo.Atlas.Common.Reporting;
 
 namespace RalsaZo.Atlas.Common.Query
 {

@@ -5,7 +5,6 @@ using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.Common.PCL.Services;
 using RalsaZo.Atlas.Common.Properties;
 
 namespace RalsaZo.Atlas.Common.Query{

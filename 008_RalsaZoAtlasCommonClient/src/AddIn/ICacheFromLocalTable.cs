@@ -7,7 +7,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn
     /// <summary>
     /// Auto, a full rebuild, or an incremental update of the cache.
     /// </summary>
-    public enum CacheRunMode { Auto, Rebuild, Increment }
+    public enum CacheRunMode { Auto, Rebuild, Increment, Insert, Skip }
 
     public interface ICacheFromLocalTable
     {

@@ -23,7 +23,7 @@ namespace RalsaZo.Atlas.Controls.MVM.AddInOptions
 			get
 			{
 				// A new array is created on every read, holding Direct first and then UserDefined.
-				return new[] {FormulaInsertMethod.Direct, FormulaInsertMethod.UserDefined};
+				return new[] {FormulaInsertMethod.Native, FormulaInsertMethod.UDF};
 			}
 		}
 

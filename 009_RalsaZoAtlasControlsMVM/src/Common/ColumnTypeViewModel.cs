@@ -20,7 +20,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
         #region Private Fields
 
         private static ColumnTypeViewModel AxField =
-            new ColumnTypeViewModel(ColumnType.AxField, "Ax Field");
+            new ColumnTypeViewModel(ColumnType.AXField, "Ax Field");
 
         private static ColumnTypeViewModel CalculatedField =
            new ColumnTypeViewModel(ColumnType.CalculatedField, AtlasLabel.Instance.CalculationExpression);

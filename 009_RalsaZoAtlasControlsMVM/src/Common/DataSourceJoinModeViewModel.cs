@@ -18,10 +18,10 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
         #region Public Fields
 
         public static DataSourceJoinModeViewModel Inner =
-            new DataSourceJoinModeViewModel(DataSourceJoinMode.Inner, "Inner");
+            new DataSourceJoinModeViewModel(DataSourceJoinMode.InnerJoin, "Inner");
 
         public static DataSourceJoinModeViewModel Outer =
-            new DataSourceJoinModeViewModel(DataSourceJoinMode.Outer, "Outer");
+            new DataSourceJoinModeViewModel(DataSourceJoinMode.OuterJoin, "Outer");
 
         #endregion Public Fields
 

@@ -41,7 +41,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
                 return (value as DataSourceJoinModeViewModel).Value;
             }
 
-            return RalsaZo.Atlas.Common.PCL.DataSourceJoinMode.Inner;
+            return RalsaZo.Atlas.Common.PCL.DataSourceJoinMode.InnerJoin;
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider)

@@ -17,9 +17,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
         /// OneNumberPerSetOfBooks, InConnectionWithBalance holds OneNumberPerBalanceCode, and
         /// EveryLine holds OneNumberPerLine.
         /// </summary>
-        public static NumberSequenceConditionViewModel OnceOnlyModel = new NumberSequenceConditionViewModel(NumberSequenceCondition.OneNumberPerSetOfBooks, AtlasLabel.Instance.OnceOnly);
-        public static NumberSequenceConditionViewModel InConnectionWithBalance = new NumberSequenceConditionViewModel(NumberSequenceCondition.OneNumberPerBalanceCode, AtlasLabel.Instance.InConnectionWithBalance);
-        public static NumberSequenceConditionViewModel EveryLine = new NumberSequenceConditionViewModel(NumberSequenceCondition.OneNumberPerLine, AtlasLabel.Instance.PerLine);
+        public static NumberSequenceConditionViewModel OnceOnlyModel = new NumberSequenceConditionViewModel(NumberSequenceCondition.OnceOnly, AtlasLabel.Instance.OnceOnly);
+        public static NumberSequenceConditionViewModel InConnectionWithBalance = new NumberSequenceConditionViewModel(NumberSequenceCondition.InConnectionWithBalance, AtlasLabel.Instance.InConnectionWithBalance);
+        public static NumberSequenceConditionViewModel EveryLine = new NumberSequenceConditionViewModel(NumberSequenceCondition.EveryLine, AtlasLabel.Instance.PerLine);
 
         public NumberSequenceConditionViewModel(NumberSequenceCondition value, string label)
         {

@@ -7,7 +7,6 @@
  * for the builder's lifetime and are read both at build time and later, inside lambdas attached to
  * the node.
  */
-using RalsaZo.Atlas.Common.PCL.Utility;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.StyleField;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query.Presentation;

@@ -52,11 +52,11 @@ namespace RalsaZo.Atlas.Controls.MVM.FieldEditors
                     dataSource.GetField(fieldName));
                 var compositeField = editStyle == null
                     ? new CompositeFieldNode(
-                        name: displayLabel,
-                        children: new EditFieldNodeBase[] { editField, editFilter })
+                        label: displayLabel,
+                        items: new EditFieldNodeBase[] { editField, editFilter })
                     : new CompositeFieldNode(
-                        name: displayLabel,
-                        children: new EditFieldNodeBase[] { editField, editFilter, editStyle });
+                        label: displayLabel,
+                        items: new EditFieldNodeBase[] { editField, editFilter, editStyle });
                 // Tab 0 opens the field editor first, since this node was opened from a data
                 // field.
                 compositeField.ActiveTabIndex = 0;
@@ -66,8 +66,8 @@ namespace RalsaZo.Atlas.Controls.MVM.FieldEditors
             {
                 var style = styleEditorBuilder.CreateEditor(outputField); 
                 return new CompositeFieldNode(
-                    name: outputField.DisplayLabel,
-                    children: new EditFieldNodeBase[] { style });
+                    label: outputField.DisplayLabel,
+                    items: new EditFieldNodeBase[] { style });
             }
         }
 
@@ -92,11 +92,11 @@ namespace RalsaZo.Atlas.Controls.MVM.FieldEditors
                 dataSource.GetField(fieldName));
             var compositeField = editStyle == null
                 ? new CompositeFieldNode(
-                    name: displayLabel,
-                    children: new EditFieldNodeBase[] { editField, editFilter })
+                    label: displayLabel,
+                    items: new EditFieldNodeBase[] { editField, editFilter })
                 : new CompositeFieldNode(
-                    name: displayLabel,
-                    children: new EditFieldNodeBase[] { editField, editFilter, editStyle });
+                    label: displayLabel,
+                    items: new EditFieldNodeBase[] { editField, editFilter, editStyle });
             // Tab 1 opens the filter editor first, since this node was opened for a filter.
             compositeField.ActiveTabIndex = 1;
             return compositeField;
@@ -118,8 +118,8 @@ namespace RalsaZo.Atlas.Controls.MVM.FieldEditors
                 var editField = fieldEditorBuilder.CreateEditor(dataSource, fieldName, true);
                 var editFilter = filterEditorBuilder.CreateEditor(dataSource, fieldName);
                 compositeFieldVm = new CompositeFieldNode(
-                    name: displayLabel,
-                    children: new EditFieldNodeBase[] { editField, editFilter });
+                    label: displayLabel,
+                    items: new EditFieldNodeBase[] { editField, editFilter });
                 compositeFieldVm.ActiveTabIndex = 0;
             }
             return compositeFieldVm;
@@ -136,11 +136,11 @@ namespace RalsaZo.Atlas.Controls.MVM.FieldEditors
 
                 // Add/remove is allowed only when a server query view model is given and its type
                 // is not F_TABLE; a null serverQueryVm disables it.
-                var editField = fieldEditorBuilder.CreateEditor(dataSource, fieldName, serverQueryVm != null && serverQueryVm.Type != ServerQueryType.F_TABLE);
+                var editField = fieldEditorBuilder.CreateEditor(dataSource, fieldName, serverQueryVm != null && serverQueryVm.Type != QueryPresentationType.Table);
                 var editFilter = filterEditorBuilder.CreateEditor(dataSource, fieldName);
                 compositeFieldVm = new CompositeFieldNode(
-                    name: displayLabel,
-                    children: new EditFieldNodeBase[] { editField, editFilter });
+                    label: displayLabel,
+                    items: new EditFieldNodeBase[] { editField, editFilter });
                 compositeFieldVm.ActiveTabIndex = 1;
             }
             return compositeFieldVm;

@@ -18,8 +18,6 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
 
     using GalaSoft.MvvmLight;
 
-    using RalsaZo.Atlas.Contracts.DataService;
-    using RalsaZo.Atlas.Contracts.QueryBuilder;
     using RalsaZo.Atlas.Controls.MVM.FilterGeneration.AddIn;
     using RalsaZo.Atlas.Controls.MVM.FilterGeneration.ViewModel;
     using RalsaZo.Atlas.Controls.MVM.Common;

@@ -15,7 +15,6 @@ using System.Linq;
 using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.Metadata;
-using RalsaZo.Atlas.CommonClient.ServiceClient;
 using RalsaZo.Atlas.Controls.MVM.FilterGeneration.ViewModel;
 using RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;

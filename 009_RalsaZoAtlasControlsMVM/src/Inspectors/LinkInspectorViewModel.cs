@@ -10,7 +10,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Controls.MVM.ClientQueryBuilder;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.LinkVisualisation;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector;
@@ -21,9 +20,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Collections.Generic;
-using RalsaZo.Atlas.Controls.MVM.Wizards.Relations;
-using Telerik.Windows.Controls.Diagrams;
-using Telerik.Windows.Diagrams.Core;
 
 namespace RalsaZo.Atlas.Controls.MVM.Inspectors
 {
@@ -208,7 +204,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
                         // diagram can read the builders through GetLinkBuilders.
                         var param = ShowDialogParameter.CreateWindow(new LinkVisualisationViewModel(Atlas, QueryVm, this))
                             .SetSize(800, 600)
-                            .SetMaxSize()
+                            .SetMaxSize(null, null)
                             .SetTitle("Query Visualisation");
 
                         Inspector.ShowPopup(param);

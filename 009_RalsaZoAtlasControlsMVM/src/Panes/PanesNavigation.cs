@@ -9,18 +9,13 @@
  */
 using RalsaZo.Atlas.CommonClient;
 using RalsaZo.Atlas.CommonClient.AddIn.Common;
-using RalsaZo.Atlas.CommonClient.Forms;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
-using RalsaZo.Atlas.Client.Shared.Common;
-using RalsaZo.Atlas.Client.Shared.Components.Query;
-using RalsaZo.Atlas.Controls.MVM.CacheListing;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.DocumentProperties.Navigation;
 using RalsaZo.Atlas.Controls.MVM.DocumentProperties.Parameters;
 using RalsaZo.Atlas.Controls.MVM.DocumentProperties.PropertiesContainer;
 using RalsaZo.Atlas.Controls.MVM.Inspectors;
 using RalsaZo.Atlas.Controls.MVM.Properties;
-using RalsaZo.Atlas.Controls.MVM.QueryControl.Control.Settings;
 using RalsaZo.Atlas.Controls.MVM.Uploads;
 using RalsaZo.Atlas.Controls.MVM.VerifyConnection;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;

@@ -11,10 +11,10 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects
     using System.Collections.Generic;
     using System.Linq;
 
-    using Common.Extensions;
-    using Common.PCL.PresentationLayer.Projects;
-    using Common.PCL.Batch;
-    using Common.PCL.PresentationLayer.Query;
+    using RalsaZo.Atlas.Common.Extensions;
+    using RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects;
+    using RalsaZo.Atlas.Common.PCL.Batch;
+    using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
     using RalsaZo.Atlas.Controls.MVM.DocumentQueryManager;
 
     public class DocumentQueryManager : IDocumentQueryManager

@@ -29,19 +29,19 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects
             get { return new Size(9, 16); }
         }
 
-        public static Size DefaultPageSize(Common.PCL.PresentationLayer.Projects.PageOrientation orientation, Size aspectRatio)
+        public static Size DefaultPageSize(RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.PageOrientation orientation, Size aspectRatio)
         {
             double? width = PageWidth;
             double? height = PageHeight;
 
             switch (orientation)
             {
-                case Common.PCL.PresentationLayer.Projects.PageOrientation.Horizontal:
+                case RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.PageOrientation.Horizontal:
                     // Horizontal keeps the 1400 width; with 16:9 the height becomes 9 / 16 * 1400
                     // = 787.5.
                     height = aspectRatio.Height/aspectRatio.Width*width;
                     break;
-                case Common.PCL.PresentationLayer.Projects.PageOrientation.Vertical:
+                case RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.PageOrientation.Vertical:
                     // Vertical keeps the 787 height; with 9:16 the width becomes 9 / 16 * 787 =
                     // 442.6875.
                     width = aspectRatio.Width/aspectRatio.Height*height;
@@ -54,15 +54,15 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects
             return new Size((double) width, (double) height);
         }
 
-        public static Size DefaultAspectRatio(Common.PCL.PresentationLayer.Projects.PageOrientation orientation)
+        public static Size DefaultAspectRatio(RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.PageOrientation orientation)
         {
             switch (orientation)
             {
-                case Common.PCL.PresentationLayer.Projects.PageOrientation.Horizontal:
+                case RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.PageOrientation.Horizontal:
                     {
                         return HorizontalAspectRatio;
                     }
-                case Common.PCL.PresentationLayer.Projects.PageOrientation.Vertical:
+                case RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.PageOrientation.Vertical:
                     {
                         return VerticalAspectRatio;
                     }
@@ -84,30 +84,30 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects
             return new Size(width, height);
         }
 
-        public static IList<Common.PCL.PresentationLayer.Projects.ProjectType> SwitchTargetProjectTypes(Common.PCL.PresentationLayer.Projects.ProjectType fromType)
+        public static IList<RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType> SwitchTargetProjectTypes(RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType fromType)
         {
             // Dashboard, Drilldown and Content all return the same Dashboard and Drilldown
             // targets, so Content is never a target; other types throw.
             switch (fromType)
             {
-                case Common.PCL.PresentationLayer.Projects.ProjectType.Dashboard:
-                case Common.PCL.PresentationLayer.Projects.ProjectType.Drilldown:
-                    return new[] { Common.PCL.PresentationLayer.Projects.ProjectType.Dashboard, Common.PCL.PresentationLayer.Projects.ProjectType.Drilldown };
-                case Common.PCL.PresentationLayer.Projects.ProjectType.Content:
-                    return new[] { Common.PCL.PresentationLayer.Projects.ProjectType.Dashboard, Common.PCL.PresentationLayer.Projects.ProjectType.Drilldown };
+                case RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType.Dashboard:
+                case RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType.Drilldown:
+                    return new[] { RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType.Dashboard, RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType.Drilldown };
+                case RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType.Content:
+                    return new[] { RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType.Dashboard, RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType.Drilldown };
                 default:
                     throw new ArgumentOutOfRangeException("Unsupported project type " + fromType);
             }
         }
 
-        public static IList<Common.PCL.PresentationLayer.Projects.ProjectType> GetSupportedDrillDownProjectTypes()
+        public static IList<RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType> GetSupportedDrillDownProjectTypes()
         {
             // Returns a new fixed-size array each call, so callers may not Add or Remove through
             // the IList (NotSupportedException).
             return new[]
                 {
-                        Common.PCL.PresentationLayer.Projects.ProjectType.Drilldown,
-                        Common.PCL.PresentationLayer.Projects.ProjectType.Content
+                        RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType.Drilldown,
+                        RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects.ProjectType.Content
                 };
         }
     }

@@ -87,16 +87,16 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects
             switch (ProjectType)
             {
                 case ProjectType.Txt1:
-                    DefaultOrientation = PageOrientation.Portrait;
+                    DefaultOrientation = PageOrientation.Vertical;
                     break;
                 case ProjectType.Txt2:
-                    DefaultOrientation = PageOrientation.Portrait;
+                    DefaultOrientation = PageOrientation.Vertical;
                     break;
                 case ProjectType.Csv1:
-                    DefaultOrientation = PageOrientation.Landscape;
+                    DefaultOrientation = PageOrientation.Horizontal;
                     break;
                 case ProjectType.Csv2:
-                    DefaultOrientation = PageOrientation.Landscape;
+                    DefaultOrientation = PageOrientation.Horizontal;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

@@ -6,7 +6,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects
 {
     using System.IO;
     using System.Windows.Media.Imaging;
-    using Common.PCL.PresentationLayer.Projects;
+    using RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects;
 
     public class Thumbnail
     {

@@ -15,7 +15,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using GalaSoft.MvvmLight;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
-using RalsaZo.Atlas.Controls.MVM.Wizards.Common.Classification;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query.Presentation;
 using RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary;

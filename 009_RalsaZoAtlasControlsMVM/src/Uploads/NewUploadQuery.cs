@@ -17,10 +17,8 @@ using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.Controls.MVM.Queries;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
-using RalsaZo.Migrated;
 
 namespace RalsaZo.Atlas.Controls.MVM.Uploads
 {
@@ -201,7 +199,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
             var outputFields = new[] { new[] { "AccountNum", "Customer", "String" },
                   new[] { "AmountMST", "Amount", "Real" } };
 
-            var uploadColumns = outputFields.Select(item => FieldOutputField.Create(ds, item[0], item[1], item[2])).Select(item => new UploadColumn(item)).ToList();
+            var uploadColumns = outputFields.Select(item => FieldOutputField.Create(ds, item[0], item[1], item[2])).Select((item, i) => new UploadColumn(item, i)).ToList();
             // Registers each column's output field on the data source under its key, so the data
             // source and the columns hold the same field objects.
             uploadColumns.ForEach(item => ds.OutputFields[item.Field.Key] = item.Field);

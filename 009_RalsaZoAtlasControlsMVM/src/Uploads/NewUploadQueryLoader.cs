@@ -14,8 +14,6 @@ using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.Controls.MVM.Metadata.ViewModels.Query;
-using RalsaZo.Atlas.Controls.MVM.Queries;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
 
 namespace RalsaZo.Atlas.Controls.MVM.Uploads

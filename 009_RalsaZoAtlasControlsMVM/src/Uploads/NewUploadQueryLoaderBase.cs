@@ -48,7 +48,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
                 throw new NullReferenceException("Upload Query cannot be null");
             }
 
-            if (uploadQuery.QueryType == QueryType.Journal && uploadQuery.UploadTemplates.Count != 2)
+            if (uploadQuery.QueryType == QueryType.JournalHeader && uploadQuery.UploadTemplates.Count != 2)
             {
                 throw new IndexOutOfRangeException("A journal upload query must have exactly 2 templates (header and line)");
             }
@@ -398,13 +398,13 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
         {
             switch (uploadType)
             {
-                case QueryType.Append:
+                case QueryType.Insert:
                     return UploadQueryType.Append;
-                case QueryType.FindReplace:
+                case QueryType.Replace:
                     return UploadQueryType.FindReplace;
                 case QueryType.Update:
                     return UploadQueryType.Update;
-                case QueryType.Journal:
+                case QueryType.JournalHeader:
                 case QueryType.ContactPerson:
                     return UploadQueryType.Journal;
                 default:

@@ -79,7 +79,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
             Navigation.Clear();
             var uploadBatchHubViewModel = new UploadBatchHubViewModel(Atlas, this, showBatch);
             Navigation.Push(uploadBatchHubViewModel);
-            Navigation.SetActive(uploadBatchHubViewModel);
+            Navigation.SetActive(uploadBatchHubViewModel, false);
         }
 
         public void ShowBatchInspector(BatchTask batchTask)
@@ -93,7 +93,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
             };
             Navigation.ClearForwardHistory();
             Navigation.Push(batchViewModel);
-            Navigation.SetActive(batchViewModel);
+            Navigation.SetActive(batchViewModel, false);
         }
 
         public void ShowBatchRuntime(BatchTask batchTask)
@@ -104,7 +104,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
             Navigation.PopUntilContent(Navigation.Pages.First());
             Navigation.ClearForwardHistory();
             Navigation.Push(runtimeViewModel);
-            Navigation.SetActive(runtimeViewModel);
+            Navigation.SetActive(runtimeViewModel, false);
         }
 
         public void ShowUploadInspector(UploadQuery upload)
@@ -125,7 +125,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
                     
                     Navigation.ClearForwardHistory();
                     Navigation.Push(inspectorViewModel);
-                    Navigation.SetActive(inspectorViewModel);
+                    Navigation.SetActive(inspectorViewModel, false);
                 }
                 else
                     Atlas.ShowErrorMessage("The upload contains invalid data connections.");
@@ -146,7 +146,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
                     Navigation.PopUntilContent(Navigation.Pages.First());
                     Navigation.ClearForwardHistory();
                     Navigation.Push(runtimeViewModel);
-                    Navigation.SetActive(runtimeViewModel);
+                    Navigation.SetActive(runtimeViewModel, false);
                 }
                 else
                     Atlas.ShowErrorMessage("The upload contains invalid data connections.");
@@ -167,7 +167,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
             resultViewModel.BackCommand = Navigation.BackCommand;
             Navigation.ClearForwardHistory();
             Navigation.Push(resultViewModel);
-            Navigation.SetActive(resultViewModel);
+            Navigation.SetActive(resultViewModel, false);
 
             await resultViewModel.RunUploadAsync(uploadQuery);
         }
@@ -211,7 +211,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
             batchViewModel.BackCommand = Navigation.BackCommand;
             Navigation.ClearForwardHistory();
             Navigation.Push(batchViewModel);
-            Navigation.SetActive(batchViewModel);
+            Navigation.SetActive(batchViewModel, false);
         }
 
         private void OnSaveBatchAndReturn(BatchTask batch)
@@ -227,7 +227,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
         {
             Navigation.PopUntilContent(Navigation.Pages.First());
             Navigation.ClearForwardHistory();
-            Navigation.SetActive(Navigation.Pages.First());
+            Navigation.SetActive(Navigation.Pages.First(), true);
         }
 
         /// <summary>

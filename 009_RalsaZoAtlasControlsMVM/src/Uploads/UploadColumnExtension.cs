@@ -10,7 +10,6 @@ using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.Controls.MVM.Queries;
 
 namespace RalsaZo.Atlas.Controls.MVM.Uploads
 {
@@ -27,7 +26,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
         public static string GetInstruction(this UploadColumn column)
         {
             string instruction;
-            column.Attributes.TryGetValue(ColumnAttributes.InstructionLabel, out instruction);
+            column.Attributes.TryGetValue(ColumnAttributes.Instructions, out instruction);
             return instruction;
         }
 

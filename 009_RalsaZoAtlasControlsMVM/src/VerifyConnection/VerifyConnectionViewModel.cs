@@ -139,7 +139,7 @@ namespace RalsaZo.Atlas.Controls.MVM.VerifyConnection
                     Func<IList<ServiceViewModel>> newServiceLookup = () =>
                     {
                         var serviceLookup = new Service[]
-                            {new ODataService() {InstanceName = "D365", DataPlatform = DataPlatform.D365}, new ODataService() {InstanceName = "D365 Local", DataPlatform = DataPlatform.D365}};
+                            {new ODataService() {InstanceName = "D365", DataPlatform = DataPlatform.OData}, new ODataService() {InstanceName = "D365 Local", DataPlatform = DataPlatform.OData}};
                         return serviceLookup.Select(item => ServiceBaseViewModel.CreateServiceSample(item.DataPlatform, item.InstanceName))
                             .ToArray();
                     };

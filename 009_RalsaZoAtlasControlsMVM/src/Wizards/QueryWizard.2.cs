@@ -3,7 +3,6 @@
  * can be in.
  */
 using RalsaZo.Atlas.CommonClient;
-using RalsaZo.Atlas.SnippetHelpers;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;

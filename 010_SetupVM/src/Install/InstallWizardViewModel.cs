@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Messenger = GalaSoft.MvvmLight.Messaging.Messenger;
-using Message = Messages.Message;
+using Message = Setup_VM.Messages.Message;
 using System.Windows.Input;
 
 namespace Setup_VM.Install

@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using System;
-using Message = Messages.Message;
+using Message = Setup_VM.Messages.Message;
 
 namespace Setup_VM.Install
 {

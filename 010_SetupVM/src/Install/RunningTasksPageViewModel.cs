@@ -2,7 +2,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Setup_M;
 using System.Collections.Generic;
 using System.Linq;
-using Message = Messages.Message;
+using Message = Setup_VM.Messages.Message;
 
 namespace Setup_VM.Install
 {
@@ -38,7 +38,7 @@ namespace Setup_VM.Install
 
         public string Caption1 => Labels.RunningTasksCaption1;
 
-        public new bool IsValid
+        public override bool IsValid
         {
             get
             {

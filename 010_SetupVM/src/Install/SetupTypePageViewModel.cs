@@ -2,7 +2,7 @@ using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.ServiceConfig;
 using Setup_M;
 using System;
-using Messages;
+using static Setup_VM.Messages;
 using Messenger = GalaSoft.MvvmLight.Messaging.Messenger;
 
 namespace Setup_VM.Install
@@ -125,7 +125,7 @@ namespace Setup_VM.Install
         /// Hides the base IsValid so a page only counts as valid once a complete setup type is
         /// chosen.
         /// </summary>
-        public new bool IsValid
+        public override bool IsValid
         {
             get => base.IsValid && SetupTypeSelected;
             set => base.IsValid = value;

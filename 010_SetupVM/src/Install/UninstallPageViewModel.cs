@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
-using Message = Messages.Message;
+using Message = Setup_VM.Messages.Message;
 
 namespace Setup_VM.Install
 {

@@ -19,6 +19,12 @@ namespace RalsaZo.Atlas.Common.PCL.Batch
         Error,
 
         [EnumMember]
-        Skipped
+        Skipped,
+
+        [EnumMember]
+        Warning,
+
+        [EnumMember]
+        Running
     };
 }

@@ -18,6 +18,8 @@ namespace RalsaZo.Atlas.Common.PCL.Query
 
         LedgerPeriod,
 
-        None
+        None,
+
+        HourStart
     }
 }

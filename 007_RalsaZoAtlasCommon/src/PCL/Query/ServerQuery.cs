@@ -3,7 +3,6 @@ namespace RalsaZo.Atlas.Common.PCL.Query
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Serilog;
     using System.Runtime.Serialization;
     using System.Text.RegularExpressions;
 

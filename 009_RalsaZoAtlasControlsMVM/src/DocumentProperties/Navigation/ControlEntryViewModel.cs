@@ -9,7 +9,6 @@
 using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using RalsaZo.Atlas.Common.PCL.Presentation;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 
 namespace RalsaZo.Atlas.Controls.MVM.DocumentProperties.Navigation

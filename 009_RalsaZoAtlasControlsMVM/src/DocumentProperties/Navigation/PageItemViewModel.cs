@@ -5,7 +5,6 @@
  * auto-property, so replacing it or adding to it after binding sends no notification to the view.
  */
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.PCL.Presentation;
 
 namespace RalsaZo.Atlas.Controls.MVM.DocumentProperties.Navigation
 {

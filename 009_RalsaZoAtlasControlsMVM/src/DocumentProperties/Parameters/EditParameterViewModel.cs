@@ -9,7 +9,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.PCL.Batch;
-using RalsaZo.Atlas.Common.PCL.DataLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using System;

@@ -17,11 +17,9 @@ using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.CommonClient.AddIn.Common;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.Panes;
-using RalsaZo.Atlas.Common.Client.PresentationLayer.CustomControls.Popups.Dialog;
 using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects;
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.Controls.MVM.Core;
 using RalsaZo.Atlas.Controls.MVM.DocumentQueryManager;
 
 namespace RalsaZo.Atlas.Controls.MVM.DocumentProperties.Parameters
@@ -411,7 +409,7 @@ namespace RalsaZo.Atlas.Controls.MVM.DocumentProperties.Parameters
         /// </summary>
         public void OnEditParameter(ParameterViewModel parameter)
         {
-            var model = ShowDialogParameter.CreatePaneModal();
+            var model = ShowDialogParameter.CreatePaneModal(null);
             var editParameterViewModel = new EditParameterViewModel(this,parameter, model.Close,Parameters);
             ShowPopup(
                 model

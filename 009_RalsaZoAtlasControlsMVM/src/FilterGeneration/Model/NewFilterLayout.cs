@@ -194,7 +194,7 @@ namespace RalsaZo.Atlas.Controls.MVM.FilterGeneration.Model
                 Description = "Inserts filters in the same row",
                 IsAbsoluteColumn = false,
                 IsAbsoluteRow = false,
-                LayoutDirection = LayoutDirection.Row,
+                LayoutDirection = LayoutDirection.Right,
                 RelativeRow = 0,
                 RelativeColumn = -2,
                 IsSystem = true
@@ -212,7 +212,7 @@ namespace RalsaZo.Atlas.Controls.MVM.FilterGeneration.Model
                 Description = "Inserts filters in the same column",
                 IsAbsoluteColumn = false,
                 IsAbsoluteRow = false,
-                LayoutDirection = LayoutDirection.Column,
+                LayoutDirection = LayoutDirection.Down,
                 RelativeRow = -2,
                 RelativeColumn = 0,
                 IsSystem = true,
@@ -232,7 +232,7 @@ namespace RalsaZo.Atlas.Controls.MVM.FilterGeneration.Model
                 IsAbsoluteRow = false,
                 RelativeRow = -2,
                 RelativeColumn = 1,
-                LayoutDirection = LayoutDirection.Column,
+                LayoutDirection = LayoutDirection.Down,
                 IsSystem = true,
             };
         }

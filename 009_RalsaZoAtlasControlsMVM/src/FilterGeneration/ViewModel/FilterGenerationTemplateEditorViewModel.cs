@@ -272,7 +272,7 @@ namespace RalsaZo.Atlas.Controls.MVM.FilterGeneration.ViewModel
         {
             try
             {
-                List<IFilterLayout> layouts = LayoutEditors.Select(e => e.Layout).ToList();
+                List<IFilterLayout> layouts = LayoutEditors.Select(e => e.Layout).ToList<IFilterLayout>();
                 FilterGeneratorQueryInfo queryInfo = GetQueryInfo();
 
                 Atlas.AtlasAddIn.GetFilterGenerator().Preview(queryInfo, layouts);

@@ -264,16 +264,16 @@ namespace RalsaZo.Atlas.Controls.MVM.FilterGeneration.ViewModel
                 string direction;
                 switch (this.Layout.LayoutDirection)
                 {
-                    case LayoutDirection.RightToLeft:
+                    case LayoutDirection.Left:
                         direction = "Right to left";
                         break;
-                    case LayoutDirection.Upwards:
+                    case LayoutDirection.Up:
                         direction = "Upwards";
                         break;
-                    case LayoutDirection.LeftToRight:
+                    case LayoutDirection.Right:
                         direction = "Left to right";
                         break;
-                    case LayoutDirection.Downwards:
+                    case LayoutDirection.Down:
                         direction = "Downwards";
                         break;
                     default:

@@ -106,13 +106,13 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Hub
                         UploadQueryType queryType;
                         switch (template.QueryType)
                         {
-                            case QueryType.Append:
+                            case QueryType.Insert:
                                 queryType = UploadQueryType.Append;
                                 break;
                             case QueryType.Update:
                                 queryType = UploadQueryType.Update;
                                 break;
-                            case QueryType.FindReplace:
+                            case QueryType.Replace:
                                 queryType = UploadQueryType.FindReplace;
                                 break;
                             case QueryType.Table:

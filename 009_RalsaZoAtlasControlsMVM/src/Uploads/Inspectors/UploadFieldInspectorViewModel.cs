@@ -14,13 +14,10 @@ using System.Windows.Controls;
 
 using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.Serialization;
 using RalsaZo.Atlas.Controls.MVM.Inspectors;
-using RalsaZo.Atlas.Controls.MVM.Panes.Common;
 using RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
-using RalsaZo.Atlas.Controls.MVM.Wizards.Select;
 
 namespace RalsaZo.Atlas.Controls.MVM.Uploads.Inspectors
 {

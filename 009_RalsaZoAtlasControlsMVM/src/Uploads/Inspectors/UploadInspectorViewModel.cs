@@ -14,10 +14,8 @@ using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.CommonClient.AddIn.Upload;
-using RalsaZo.Atlas.ConnectivityLayer.Contracts.XML;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.Inspectors;
-using RalsaZo.Atlas.Controls.MVM.Uploads.Common;
 using RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard;
 using RalsaZo.Atlas.Controls.MVM.Uploads.Preview;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
@@ -27,8 +25,6 @@ using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
 using RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary;
 using RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager;
-using RalsaZo.Atlas.Client.Shared.Dashboard;
-using RalsaZo.Atlas.Controls.Model.Contracts;
 using RalsaZo.Atlas.Controls.MVM.FieldEditors;
 using System.Windows;
 
@@ -93,7 +89,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Inspectors
             SaveAndReturnLabel = "Save";
             // The hide and unhide lambdas read FieldPropertiesDialogParameter only when they run,
             // so the dialog can still be created after the editor.
-            this.FieldPropertiesEditor = new FieldPropertiesEditorViewModel(Atlas, hideDatabaseField: true)
+            this.FieldPropertiesEditor = new FieldPropertiesEditorViewModel(Atlas)
             {
                 BrowseFieldTableAction = Fields.OnBrowseFieldTable,
                 HideAction = () => this.FieldPropertiesDialogParameter.Hide(),
@@ -215,7 +211,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Inspectors
             FieldPropertiesDialogParameter.OnClose(() =>
             {
                 field.IsEditing = false;
-                FieldPropertiesEditor.SetActiveEditor(null, bypassFirstUpdateFromEditor: false);
+                FieldPropertiesEditor.SetActiveEditor(null, retainActiveTab: false);
             });
 
             if (FieldPropertiesEditor != null)

@@ -124,7 +124,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Logs
                 {
                     // This is added once for every log beyond the template count.
                     var message = string.Format("Number of transaction logs ({0}) does not match number of upload templates ({1})", transactionLogList.Count, templates.Count);
-                    messageList.Add(new LogItemMessage(LogMessageType.Error, message));
+                    messageList.Add(new LogItemMessage(LogMessageType.Error, message, null));
                 }
 
                 foreach (var item in extractMessages(log))
@@ -159,7 +159,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Logs
                     }
                     else
                     {
-                        var miscMessages = messages.Select(messageItem => new LogItemMessage(messageType, messageItem));
+                        var miscMessages = messages.Select(messageItem => new LogItemMessage(messageType, messageItem, null));
                         messageList.AddRange(miscMessages);
                     }
                 }
@@ -293,10 +293,10 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Logs
                         Tables = new List<DataTableDetails>()
                     };
 
-                    errorLog.Messages.Add(new LogItemMessage(LogMessageType.Error, "Error 1: " + text));
+                    errorLog.Messages.Add(new LogItemMessage(LogMessageType.Error, "Error 1: " + text, null));
                     errorLog.Messages.Add(new LogItemMessage(LogMessageType.Error, "Error 2: " + text, 2));
-                    warningLog.Messages.Add(new LogItemMessage(LogMessageType.Warning, "Warning 1: " + text));
-                    warningLog.Messages.Add(new LogItemMessage(LogMessageType.Warning, "Warning 2: " + text));
+                    warningLog.Messages.Add(new LogItemMessage(LogMessageType.Warning, "Warning 1: " + text, null));
+                    warningLog.Messages.Add(new LogItemMessage(LogMessageType.Warning, "Warning 2: " + text, null));
                     warningLog.Messages.Add(new LogItemMessage(LogMessageType.Warning, "Warning 3: " + text, 2));
 
                     Func<string, LogMessageType, DataTableDetails> createSample = (title, type) =>

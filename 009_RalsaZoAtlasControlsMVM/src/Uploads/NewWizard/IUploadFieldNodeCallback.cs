@@ -2,7 +2,6 @@
  * Services for upload field nodes: application state, the controller, and handlers that add or
  * remove a field, browse the main table for it, or edit its properties.
  */
-using RalsaZo.Atlas.CommonClient.AddIn.Upload.Wizard;
 using RalsaZo.Atlas.Controls.MVM.Uploads.Inspectors;
 
 namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard

@@ -16,9 +16,7 @@ using RalsaZo.Atlas.Common.PCL.Query;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
-using RalsaZo.Atlas.Client.Shared.MetaData;
 using RalsaZo.Atlas.Controls.MVM;
-using RalsaZo.Atlas.Controls.MVM.Extensions;
 
 namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard
 {
@@ -70,8 +68,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard
                     // Journal templates take their role from their position: the first is the
                     // header, the second the lines. The preview and later code read them in that
                     // order.
-                    headerModel.Query.QueryType = QueryType.UploadTemplateHeader;
-                    linesModel.Query.QueryType = QueryType.UploadTemplateLines;
+                    headerModel.Query.QueryType = QueryType.JournalHeader;
+                    linesModel.Query.QueryType = QueryType.JournalLine;
                     model.UploadTemplates.Add(headerModel);
                     model.UploadTemplates.Add(linesModel);
                     // Return-field settings and the success and failure method names are copied
@@ -82,8 +80,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard
                     model.FailureMethodName = uploadQuery.FailureMethodName;
                     IServerQuery headerQuery = model.UploadTemplates[0].Query;
                     IServerQuery linesQuery = model.UploadTemplates[1].Query;
-                    headerQuery.QueryType = QueryType.UploadTemplateHeader;
-                    linesQuery.QueryType = QueryType.UploadTemplateLines;
+                    headerQuery.QueryType = QueryType.JournalHeader;
+                    linesQuery.QueryType = QueryType.JournalLine;
                     break;
                 default:
                     // Any other upload type stops the build here.
@@ -156,13 +154,13 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard
             switch (uploadType)
             {
                 case UploadQueryType.Append:
-                    return QueryType.UploadAppend;
+                    return QueryType.Insert;
                 case UploadQueryType.Update:
                     return QueryType.Update;
                 case UploadQueryType.FindReplace:
-                    return QueryType.UploadFindReplace;
+                    return QueryType.Replace;
                 case UploadQueryType.Journal:
-                    return QueryType.UploadTemplateHeader;
+                    return QueryType.JournalHeader;
                 default:
                     throw new ArgumentOutOfRangeException("Unknown upload type: " + uploadType.ToString());
             }
@@ -452,7 +450,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard
                     // gets no upload value.
                     case UploadValueType.ReferenceField:
                         {
-                            columnModel.ColumnType = ColumnType.Formula;
+                            columnModel.ColumnType = ColumnType.CalculatedField;
                             columnModel.CalculationQuerySnippet = fieldVm.UploadProperties.CalculationQuerySnippet;
                             columnList.Add(columnModel);
                         }

@@ -289,7 +289,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard
         {
             var templateQuery = Query.Template1.ServerQueryVm;
             LastFilterStep?.Cleanup();
-            var viewModel = LastFilterStep = new FilterSelectorViewModel(templateQuery, this, true);
+            var viewModel = LastFilterStep = new FilterSelectorViewModel(templateQuery, this, true, new List<IQueryProperties>());
             // The filter page always ends the FindReplace route, so its Next runs
             // OnWizardCompleted directly instead of a view model command.
             var page = new QueryWizardItem(Wizard)

@@ -87,8 +87,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Preview
         /// </summary>
         static bool IsJournalUpload(UploadQuery uploadQuery)
         {
-            return uploadQuery != null && (uploadQuery.QueryType == QueryType.UploadTemplateHeader || 
-                                           uploadQuery.QueryType == QueryType.UploadTemplateLines);
+            return uploadQuery != null && (uploadQuery.QueryType == QueryType.JournalHeader || 
+                                           uploadQuery.QueryType == QueryType.JournalLine);
         }
 
         public string ErrorMessage { get; set; }

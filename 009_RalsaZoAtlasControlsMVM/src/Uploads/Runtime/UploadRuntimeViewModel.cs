@@ -13,7 +13,7 @@ using System.Diagnostics;
 using System.Linq;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using RalsaZo.Atlas.Common.PCL.Constants;
+using static RalsaZo.Atlas.Common.PCL.Constants;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField;

@@ -25,7 +25,6 @@ using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
 using RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary;
-using RalsaZo.Atlas.Controls.MVM.Wizards.UserQueries;
 using RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard;
 using RalsaZo.Atlas.Controls.MVM.Common;
 
@@ -443,8 +442,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.UploadFieldSelector
 			{
 				var n = new UploadFieldNode(vm) { Name = info.Name };
 
-				info.DataProperties.Aggregation = Aggregation.Total;
-				info.DataProperties.SortOrder = SortOrder.Unspecified;
+				info.DataProperties.Aggregation = Aggregation.Sum;
+				info.DataProperties.SortOrder = SortOrder.None;
 				info.StyleProperties.IsVisible = false;
 				info.DataProperties.DateRounding = DataRoundingType.None;
 

@@ -3,7 +3,6 @@
  * usable directly as a XAML markup extension. ConvertBack returns the mode of the selected entry.
  * Any other value yields Binding.DoNothing, which leaves the binding target unchanged.
  */
-using RalsaZo.Common.Extensions;
 using System;
 using System.Linq;
 using System.Windows.Data;

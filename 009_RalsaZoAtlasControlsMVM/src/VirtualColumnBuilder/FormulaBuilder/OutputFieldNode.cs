@@ -5,7 +5,6 @@
  * fields for design-time previews.
  */
 using RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Operations;
-using RalsaZo.Atlas.Core.Contracts;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System;

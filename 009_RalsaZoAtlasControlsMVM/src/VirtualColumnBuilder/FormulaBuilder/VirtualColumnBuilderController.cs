@@ -9,7 +9,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Editor;
 using RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Operations;
-using RalsaZo.Atlas.Core.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -86,7 +86,7 @@ namespace RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Operations
 
                     ColumnVariableNode columnVariableNode = token.Variable;
                     // Operator "@" maps to Value, and any other operator maps to Attribute.
-                    op = columnVariableNode.Op == "@" ? TextOperator.Value : TextOperator.Attribute;
+                    op = columnVariableNode.Op == "@" ? TextOperator.Value : TextOperator.Label;
                     columnIndex = columnVariableNode.ColumnIndex;
                 }
                 else if (token.IsColumn)

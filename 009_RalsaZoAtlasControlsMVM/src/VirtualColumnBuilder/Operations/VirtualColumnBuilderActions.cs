@@ -181,7 +181,7 @@ namespace RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Operations
         {
             // Every text set through this method uses assumePlainText: true, including the quoted
             // text from SurroundEditorTextWithQuotes.
-            TextEditorOperations.SetEditorText(editor, text, assumePlainText: true);
+            TextEditorOperations.SetEditorText(editor, text, isCheckSyntax: true);
             ResetBuilderErrors();
         }
 

@@ -4,5 +4,7 @@ namespace RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Variables
     {
         Label,
         Value,
+        If,
+        Case,
     }
 }

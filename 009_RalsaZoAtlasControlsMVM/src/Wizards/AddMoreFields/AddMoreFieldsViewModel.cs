@@ -169,7 +169,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields
             {
                 try
                 {
-                    AddMoreFieldsViewModel vm = new AddMoreFieldsViewModel(ServiceBaseViewModel.CreateServiceSample(DataPlatform.AX, "localhost"), null, new List<TableInfo>());
+                    AddMoreFieldsViewModel vm = new AddMoreFieldsViewModel(ServiceBaseViewModel.CreateServiceSample(DataPlatform.Ax7, "localhost"), null, new List<TableInfo>());
 
                     string[][] samples =
                     {

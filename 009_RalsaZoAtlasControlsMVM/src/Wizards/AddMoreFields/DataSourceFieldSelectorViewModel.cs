@@ -13,16 +13,11 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.Extensions;
-using RalsaZo.Atlas.Common.MessageTypes;
-using RalsaZo.Atlas.Common.OData;
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Controls.Extensions;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields;
 using RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields.ManualJoin;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
-using RalsaZo.Atlas.Controls.MVM.Wizards.Filters.Html;
-using RalsaZo.Atlas.Controls.MVM.Wizards.NewQuery;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
 using System;
 using System.Collections.Generic;
@@ -513,6 +508,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields
 
     public partial class FieldNode : ViewModelBase
     {
+        private bool _isBusy;
+        public bool IsBusy { get => _isBusy; set => Set(() => IsBusy, ref _isBusy, value); }
+
         /// <summary>
         /// May be replaced by the table's own instance when the field was already selected.
         /// </summary>

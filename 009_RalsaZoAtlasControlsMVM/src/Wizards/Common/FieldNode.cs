@@ -141,7 +141,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Common
             // Recomputed on every load. A field from a CacheTable data source never shows the key
             // icon; see DisplayKeyIcon.
             this.IsCacheField = fieldVm.DataSource.DsType ==
-                DataSourceType.CacheTable;
+                DataSourceType.Cache;
 
             // Fills Name only when nothing has set it yet, so a name taken from the entity field
             // is kept.

@@ -11,7 +11,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.PCL.Extensions;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.CompositeField;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.DataField;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.Filter;

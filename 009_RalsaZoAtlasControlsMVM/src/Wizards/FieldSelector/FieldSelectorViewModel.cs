@@ -19,13 +19,14 @@ using RalsaZo.Atlas.Controls.MVM.FieldEditors;
 using RalsaZo.Atlas.Controls.MVM.QueryPropertiesEditor;
 using RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
+using FieldNode = RalsaZo.Atlas.Controls.MVM.Wizards.Common.FieldNode;
+using IFieldNodeCallback = RalsaZo.Atlas.Controls.MVM.Wizards.Common.IFieldNodeCallback;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.CompositeField;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.DataField;
 using RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.Filter;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
 using RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary;
-using RalsaZo.Atlas.Server;
 
 using System;
 using System.Collections.Generic;
@@ -715,7 +716,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector
             // Re-pointed to the dialog parameter's own methods on every edit.
             FieldPropertiesEditor.HideAction = FieldPropertiesDialogParameter.Hide;
             FieldPropertiesEditor.UnhideAction = FieldPropertiesDialogParameter.Unhide;
-            FieldPropertiesEditor.SetActiveEditor(node, moveNext: false);
+            FieldPropertiesEditor.SetActiveEditor(node, retainActiveTab: false);
 
             // When the dialog is already open, as when moving with Next or Back, only the active
             // editor changes.
@@ -752,7 +753,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector
             FieldVM.CreateSamples(out NewDataSource primaryDataSource, out List<FieldVM> allFields);
             vm.PrimaryDataSource = primaryDataSource;
 
-            vm.Connection = ServiceBaseViewModel.CreateServiceSample(DataPlatform.AX7);
+            vm.Connection = ServiceBaseViewModel.CreateServiceSample(DataPlatform.Ax7, "localhost");
             
             vm.State = ApplicationState.CreateSample();
 

@@ -2,7 +2,6 @@
  * Field selector host: supplies the controller, shows popups described by ShowDialogParameter, and
  * advances through OnNext.
  */
-using RalsaZo.Atlas.ClientCore.MVM.Wizards;
 using RalsaZo.Atlas.CommonClient;
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector

@@ -285,7 +285,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector
 		/// </summary>
 		private static LinkBuilderViewModel CreateSample( params SampleJoinRow[] joinSamples )
 		{
-			var customerTransQueryVM = new ServerQueryVM(Guid.Empty) { Connection = NewDataConnection.Create( ServiceBaseViewModel.CreateServiceSample(DataPlatform.FinOps, "Ax7" ) ) };
+			var customerTransQueryVM = new ServerQueryVM(Guid.Empty) { Connection = NewDataConnection.Create( ServiceBaseViewModel.CreateServiceSample(DataPlatform.Ax7, "Ax7" ) ) };
 			customerTransQueryVM.AddDataSource( NewDataSource.CreateSample("CustTrans", "Customer Transactions") );
 
 			LinkBuilderViewModel linkBuilder = new LinkBuilderViewModel();

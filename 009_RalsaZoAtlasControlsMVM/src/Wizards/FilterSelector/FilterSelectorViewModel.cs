@@ -610,8 +610,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FilterSelector
         private EditFieldNodeBase BuildFilterEditor(NewFilter targetFilter)
         {
             var callbacks = new FilterEditorCallbacks(
-                onFilterAdded: filter => filter.DataSource.AddFilter(filter),
-                onFilterRemoved: filter => filter.DataSource.RemoveFilter(filter));
+                onAddCallback: filter => filter.DataSource.AddFilter(filter),
+                onRemoveCallback: filter => filter.DataSource.RemoveFilter(filter));
 
             FieldEditorsBuilder builder = new FieldEditorsBuilder(Atlas);
 
@@ -626,8 +626,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FilterSelector
             }
 
             var fieldCallbacks = new FieldEditorCallbacks(
-                onFieldAdded: field => ServerQueryVM.AddField(field),
-                onFieldRemoved: field => ServerQueryVM.RemoveField(field));
+                onAddCallback: field => ServerQueryVM.AddField(field),
+                onRemoveCallback: field => ServerQueryVM.RemoveField(field));
 
             var fieldBuilder = new EditFieldEditorBuilder(builder.Atlas, FieldPropertiesEditor, fieldCallbacks);
             return builder.BuildForWizardFilter(ServerQueryVM, targetFilter, fieldBuilder, filterBuilder);
@@ -662,7 +662,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FilterSelector
                 false, new List<IQueryProperties>())
             {
                 PrimaryDataSource = dataSource,
-                Connection = ServiceBaseViewModel.CreateServiceSample(DataPlatform.Ax7)
+                Connection = ServiceBaseViewModel.CreateServiceSample(DataPlatform.Ax7, "localhost")
             };
 
             vm.State = ApplicationState.CreateSample();
@@ -976,7 +976,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FilterSelector
             // model.
             FieldPropertiesEditor.HideAction = FieldPropertiesDialogParameter.Hide;
             FieldPropertiesEditor.UnhideAction = FieldPropertiesDialogParameter.Unhide;
-            FieldPropertiesEditor.SetActiveEditor(fieldEditor, isNew: false);
+            FieldPropertiesEditor.SetActiveEditor(fieldEditor, retainActiveTab: false);
 
             if (!FieldPropertiesDialogParameter.IsOpen)
             {

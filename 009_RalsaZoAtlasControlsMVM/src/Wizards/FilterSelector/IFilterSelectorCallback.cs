@@ -2,7 +2,6 @@
  * Filter selector host: supplies the controller and shows popups described by a
  * ShowDialogParameter.
  */
-using RalsaZo.Atlas.ClientCore.MVM.Wizards;
 using RalsaZo.Atlas.CommonClient;
 
 

@@ -76,14 +76,14 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.MergeFields
         /// </summary>
         public static readonly JoinModeItem Inner = new JoinModeItem
         {
-            Join = DataSourceJoinMode.Inner,
+            Join = DataSourceJoinMode.InnerJoin,
             Title = "Inner join",
             Description = "Display items where the value appears in both sources."
         };
 
         public static readonly JoinModeItem Outer = new JoinModeItem
         {
-            Join = DataSourceJoinMode.Outer,
+            Join = DataSourceJoinMode.OuterJoin,
             Title = "Outer join",
             Description = "Display all items from the first source, and any matching values from the second."
         };
@@ -103,9 +103,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.MergeFields
         /// </summary>
         public static JoinModeItem GetItem(DataSourceJoinMode join)
         {
-            if (join == DataSourceJoinMode.Inner)
+            if (join == DataSourceJoinMode.InnerJoin)
                 return Inner;
-            if (join == DataSourceJoinMode.Outer)
+            if (join == DataSourceJoinMode.OuterJoin)
                 return Outer;
             throw new NotSupportedException("Unsupported join mode: " + join);
         }

@@ -7,7 +7,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using RalsaZo.Atlas.Common.Metadata;
-using RalsaZo.Atlas.Controls.MVM.Wizards.Query.Loader;
 
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query

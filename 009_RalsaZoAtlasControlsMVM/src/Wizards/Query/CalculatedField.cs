@@ -82,7 +82,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
             {
                 switch (Type)
                 {
-                    case CalculationType.Static:
+                    case CalculationType.Calculation:
                         // For static columns an empty formula counts as numeric. "'abc" is text,
                         // while "A1+B1" is numeric. Types not listed here are non-numeric.
                         if (string.IsNullOrEmpty(Formula))
@@ -92,8 +92,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
 
                         return !Formula.StartsWith("'");
 
-                    case CalculationType.Rank:
-                    case CalculationType.Running:
+                    case CalculationType.Ranking:
+                    case CalculationType.RunningBalance:
                     case CalculationType.Percentage:
                         return true;
 

@@ -5,7 +5,6 @@
  * template, and the filter reference checks ask the controller whether a referenced value exists.
  */
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.Common.PCL.FilterGeneration;
 using RalsaZo.Atlas.Controls.MVM.FilterGeneration.Model;
 using RalsaZo.Atlas.Controls.MVM.Uploads;
 using System;
@@ -70,7 +69,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
 
             // Every calculated field's formula goes through FormulaValidator, whatever its
             // calculation type. The rejected formula text is put into the message.
-            issueStringList.AddRange(queryVm.OutputFields.OfType<CalculatedField>().Where(calculatedField => !Common.FormulaValidator.Validate(calculatedField.Formula)).Select(
+            issueStringList.AddRange(queryVm.OutputFields.OfType<CalculatedField>().Where(calculatedField => !RalsaZo.Atlas.Controls.MVM.Common.FormulaValidator.Validate(calculatedField.Formula)).Select(
                                          calculatedField => "Calculation formula: " + calculatedField.Formula));
 
             // A server query can add several messages at once, for example both "no data source"

@@ -22,9 +22,6 @@ using RalsaZo.Atlas.Controls.MVM.FilterGeneration.Model;
 using RalsaZo.Atlas.Controls.MVM.Panes.Builders.Common;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query.Presentation;
 using GalaSoft.MvvmLight.Command;
-using RalsaZo.Atlas.Common.PCL.PresentationLayer.Constraints;
-using RalsaZo.Atlas.Common.PCL.PresentationLayer.Filters.Tokens.Parameters;
-using RalsaZo.Utility;
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
 {
@@ -273,10 +270,10 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
                     if (col.IsNumeric)
                     {
                         if (field?.DataProperties.Aggregation == Aggregation.None)
-                            field.DataProperties.Aggregation = Aggregation.Summation;
+                            field.DataProperties.Aggregation = Aggregation.Sum;
 
                         if (col.StyleProperties.TotalAggregation == Aggregation.None)
-                            col.StyleProperties.TotalAggregation = Aggregation.Summation;
+                            col.StyleProperties.TotalAggregation = Aggregation.Sum;
                     }
                 }
                 else
@@ -382,10 +379,10 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
                 if (Type == QueryPresentationType.ReportSummary && output.IsNumeric)
                 {
                     if (field?.DataProperties.Aggregation == Aggregation.None)
-                        field.DataProperties.Aggregation = Aggregation.Summation;
+                        field.DataProperties.Aggregation = Aggregation.Sum;
 
                     if (output.StyleProperties.TotalAggregation == Aggregation.None)
-                        output.StyleProperties.TotalAggregation = Aggregation.Summation;
+                        output.StyleProperties.TotalAggregation = Aggregation.Sum;
                 }
 
                 Report.RebuildColumnGroupTotals();

@@ -36,9 +36,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
 
     public class DataFieldProperties : ViewModelBase
     {
-        private SortOrder _sortOrder = SortOrder.Unsorted;
-        private Aggregation _aggregation = Aggregation.DetailData;
-        private DataRoundingType _dateRounding = DataRoundingType.RoundMilliseconds;
+        private SortOrder _sortOrder = SortOrder.None;
+        private Aggregation _aggregation = Aggregation.None;
+        private DataRoundingType _dateRounding = DataRoundingType.None;
         private bool _isInvert;
 
         public Aggregation Aggregation { get => _aggregation; set => Set(() => Aggregation, ref _aggregation, value); }
@@ -76,7 +76,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
         private bool _isVisible = true;
         private bool _wasVisible = true;
         private readonly ObservableCollection2<NewReportGroupTotal> _groupTotals = new ObservableCollection2<NewReportGroupTotal>();
-        private Aggregation _totalAggregation = Aggregation.DetailData;
+        private Aggregation _totalAggregation = Aggregation.None;
         private bool _isMatrixTotalRow;
         private bool _isMatrixTotalColumn;
         private string _lookupReturnLocation;
@@ -113,7 +113,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
                     if (value)
                         TotalAggregation = Aggregation.Sum;
                     else
-                        TotalAggregation = Aggregation.DetailData;
+                        TotalAggregation = Aggregation.None;
                 }
             }
         }

@@ -15,7 +15,6 @@ using RalsaZo.Atlas.Common.PCL.Query;
 using RalsaZo.Atlas.Controls.MVM.Inspectors;
 using RalsaZo.Atlas.Controls.MVM.Panes.Builders.Common;
 using RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder;
-using RalsaZo.Atlas.IntegrationRuntime;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -252,7 +251,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
             NewQueryHelper.SetCustomLabel(field, customLabel, CalculatedFieldLabelConnectionName, Atlas.ResolveColumnLabel);
 
             //Display the appropriate pane to create the calculation
-            var dialogParameters = ShowDialogParameter.CreateWidePaneModal();
+            var dialogParameters = ShowDialogParameter.CreateWidePaneModal(null);
             // The pane fills dialogParameters. The lambda runs only when the pane completes the
             // new column, so nothing is added to either collection before then.
             new VirtualColumnAdapterFactory(Atlas).VirtualColumn(ShowPopup).NewVirtualColumn(ClientQueryVm, field, dialogParameters, (CalculatedField a) =>
@@ -392,7 +391,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
 
         public void OnEditCalculatedField(CalculationNode calculationNode)
         {
-            var dialogParameters = ShowDialogParameter.CreateWidePaneModal();
+            var dialogParameters = ShowDialogParameter.CreateWidePaneModal(null);
             // The pane edits the existing field. The callback only recomputes CustomDisplayLabel
             // from the field's current CustomLabel and leaves the collections untouched.
             new VirtualColumnAdapterFactory(Atlas).VirtualColumn(ShowPopup).EditVirtualColumn(ClientQueryVm, calculationNode.Info, dialogParameters, (CalculatedField a) =>

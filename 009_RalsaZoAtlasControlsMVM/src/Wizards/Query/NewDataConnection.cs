@@ -27,7 +27,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
         /// <summary>
         /// The platform falls back to Ax whenever no service is attached.
         /// </summary>
-        public DataPlatform DataPlatform => Service?.DataPlatform ?? DataPlatform.Ax;
+        public DataPlatform DataPlatform => Service?.DataPlatform ?? DataPlatform.Ax7;
 
         public DataPlatformTypeIcon DataPlatformIcon { get; set; }
 

@@ -4,10 +4,8 @@
  */
 using System.Windows;
 using GalaSoft.MvvmLight;
-using RalsaZo.Atlas.Client.Language;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.IntegrationRuntime;
 
 // ReSharper disable once CheckNamespace
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query

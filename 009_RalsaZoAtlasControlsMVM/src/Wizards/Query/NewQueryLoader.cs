@@ -12,7 +12,6 @@ using System.Linq;
 using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.Controls.MVM.Wizards.Query.Loader;
 
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query

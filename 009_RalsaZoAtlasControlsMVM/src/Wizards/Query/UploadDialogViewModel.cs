@@ -19,11 +19,9 @@ using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
-using RalsaZo.Atlas.Controls.MVM.Global;
 using RalsaZo.Atlas.Controls.MVM.Panes.Builders.Common;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
 using RalsaZo.Atlas.Contracts;
-using Telerik.Windows.Controls;
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
 {
@@ -124,14 +122,14 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
       {
         foreach (var valueItem in e.OldItems.OfType<UploadValueViewModel>())
         {
-          PropertyChangedEventManager.RemoveHandler(valueItem, OnValueChanged, this.GetPropertyName(() => valueItem.Value));
+          PropertyChangedEventManager.RemoveHandler(valueItem, OnValueChanged, GetPropertyName(() => valueItem.Value));
         }
       }
 
       foreach (var valueItem in Values)
       {
-        PropertyChangedEventManager.RemoveHandler(valueItem, OnValueChanged, this.GetPropertyName(() => valueItem.Value));
-        PropertyChangedEventManager.AddHandler(valueItem, OnValueChanged, this.GetPropertyName(() => valueItem.Value));
+        PropertyChangedEventManager.RemoveHandler(valueItem, OnValueChanged, GetPropertyName(() => valueItem.Value));
+        PropertyChangedEventManager.AddHandler(valueItem, OnValueChanged, GetPropertyName(() => valueItem.Value));
       }
 
       RaiseValuePropertyEvents();

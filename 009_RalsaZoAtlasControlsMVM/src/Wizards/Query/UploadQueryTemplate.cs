@@ -14,7 +14,6 @@ using GalaSoft.MvvmLight;
 using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Controls.MVM.Panes.Builders.Common;
-using RalsaZo.Atlas.Controls.MVM.Panes.Common;
 
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query

@@ -1,7 +1,6 @@
 /*
  * Lets the snippets library manager ask its host to show a popup.
  */
-using RalsaZo.Atlas.ClientCore.MVM.Wizards;
 
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary

@@ -12,7 +12,6 @@ using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.Common.PCL.Batch;
 using RalsaZo.Atlas.Common.PCL.Batch.Statements;
 using RalsaZo.Atlas.Common.PCL.Batch.Visitors;
-using RalsaZo.Atlas.Common.PCL.BusinessLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Controls.MVM.Uploads;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;

@@ -117,14 +117,14 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary
         {
             switch (upload.QueryType)
             {
-                case QueryType.Append:
+                case QueryType.Insert:
                     return SnippetPresentationType.Append;
                 case QueryType.Replace:
                     return SnippetPresentationType.Replace;
                 case QueryType.Update:
                     return SnippetPresentationType.Update;
-                case QueryType.JournalEntry:
-                case QueryType.JournalAllocation:
+                case QueryType.JournalHeader:
+                case QueryType.JournalLine:
                     return SnippetPresentationType.Journal;
                 default:
                     // Any other query type throws ArgumentOutOfRangeException, which propagates

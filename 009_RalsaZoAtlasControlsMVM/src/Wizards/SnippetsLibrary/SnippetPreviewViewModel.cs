@@ -17,7 +17,6 @@ using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.Batch;
 using RalsaZo.Atlas.Common.PCL.Batch.Statements;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
-using RalsaZo.Atlas.Common.PCL.PresentationLayer.Export;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.Query;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;

@@ -36,7 +36,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
 
         public ImportSnippetWizard(IAtlasController atlas, 
             CommonClient.IWorkspace workspace, 
-            Common.Navigation navigation, 
+            RalsaZo.Atlas.Controls.MVM.Common.Navigation navigation, 
             IImportSnippetWizardCallback callback)
         {
             this.Wizard = new Wizard();
@@ -47,7 +47,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
             Context = new ImportSnippetContext() {Workspace = workspace};
             // A weak subscription to IsSnippetExists only, so the Import label on the mapping step
             // follows the user's changes to the target title or folder.
-            PropertyChangedEventManager.AddHandler(Context, OnSnippetExistStateChanged, this.GetPropertyName(() => Context.IsSnippetExists));
+            PropertyChangedEventManager.AddHandler(Context, OnSnippetExistStateChanged, GetPropertyName(() => Context.IsSnippetExists));
         }
 
         private void OnSnippetExistStateChanged(object sender, PropertyChangedEventArgs e)
@@ -77,7 +77,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
 
         private IAtlasController Atlas { get; set; }
 
-        public Common.Navigation Navigation { get; set; }
+        public RalsaZo.Atlas.Controls.MVM.Common.Navigation Navigation { get; set; }
 
         private IImportSnippetWizardCallback Callback { get; set; }
 

@@ -46,7 +46,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
             Context = new ImportSnippetContext() {SnippetTitle = snippet.Title, Workspace = workspace};
             // The weak event manager reacts only to IsSnippetExists changes and does not keep this
             // wizard alive through the context.
-            PropertyChangedEventManager.AddHandler(Context, OnSnippetExistStateChanged, this.GetPropertyName(() => Context.IsSnippetExists));
+            PropertyChangedEventManager.AddHandler(Context, OnSnippetExistStateChanged, GetPropertyName(() => Context.IsSnippetExists));
 
             Wizard = new Wizard();
             MoveCopySnippetViewModel moveCopySnippet = new MoveCopySnippetViewModel(this.Atlas, snippet, OnMoveCompleted);

@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight.Command;
 using System;
 
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
-using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query.Provider.SQLServer;
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
 {

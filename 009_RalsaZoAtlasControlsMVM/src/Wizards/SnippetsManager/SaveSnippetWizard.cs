@@ -20,7 +20,6 @@ using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.CommonClient;
-using RalsaZo.Atlas.Controls.MVM.Panes.Editors;
 using RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary;
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
@@ -61,7 +60,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
                 Workspace = atlas.CurrentWorkspace,
                 SnippetTitle = snippetTitle
             };
-            PropertyChangedEventManager.AddHandler(Context, OnSnippetExistStateChanged, this.GetPropertyName(() => Context.IsSnippetExists));
+            PropertyChangedEventManager.AddHandler(Context, OnSnippetExistStateChanged, GetPropertyName(() => Context.IsSnippetExists));
         }
 
         private void OnSnippetExistStateChanged(object sender, PropertyChangedEventArgs e)

@@ -12,7 +12,6 @@ using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.CommonClient;
-using RalsaZo.Atlas.Controls.MVM.Contracts.Model;
 using RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary;
 using RalsaZo.Atlas.Controls.MVM.VerifyConnection;
 using System;
@@ -111,8 +110,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
 
                     vm.Verify = new VerifyConnectionViewModelHost(null).Create();
                     vm.Verify.LiveServices = new List<ServiceViewModel>();
-                    vm.Verify.LiveServices.Add(ServiceBaseViewModel.CreateServiceSample(DataPlatform.AX, "D365 Test1"));
-                    vm.Verify.LiveServices.Add(ServiceBaseViewModel.CreateServiceSample(DataPlatform.AX, "D365 Test2"));
+                    vm.Verify.LiveServices.Add(ServiceBaseViewModel.CreateServiceSample(DataPlatform.Ax7, "D365 Test1"));
+                    vm.Verify.LiveServices.Add(ServiceBaseViewModel.CreateServiceSample(DataPlatform.Ax7, "D365 Test2"));
                     vm.Verify.Connections = new List<ConnectionGroup>();
                     // The first two groups get a target service and the third gets none, so the
                     // sample shows mapped and unmapped connections side by side.

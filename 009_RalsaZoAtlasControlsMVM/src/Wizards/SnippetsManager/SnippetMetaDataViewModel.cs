@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
-using RalsaZo.Atlas.Common.PCL.ReportLayer;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
 using System;
 using System.Linq;

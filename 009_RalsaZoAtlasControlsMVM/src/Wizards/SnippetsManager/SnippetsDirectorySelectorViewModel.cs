@@ -8,7 +8,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common;
-using RalsaZo.Atlas.Common.Helpers;
 using RalsaZo.Atlas.CommonClient;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using System;

@@ -188,7 +188,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
             this.Navigation.GoBack();
         }
 
-        void IMoveCopySnippetWizardCallback.SaveSnippet(IWorkspace workspace, ImportDirNode directory, Common.PCL.PresentationLayer.AtlasSnippet snippet, string title)
+        void IMoveCopySnippetWizardCallback.SaveSnippet(IWorkspace workspace, ImportDirNode directory, RalsaZo.Atlas.Common.PCL.PresentationLayer.AtlasSnippet snippet, string title)
         {
             SnippetOperations.SaveSnippet(workspace, directory, snippet, title);
         }

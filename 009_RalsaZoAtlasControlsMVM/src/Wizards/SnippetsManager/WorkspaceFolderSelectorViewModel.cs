@@ -290,7 +290,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
 
 
 
-        public override bool IsValid
+        public bool IsValid
         {
             get
             {
@@ -362,7 +362,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
             {
                 // Only SnippetTitle is validated; null for any other property means no error, and
                 // an empty string from GetSnippetTitleErrors also means valid.
-                if (columnName.Equals(this.GetPropertyName(() => SnippetTitle)))
+                if (columnName.Equals(GetPropertyName(() => SnippetTitle)))
                 {
                     return GetSnippetTitleErrors();
                 }

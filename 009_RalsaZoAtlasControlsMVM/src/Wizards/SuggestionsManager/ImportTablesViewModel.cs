@@ -57,7 +57,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SuggestionsManager
             this.Help = HelpViewModel.CreateFeatureHelp(this.Atlas, HelpFeatureCodes.SuggestionList.ImportTables);
             foreach (var entry in importList.DataSources)
             {
-                Common.Metadata.Entity tempEntity = null;
+                RalsaZo.Atlas.Common.Metadata.Entity tempEntity = null;
 
                 try
                 {
@@ -117,7 +117,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SuggestionsManager
                 var connection = existingList.Connection;
                 foreach (var entry in importList.DataSources)
                 {
-                    Common.Metadata.Entity tempEntity = null;
+                    RalsaZo.Atlas.Common.Metadata.Entity tempEntity = null;
 
                     try
                     {
@@ -381,7 +381,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SuggestionsManager
 
         private IImportTableNodeCallback Callback { get; set; }
 
-        public Common.Metadata.Entity Entity { get; set; }
+        public RalsaZo.Atlas.Common.Metadata.Entity Entity { get; set; }
 
         /// <summary>
         /// Builds the entry from the name, user label and type only; the system label and Entity

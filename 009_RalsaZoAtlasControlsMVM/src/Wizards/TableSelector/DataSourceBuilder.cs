@@ -9,7 +9,6 @@ using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
 using RalsaZo.Atlas.CommonClient;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.Wizards.SuggestionsManager;
-using RalsaZo.Atlas.Controls.MVM.Wizards.TableSelector.ServerSearch;
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.TableSelector
 {

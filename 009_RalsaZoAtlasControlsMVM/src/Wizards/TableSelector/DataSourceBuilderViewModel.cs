@@ -18,8 +18,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using RalsaZo.Atlas.Client.Shared.Controls;
-using RalsaZo.Atlas.Client.Shared.Observe;
 using RalsaZo.Atlas.CommonClient;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Controls.MVM.Common;
@@ -39,6 +37,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.TableSelector
     /// </summary>
     public class DataSourceBuilderViewModel : ViewModelBase, IFocusSearchBoxCallback
     {
+        private bool _isBusy;
+        public bool IsBusy { get => _isBusy; set => Set(() => IsBusy, ref _isBusy, value); }
+
         #region Fields
 
         private HelpViewModel _Help;

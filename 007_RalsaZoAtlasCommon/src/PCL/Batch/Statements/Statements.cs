@@ -33,6 +33,8 @@ namespace RalsaZo.Atlas.Common.PCL.Batch.Statements
             return Id ?? (Id = NewId());
         }
 
+        public Statement Clone() => ObjectCopier.Clone(this);
+
         private List<Statement> _statements;
 
         [DataMember]

@@ -2,7 +2,7 @@ namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Office
 {
 	using global::System.Runtime.Serialization;
 
-	[DataContract(Namespace = RalsaZo.Atlas.Common.PCL.PresentationLayer.Office.XmlNamespaces.JetUploader10, IsReference = false)]
+	[DataContract(Namespace = RalsaZo.Atlas.Common.PCL.XmlNamespaces.JetUploader10, IsReference = false)]
     public class ProjectDetails
     {
         [DataMember]

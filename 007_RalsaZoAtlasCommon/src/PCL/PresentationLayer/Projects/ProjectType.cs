@@ -11,6 +11,20 @@ namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects
 
         Phone,
 
-        Sidebar
+        Sidebar,
+
+        Drilldown,
+
+        Dashboard,
+
+        Content,
+
+        Txt1,
+
+        Txt2,
+
+        Csv1,
+
+        Csv2
     }
 }

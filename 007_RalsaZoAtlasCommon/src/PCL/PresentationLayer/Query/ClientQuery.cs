@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using System.Security.Cryptography.X509Certificates;
-using Common;
 using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.PCL.MetaData;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;

@@ -1,6 +1,4 @@
 using System.Runtime.Serialization;
-using Common;
-using RalsaZo.Atlas.Common.PCL.PresentationLayer.Project;
 
 namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Query
 {

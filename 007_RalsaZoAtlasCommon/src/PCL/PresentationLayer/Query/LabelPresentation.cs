@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using RalsaZo.Atlas.Common.PCL.PresentationLayer.Project;
 
 namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Query
 {
@@ -94,7 +93,7 @@ namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Query
         /// </summary>
         public static bool CanReplaceConnection(string connection)
         {
-            return !connection.StartsWith("=") && !Common.Constants.Connections.IsLocalLabelConnection(connection);
+            return !connection.StartsWith("=") && !Constants.Connections.IsLocalLabelConnection(connection);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Runtime.Versioning;
-using Common;
 using RalsaZo.Atlas.Common.PCL.Query;
 
 namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Query

@@ -9,6 +9,8 @@ namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Query
 
         Compact,
 
-        Sparklines
+        Sparklines,
+
+        OutlineWithSubtotals
     }
 }

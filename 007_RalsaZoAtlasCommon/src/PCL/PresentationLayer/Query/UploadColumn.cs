@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using System.Runtime.Serialization;
-using Common;
 using System.Resources;
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.Common.PCL.Resources;
 
 namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Query
 {

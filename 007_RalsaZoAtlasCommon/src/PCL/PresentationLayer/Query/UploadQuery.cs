@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Common;
 
 namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Query
 {

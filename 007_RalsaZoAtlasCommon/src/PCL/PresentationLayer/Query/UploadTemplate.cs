@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
-using Common;
-using Common.Utils;
 using RalsaZo.Atlas.Common.PCL.Query;
 using RalsaZo.Atlas.Common.Utils;
 using IServerQuery = RalsaZo.Atlas.Common.PCL.Query.IServerQuery;

@@ -6,7 +6,6 @@
 using GalaSoft.MvvmLight;
 using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.PCL.Batch.ExitRules;
 using RalsaZo.Atlas.Common.PCL.Batch.Statements;
 using RalsaZo.Atlas.Common.PCL.Batch.Visitors;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;

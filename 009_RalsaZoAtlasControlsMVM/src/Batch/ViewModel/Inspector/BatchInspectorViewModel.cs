@@ -19,11 +19,9 @@ using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.Batch;
 using RalsaZo.Atlas.Common.PCL.Batch.Statements;
-using RalsaZo.Atlas.Common.PCL.Messaging;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.Query;
-using RalsaZo.Atlas.Common.PCL.Shared.Class;
 using RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.Forms;
 using RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.StepBuilders.StatementBuilderHost;
 using RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.Statements;
@@ -116,7 +114,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector
         }
 
 
-        public Common.Navigation Navigation { get; }
+        public RalsaZo.Atlas.Controls.MVM.Common.Navigation Navigation { get; }
         private Action<BatchTask> SaveAndRunCallback { get; }
         private Action<BatchTask> SaveAndReturnCallback { get; }
         private Action<ShowDialogParameter> ShowPopupCallback { get; }
@@ -303,7 +301,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector
                 //  Check if everything is ok
                 foreach (var run in result.GetAllStatementRuns())
                 {
-                    if (!StatementOperations.CanRunStatement(run, ref failureMessage))
+                    if (!StatementOperations.CanRunStatement(run, out failureMessage))
                     {
                         //  Find the viewmodel corresponding with this statement
                         var failedStatement = EnumerateStatements(Statements).FirstOrDefault(stat => stat.Id.Equals(run.Statement.GetId()));
@@ -500,8 +498,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector
                         UploadQuery = new UploadQuery
                         {
                             Title = "Append query",
-                            QueryType = QueryType.Append,
-                            UploadTemplates = {new UploadTemplate(new ServerQuery{QueryType = QueryType.Append})}
+                            QueryType = QueryType.Insert,
+                            UploadTemplates = {new UploadTemplate(new ServerQuery{QueryType = QueryType.Insert})}
                         }
                     },
                 });
@@ -639,7 +637,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector
 
         void AddNewStep()
         {
-            var parameter = ShowDialogParameter.CreateWidePaneModal();
+            var parameter = ShowDialogParameter.CreateWidePaneModal(null);
             // Only the step to insert after is passed to the add dialog's builders; the actual
             // position is recomputed in OnAddStep when the step is added.
             GetNewStepInsertLocation(out var insertAfterStatementStep, out _, out _);
@@ -673,7 +671,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector
             statement.IsEditing = true;
             try
             {
-                var parameter = ShowDialogParameter.CreateWidePaneModal();
+                var parameter = ShowDialogParameter.CreateWidePaneModal(null);
                 var builder = new EditBatchStepViewModel(parameter, Atlas, statement,
 					(result) =>
 					{
@@ -771,7 +769,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector
         {
             // A run counts as executed when its state is anything other than Waiting; a new batch
             // has none.
-            return BatchTask != null && BatchTask.GetAllStatementRuns().Any(item => item.GetStatus().State != BatchStepState.Waiting);
+            return BatchTask != null && BatchTask.GetAllStatementRuns().Any(item => item.GetStatus().State != ExecutionState.Ready);
         }
 
         void ITreeDragDropCallback.Drop(TreeDragParameter parameter)

@@ -41,7 +41,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
             BatchTask batchTask = this.Runtime.BatchTask;
             // BuildStatementViewModels yields lazily and AddRange enumerates it, so the runs are
             // looked up at this point.
-            this.Runtime.Statements.AddRange(collection: this.BuildStatementViewModels(batchTask.Statements));
+            this.Runtime.Statements.AddRange(items: this.BuildStatementViewModels(batchTask.Statements));
         }
 
         private void BuildDetailsView()
@@ -82,7 +82,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
                 // Prefers the latest run whose state is Error, NotRun or Running, and otherwise
                 // takes the latest run; for runs in the order Error, then one in any other state,
                 // the Error run is shown even though it is not the latest.
-                StatementRun lastStatementRun = runs.LastOrDefault(run => run.GetStatus().State == ExecutionState.Error || run.GetStatus().State == ExecutionState.NotRun || run.GetStatus().State == ExecutionState.Running) ?? runs.LastOrDefault();
+                StatementRun lastStatementRun = runs.LastOrDefault(run => run.GetStatus().State == ExecutionState.Error || run.GetStatus().State == ExecutionState.Ready || run.GetStatus().State == ExecutionState.Running) ?? runs.LastOrDefault();
                 if (lastStatementRun == null)
                 {
                     // A statement with no runs is left out together with all of its child

@@ -27,7 +27,6 @@ using RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime.Commands;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.Common.Converters;
 using RalsaZo.Atlas.Controls.MVM.Panes;
-using RalsaZo.Atlas.Controls.MVM.Exports.ViewModel.Upload;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
 
 namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
@@ -278,7 +277,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
             }
             else
             {
-              status.State = ExecutionState.NotStarted;
+              status.State = ExecutionState.Ready;
             }
 
             // UpdateStatus runs before IsRunning is set, so the running flag set below is applied
@@ -504,7 +503,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
     {
       var states = BatchRunner.BatchTask.GetAllStatementRuns().Select(statement => statement.Status.State).ToList();
 
-      if (states.All(state => state == ExecutionState.NotStarted))
+      if (states.All(state => state == ExecutionState.Ready))
       {
         return BatchState.NotStarted;
       }

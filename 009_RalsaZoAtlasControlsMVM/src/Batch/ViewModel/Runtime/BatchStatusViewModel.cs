@@ -69,7 +69,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
                 var status = RuntimeStatus.Running;
                 if (!IsRunning)
                 {
-                    if (State == ExecutionState.Failure)
+                    if (State == ExecutionState.Error)
                     {
                         status = RuntimeStatus.Error;
                     }

@@ -312,7 +312,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
             var statementList = batchTask.GetAllStatementRuns().ToList();
             // Counts the statements no longer in NotRun and adds one: with 5 statements of which 2
             // have left NotRun, the index is 3.
-            currentStepIndex = statementList.Count(r => r.GetStatus().State != ExecutionState.NotRun) + 1;
+            currentStepIndex = statementList.Count(r => r.GetStatus().State != ExecutionState.Ready) + 1;
 
             // Clamps so the step number never passes the total: when all 5 have left NotRun, the
             // raw value 6 becomes 5; an empty list gives 0 of 0.

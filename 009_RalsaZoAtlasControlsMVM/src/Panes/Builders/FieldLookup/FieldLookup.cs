@@ -35,6 +35,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Panes.Builders.FieldLookup
     /// </summary>
     public class FieldLookupViewModel : ViewModelBase
     {
+        private bool _isBusy;
+        public bool IsBusy { get => _isBusy; set => Set(() => IsBusy, ref _isBusy, value); }
+
         /// <summary>
         /// Table returned by the chosen rule; setting it through Result rebuilds DataRows.
         /// </summary>
@@ -262,7 +265,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Panes.Builders.FieldLookup
             foreach (var c in columns) {
                 var outputField = FieldOutputField.Create(null, c.Name, c.Label, ds, "String");
                 ds.OutputFields.Add(outputField.Key, outputField);
-                var col = FieldColumn.Create(sq, outputField);
+                var col = FieldColumn.Create(sq, outputField, mq.Columns.Count);
                 mq.Columns.Add(col);
                 query.Columns.Add(col);
             }
@@ -451,7 +454,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Panes.Builders.FieldLookup
 
             // The entity is built here rather than loaded, with only a name and the AXTable data
             // source type.
-            var entity = new Entity() {DsType = DataSourceType.AXTable, Attributes = {{"Name", "dataArea"}}};
+            var entity = new Entity() {DsType = DataSourceType.Table, Attributes = {{"Name", "dataArea"}}};
             var query = context.CreateQuery(entity, columns);
 
             var ds = query.PrimaryMasterQuery.ServerQueries.First().PrimaryDataSource;

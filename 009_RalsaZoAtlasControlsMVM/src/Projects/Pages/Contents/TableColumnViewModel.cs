@@ -87,7 +87,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects.Pages.Contents
 
         private bool _isSelected;
         private Aggregation _totalAggregation;
-        private SortOrder _sortOrder = SortOrder.Asc;
+        private SortOrder _sortOrder = SortOrder.Ascending;
         private TableColumnStyleViewModel _columnStyle;
 
         public TableColumnViewModel(string name, string label, Type dataType)

@@ -18,7 +18,6 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields.ManualJoin
     using System.Threading.Tasks;
     using System.Windows.Data;
 
-    using RalsaZo.Atlas.Common.Enums;
     using RalsaZo.Atlas.Common.Extensions;
     using RalsaZo.Atlas.Common.Metadata;
     using RalsaZo.Atlas.CommonClient.WPF;
@@ -27,12 +26,14 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields.ManualJoin
     using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.Command;
 
-    using Telerik.Windows.Controls.Diagrams;
 
     public class ManualJoinViewModel
         : ViewModelBase
         , IHelpSource
     {
+        private bool _isBusy;
+        public bool IsBusy { get => _isBusy; set => Set(() => IsBusy, ref _isBusy, value); }
+
         /// <summary>
         /// Null when the constructor's guard fails, as in Sample; in that case no list ever
         /// receives a sort.
@@ -425,6 +426,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields.ManualJoin
 
     public class EntityNode : NameLabelBase
     {
+        private bool _isBusy;
+        public bool IsBusy { get => _isBusy; set => Set(() => IsBusy, ref _isBusy, value); }
+
         public EntityNode(Entity tempEntity)
         {
             // TempEntity is the entry from the entity list; LoadEntity fetches the full entity by

@@ -8,7 +8,6 @@
  */
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query.Data;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Query;
 using RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary;
 using System;
@@ -156,7 +155,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField
         /// <summary>
         /// A null snippet keeps the existing one, but the editor is refreshed in either case.
         /// </summary>
-        private void OnSnippetSelected(Common.PCL.PresentationLayer.AtlasSnippet snippet)
+        private void OnSnippetSelected(RalsaZo.Atlas.Common.PCL.PresentationLayer.AtlasSnippet snippet)
         {
             if (snippet != null)
             {

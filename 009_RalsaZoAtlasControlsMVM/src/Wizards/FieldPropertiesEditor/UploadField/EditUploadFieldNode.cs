@@ -41,9 +41,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField
         /// Matches any platform in the D365 display group, which is broader than IsD365Connection
         /// below: that one matches only Dynamics365Online exactly.
         /// </summary>
-        public bool IsNumberSequenceAllowed { get { return DataPlatforms.DataPlatformDisplayGroup(UploadTemplate.ServerQueryVm.Connection.DataPlatform) == DataPlatformDisplayGroup.D365; } }
+        public bool IsNumberSequenceAllowed { get { return DataPlatforms.DataPlatformDisplayGroup(UploadTemplate.ServerQueryVm.Connection.DataPlatform) == DataPlatformDisplayGroup.OData; } }
 
-        public bool IsD365Connection { get { return UploadTemplate.ServerQueryVm.Connection.DataPlatform == DataPlatform.Dynamics365Online; } }
+        public bool IsD365Connection { get { return UploadTemplate.ServerQueryVm.Connection.DataPlatform == DataPlatform.OData; } }
 
         public UploadQueryTemplate UploadTemplate { get; set; }
         #endregion
@@ -390,7 +390,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField
                 {
                 var item = Navigation.Pages.FirstOrDefault();
                 Navigation.PopUntilContent(item);
-                Navigation.SetActive(item);
+                Navigation.SetActive(item, true);
                 snippetSelected(snippet);
                 })
             {
@@ -402,7 +402,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField
             var pane = new SnippetsLibrarySelectorPaneViewModel(snippetSelector);
             pane.BackCommand = Navigation.PreviousCommand;
             Navigation.Push(pane);
-            Navigation.SetActive(pane);
+            Navigation.SetActive(pane, false);
         }
 
         public void ShowPopup(ShowDialogParameter parameter)
@@ -465,7 +465,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField
         {
             get
             {
-                if (UploadTemplate.ServerQueryVm.Connection.DataPlatform == DataPlatform.Dynamics365Online)
+                if (UploadTemplate.ServerQueryVm.Connection.DataPlatform == DataPlatform.OData)
                 {
                     return new List<NumberSequenceCondition>() {
                         NumberSequenceCondition.ReuseCreateMulti,

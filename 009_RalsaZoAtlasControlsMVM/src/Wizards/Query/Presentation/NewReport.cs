@@ -10,7 +10,6 @@ using System.Linq;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Controls.MVM.Panes.Builders.Common;
-using RalsaZo.Atlas.Controls.MVM.Wizards.Query.Presentation.Filters;
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query.Presentation
 {

@@ -786,7 +786,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SuggestionsManager.TableSelector
                     null,
                     suggestion,
                     "localhost",
-                    DataPlatform.DynamicsAx2012,
+                    DataPlatform.AX2012,
                     null,
                     null,
                     (con, tab) => entityLookup[tab],

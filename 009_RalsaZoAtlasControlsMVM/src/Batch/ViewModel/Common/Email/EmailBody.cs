@@ -2,7 +2,6 @@
  * Plain-text and HTML e-mail bodies for IEmailBody, where each subclass fixes IsBodyHtml and the
  * contents can be set freely.
  */
-using RalsaZo.Atlas.Common.Extensibility.Global;
 
 namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Common.Email
 {

@@ -4,7 +4,6 @@
  */
 namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.Forms
 {
-    using Atlas.Controls.MVM.Batch.ViewModel.ServerTab;
     using Atlas.Controls.MVM.Wizards.Common;
     using GalaSoft.MvvmLight;
     using RalsaZo.Atlas.Common.PCL;

@@ -13,9 +13,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.Forms
     using GalaSoft.MvvmLight.Command;
     using Atlas.Common.PCL;
     using Atlas.Common.PCL.Batch.Visitors;
-    using Atlas.Controls.MVM.Batch.ViewModel.Inspector.ExecutionHost.ExecutionHostControls;
     using Atlas.Controls.MVM.Batch.ViewModel.Inspector.Statements;
     using Atlas.Controls.MVM.Batch.ViewModel.Inspector.StepBuilders;
+    using StatementBuilderHost = Atlas.Controls.MVM.Batch.ViewModel.Inspector.StepBuilders.StatementBuilderHost;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -10,6 +10,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.Forms
     using Atlas.Common.PCL.Batch.Visitors;
     using Atlas.Controls.MVM.Batch.ViewModel.Inspector.Statements;
     using Atlas.Controls.MVM.Batch.ViewModel.Inspector.StepBuilders;
+    using StatementBuilderHost = Atlas.Controls.MVM.Batch.ViewModel.Inspector.StepBuilders.StatementBuilderHost;
     using System;
     using System.Collections.Generic;
 

@@ -17,7 +17,6 @@ using RalsaZo.Atlas.Controls.MVM.Uploads;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
 using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.Services.Client;
 using RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.StepBuilders.StatementBuilderHost;
 using RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary;
 

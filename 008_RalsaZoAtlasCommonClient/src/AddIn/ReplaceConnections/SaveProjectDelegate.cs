@@ -1,0 +1,6 @@
+using RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects;
+
+namespace RalsaZo.Atlas.CommonClient.AddIn.ReplaceConnections
+{
+    public delegate void SaveProjectDelegate(string projectId, Project project);
+}
