@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.Query;
 using RalsaZo.Atlas.Common;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using RalsaZo.Atlas.Common.PCL;
 
 namespace RalsaZo.Atlas.CommonClient
 {

@@ -1,6 +1,5 @@
 using RalsaZo.Atlas.Common;
-using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.PCL.AxConstants;
+using static RalsaZo.Atlas.Common.PCL.AxConstants;
 using RalsaZo.Atlas.Common.PCL.Query;
 using System;
 using System.Collections.Generic;

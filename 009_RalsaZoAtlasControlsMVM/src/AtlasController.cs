@@ -18,6 +18,7 @@ using RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.Query;
 using RalsaZo.Atlas.CommonClient;
+using RalsaZo.Atlas.CommonClient.AddIn;
 using RalsaZo.Atlas.CommonClient.AddIn.Common;
 using RalsaZo.Atlas.CommonClient.AddIn.QueryRunner;
 using RalsaZo.Atlas.CommonClient.AddIn.ReplaceConnections;
@@ -158,6 +159,10 @@ namespace RalsaZo.Atlas.Controls.MVM
             Ribbon.Upload.Clicked += OnShowUpload;
             Ribbon.Batch.Clicked += OnShowBatch;
             Ribbon.ValidateConnections.Clicked += OnValidateDocumentConnections;
+            Ribbon.DataInspector.Clicked += OnShowDataTab;
+            Ribbon.FilterInspector.Clicked += OnShowFilterTab;
+            Ribbon.StyleInspector.Clicked += OnShowStyleInspector;
+            Ribbon.Navigation.Clicked += OnShowNavigation;
         }
 
         private void RemoveRibbonHandlers()
@@ -165,6 +170,10 @@ namespace RalsaZo.Atlas.Controls.MVM
             Ribbon.Upload.Clicked -= OnShowUpload;
             Ribbon.Batch.Clicked -= OnShowBatch;
             Ribbon.ValidateConnections.Clicked -= OnValidateDocumentConnections;
+            Ribbon.DataInspector.Clicked -= OnShowDataTab;
+            Ribbon.FilterInspector.Clicked -= OnShowFilterTab;
+            Ribbon.StyleInspector.Clicked -= OnShowStyleInspector;
+            Ribbon.Navigation.Clicked -= OnShowNavigation;
         }
 
         /// <summary>
@@ -824,6 +833,10 @@ namespace RalsaZo.Atlas.Controls.MVM
         /// Reading Client calls the factory, so a failing service here also disables the add-in.
         /// Only the first query at the current selection is inspected.
         /// </summary>
+        private void OnShowDataTab() => OnShowDataInspector(false);
+
+        private void OnShowFilterTab() => OnShowDataInspector(true);
+
         private void OnShowDataInspector(bool isFilterTabActive)
         {
             try
@@ -1253,8 +1266,9 @@ namespace RalsaZo.Atlas.Controls.MVM
 
         /// <summary>
         /// Saved queries marked refresh-on-open are loaded into a dependency graph, taken in its
-        /// sorted order and combined with the add-in's master-detail flag into a RefreshParameter.
-        /// Exceptions are shown to the user rather than thrown back to the host.
+        /// sorted order and combined with the add-in's master-detail flag into a RefreshParameter,
+        /// and refreshed through RefreshQueries. Exceptions are shown to the user rather than thrown
+        /// back to the host.
         /// </summary>
         private void OnDocumentOpened()
         {
@@ -1267,12 +1281,31 @@ namespace RalsaZo.Atlas.Controls.MVM
                     var graph = AtlasAddIn.CreateQueryDependencyGraph();
                     graph.Load(saved.Where(query => query.IsRefreshOnOpen));
                     var param = new RefreshParameter(graph.GetSortedQueries().ToList(), AtlasAddIn.IsMasterDetailRefreshSupported, false);
+                    RefreshQueries(param).RaiseException();
                 }
             }
             catch (Exception e)
             {
                 View.ShowErrorMessage("Exception while handling document opened event", e);
             }
+        }
+
+        /// <summary>
+        /// Runs the queries in the given order through the query runner, each as a refresh, inside
+        /// one busy scope; unless IsContinueOnError is set, the first failing query stops the rest.
+        /// </summary>
+        public AddInRunQueryResult RefreshQueries(RefreshParameter parameter)
+        {
+            var result = new AddInRunQueryResult();
+            var runner = AtlasAddIn.GetQueryRunner();
+            runner.IsContextualResolve = parameter.IsContextualResolve;
+            using var busyScope = AtlasBusyScope();
+            foreach (var query in parameter.Queries)
+            {
+                result.Merge(runner.Run(new RunQueryParameter(query, parameter.IsForceRefresh ? CacheRunMode.Rebuild : CacheRunMode.Auto)));
+                if (result.HasErrors && !parameter.IsContinueOnError) break;
+            }
+            return result;
         }
 
         /// <summary>

@@ -40,6 +40,7 @@ namespace RalsaZo.Atlas.Controls.MVM
 		/// </summary>
 		IAtlasClientService Client { get; }
 		AddInRunQueryResult InsertQuery(RunQueryParameter runParameter);
+		AddInRunQueryResult RefreshQueries(RefreshParameter parameter);
 		void InspectQuery(ClientQuery query, bool isFilterTabActive);
 		void ShowErrorMessage(string message, params System.Exception[] e);
 		IQueryResult RunUnionQuery(UnionQuery unionQuery);

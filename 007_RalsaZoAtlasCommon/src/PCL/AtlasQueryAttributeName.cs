@@ -54,6 +54,8 @@ namespace RalsaZo.Atlas.Common.PCL
 
         VolumeUnitField,
 
-        WeightUnitField
+        WeightUnitField,
+
+        MasterItemAsQueryResult
     }
 }

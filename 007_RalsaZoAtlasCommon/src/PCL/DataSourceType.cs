@@ -19,6 +19,10 @@ namespace RalsaZo.Atlas.Common.PCL
 
         Group,
 
-        InlineData
+        InlineData,
+
+        ControlName,
+
+        Local
     }
 }

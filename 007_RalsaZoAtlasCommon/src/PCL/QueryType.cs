@@ -49,6 +49,11 @@ namespace RalsaZo.Atlas.Common.PCL
 
         List,
 
-        Param
+        Param,
+
+        // Journal upload kinds (general journal, sub-ledger journal): a header and a line template
+        G_J_ENTRIES,
+
+        SL_JOURNAL_ENTRIES
     }
 }

@@ -1,5 +1,4 @@
 using RalsaZo.Atlas.Common.Metadata;
-using RalsaZo.Atlas.Common.PCL.Cache;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn

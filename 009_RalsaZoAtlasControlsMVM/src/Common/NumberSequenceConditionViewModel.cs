@@ -12,11 +12,6 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
 {
     public class NumberSequenceConditionViewModel
     {
-        /// <summary>
-        /// The field names differ from the enum members they hold: OnceOnlyModel holds
-        /// OneNumberPerSetOfBooks, InConnectionWithBalance holds OneNumberPerBalanceCode, and
-        /// EveryLine holds OneNumberPerLine.
-        /// </summary>
         public static NumberSequenceConditionViewModel OnceOnlyModel = new NumberSequenceConditionViewModel(NumberSequenceCondition.OnceOnly, AtlasLabel.Instance.OnceOnly);
         public static NumberSequenceConditionViewModel InConnectionWithBalance = new NumberSequenceConditionViewModel(NumberSequenceCondition.InConnectionWithBalance, AtlasLabel.Instance.InConnectionWithBalance);
         public static NumberSequenceConditionViewModel EveryLine = new NumberSequenceConditionViewModel(NumberSequenceCondition.EveryLine, AtlasLabel.Instance.PerLine);

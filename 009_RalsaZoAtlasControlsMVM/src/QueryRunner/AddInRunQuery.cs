@@ -1,7 +1,8 @@
 /*
  * Runs a query for the add-in by first settling its output name and then resolving its references,
- * resolving its column labels and saving it in the document. InternalRun hands straight to
- * RunQueries, and ValidateQueryName renames the query only on a fresh run.
+ * resolving its column labels and saving it in the document; a copy then runs through the client
+ * and its result goes to the host's insert. InternalRun hands straight to RunQueries, and
+ * ValidateQueryName renames the query only on a fresh run.
  */
 using System.Linq;
 using RalsaZo.Atlas.Client.Shared;
@@ -48,12 +49,17 @@ namespace RalsaZo.Atlas.Controls.MVM.QueryRunner
 
             if (resolveQueryResult.MissingReferences.Any())
             {
-                resolveQueryResult.GetError();
+                warnings = resolveQueryResult.GetError();
             }
 
             Atlas.ResolveQueryColumnLabels(query);
-            ObjectCopier.Clone(query);
+            var queryClone = ObjectCopier.Clone(query);
+            if (resolveQueryResult.NoData)
+            {
+                SetEmptyRecordResult(queryClone);
+            }
             Atlas.AtlasAddIn.SaveQueryInDocument(query);
+            AddInInsert.InsertReport(query, Atlas.RunUnionQuery(queryClone.UnionQuery), warnings, isRefreshing);
 
             return addInRunQueryResult;
         }

@@ -39,6 +39,7 @@ namespace Setup_VM.Install
             Messenger.Default.Register<SetupType>(this, Message.SelectedSetupTypeChanged, SelectedSetupTypeChanged);
             Messenger.Default.Register<string>(this, Message.ManagementServiceHostNameChanged, ManagementServiceHostNameChanged);
 
+            _ = Pages;
             // An existing setup ini supplies the earlier choices; otherwise pages start from the
             // service defaults. The pages built earlier receive these messages.
             if (Setup.AtlasSetupIniFileExists)

@@ -18,6 +18,7 @@ namespace SetupWizardHost
     {
         static readonly object View = new object();
         static Dictionary<string, string> _args;
+        static volatile bool _workerFailed;
 
         static int Main(string[] args)
         {
@@ -25,6 +26,7 @@ namespace SetupWizardHost
             TaskScheduler.UnobservedTaskException += (s, e) =>
             {
                 Console.WriteLine("  worker task failed: " + e.Exception.GetBaseException().Message);
+                _workerFailed = true;
                 e.SetObserved();
             };
             // What the view and App receive: nothing in the view models does.
@@ -56,7 +58,7 @@ namespace SetupWizardHost
                         }
                         if (_args.ContainsKey("host")) setupType.HostName = _args["host"];
                         if (_args.ContainsKey("port")) setupType.Port = int.Parse(_args["port"]);
-                        if (bool.Parse(Arg("upgrade", "false")) != setupType.SetupUpgrade) setupType.SetupUpgradeCommandClick.Execute(null);
+                        if (bool.Parse(Arg("upgrade", setupType.SetupUpgrade.ToString())) != setupType.SetupUpgrade) setupType.SetupUpgradeCommandClick.Execute(null);
                         Console.WriteLine($"  client={setupType.SetupTypeClient} server={setupType.SetupTypeServer} demonstration={setupType.SetupTypeDemonstration} host='{setupType.HostName}' port={setupType.Port} upgrade={setupType.SetupUpgrade}");
                         break;
                     case DestinationPageViewModel destination:
@@ -93,9 +95,12 @@ namespace SetupWizardHost
                 if (page is UninstallPageViewModel)
                 {
                     // Its worker uninstalls, relaunches this setup and shuts the App down: no other page follows.
-                    Thread.Sleep(1000);
-                    GC.Collect();
-                    GC.WaitForPendingFinalizers();
+                    for (var waited = 0; waited < 5000 && !_workerFailed && locator.SetupStatic.IsCurrentlyInstalled; waited += 100)
+                    {
+                        Thread.Sleep(100);
+                        GC.Collect();
+                        GC.WaitForPendingFinalizers();
+                    }
                     Console.WriteLine($"  installed={locator.SetupStatic.IsCurrentlyInstalled}");
                     return 0;
                 }

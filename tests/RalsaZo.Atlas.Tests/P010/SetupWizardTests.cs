@@ -81,12 +81,16 @@ namespace RalsaZo.Atlas.Tests.P010
             return Assert.IsType<SetupTypePageViewModel>(_wizard.CurrentPage);
         }
 
-        private string InstallClient()
+        private string InstallClient() => Install(setupType =>
         {
-            var setupType = ToSetupType();
             setupType.SetupTypeClient = true;
             setupType.HostName = "mgmt01";
             setupType.Port = 7010;
+        });
+
+        private string Install(Action<SetupTypePageViewModel> choose)
+        {
+            choose(ToSetupType());
             Next();
             var folder = Path.Combine(_root, "Jet Uploader");
             Assert.IsType<DestinationPageViewModel>(_wizard.CurrentPage).DestinationFolder = folder;
@@ -174,6 +178,20 @@ namespace RalsaZo.Atlas.Tests.P010
             Assert.False(Directory.Exists(folder));
             Assert.False(File.Exists(licence));
             Assert.IsType<WelcomePageViewModel>(Start().CurrentPage);
+        }
+
+        [Fact]
+        public void SettingsKeptFromAnEarlierInstall_PrefillTheChoicesAndSkipTheDestination()
+        {
+            var folder = Install(setupType => setupType.SetupTypeServer = true);
+            _locator.SetupStatic.UninstallPreviousVersion(false);
+
+            Start();
+
+            Assert.Equal(new[] { "Welcome", "License", "Setup Type", "Install", "Completed" }, _wizard.Pages.Select(p => p.DisplayName));
+            Assert.True(Assert.IsType<SetupTypePageViewModel>(_wizard.Pages[2]).SetupTypeServer);
+            Assert.True(Assert.IsType<FinishedPageViewModel>(_wizard.Pages.Last()).LaunchAMS);
+            Assert.Equal(folder, _locator.SetupStatic.DestinationFolder);
         }
 
         [Fact]

@@ -25,6 +25,12 @@ namespace RalsaZo.Atlas.Common.PCL.Batch
         Warning,
 
         [EnumMember]
-        Running
+        Running,
+
+        [EnumMember]
+        Incomplete,
+
+        [EnumMember]
+        Pending
     };
 }

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using RalsaZo.Atlas.Common;
+using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.Query;
 

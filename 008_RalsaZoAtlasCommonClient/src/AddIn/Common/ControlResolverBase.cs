@@ -30,7 +30,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Common
             if (fieldColumn.Field.DataRounding == DataRoundingType.None) return;
 
             Func<DateTime, string> format = (date) => date.ToString("d");
-            ExpandDateDelegate expandRange = fieldColumn.Field.DataRounding.ExpandDateRoundingRange();
+            ExpandDateDelegate expandRange = TypeUtil.ExpandDateRoundingRange(fieldColumn.Field.DataRounding);
             Func<DateTime, object> convert = (date) =>
             {
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using RalsaZo.Atlas.CommonClient.AddIn;
 using RalsaZo.Atlas.CommonClient.AddIn.Common;
 using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.Extensions;

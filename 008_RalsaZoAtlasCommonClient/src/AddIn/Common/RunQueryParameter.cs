@@ -1,4 +1,3 @@
-using RalsaZo.Atlas.CommonClient.AddIn;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.Common

@@ -128,8 +128,8 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Excel
                         {
                             var param = new ResolveControlParameter(
                                 filter.RefersTo,
-                                isForFilter: false,
-                                forRefresh: true
+                                isContextual: false,
+                                isFormatted: true, isExpandRoundedDates: false
                             );
 
                             var resolvedControl = controlResolver.Resolve(param);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.ReplaceConnections
 {

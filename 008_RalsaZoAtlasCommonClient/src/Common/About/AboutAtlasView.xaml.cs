@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using RalsaZo.Atlas.CommonClient.Common.Controls.Window;
 
 namespace RalsaZo.Atlas.CommonClient.Common.About
 {

@@ -4,7 +4,7 @@ using System.Windows;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.PCL.Constants;
+using static RalsaZo.Atlas.Common.PCL.Constants;
 
 namespace RalsaZo.Atlas.CommonClient.Common.About
 {

@@ -351,7 +351,8 @@ namespace RalsaZo.Atlas.Controls.MVM.DocumentProperties.Parameters
 
         private void RefreshAll(bool isForceRefresh)
         {
-
+            var refresh = new RefreshParameter(Atlas.AtlasAddIn.DocumentQueryManager.GetSavedQueries(), Atlas.AtlasAddIn.IsMasterDetailRefreshSupported, isForceRefresh);
+            Atlas.RefreshQueries(refresh.Sort(Atlas.AtlasAddIn.CreateQueryDependencyGraph())).RaiseException();
         }
 
         /// <summary>

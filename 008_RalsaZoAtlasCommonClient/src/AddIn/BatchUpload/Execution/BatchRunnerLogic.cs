@@ -56,11 +56,12 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
             {
                 switch (statementRun.GetStatus().State)
                 {
+                    case ExecutionState.Success:
                     case ExecutionState.Incomplete:
                     case ExecutionState.Skipped:
                         statementRun.IsSkip = true;
                         break;
-                    case ExecutionState.Failed:
+                    case ExecutionState.Error:
                         MarkStatementReady(statementRun);
                         break;
                     case ExecutionState.Ready:
@@ -101,11 +102,12 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
             {
                 switch (statementRun.GetStatus().State)
                 {
+                    case ExecutionState.Success:
                     case ExecutionState.Incomplete:
                     case ExecutionState.Skipped:
                         statementRun.IsSkip = true;
                         break;
-                    case ExecutionState.Failed:
+                    case ExecutionState.Error:
                         SkipStatement(statementRun);
                         break;
                     case ExecutionState.Ready:
@@ -220,7 +222,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
 
                         if (wasCancelled)
                         {
-                            statementRun.GetStatus().State = ExecutionState.Failed;
+                            statementRun.GetStatus().State = ExecutionState.Error;
                             statementRun.GetStatus().ErrorMessages.Insert(0, "Cancelled by user.");
                         }
                         else
@@ -233,7 +235,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
 
                         statementRun.GetStatus().EndTime = DateTime.Now;
 
-                        if (statementRun.GetStatus().State == ExecutionState.Failed)
+                        if (statementRun.GetStatus().State == ExecutionState.Error)
                         {
                             // Marking the frame as failed makes the unwind below pop it, so its
                             // remaining siblings are left unrun.
@@ -305,7 +307,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
                 .Distinct()
                 .ToList();
 
-            if (states.Contains(ExecutionState.Failed)) return ExecutionState.Failed;
+            if (states.Contains(ExecutionState.Error)) return ExecutionState.Error;
             if (states.Contains(ExecutionState.Skipped)) return ExecutionState.Skipped;
             return ExecutionState.Incomplete;
         }

@@ -11,6 +11,6 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
 
         public ResolveUploadResult ResolveResult { get; set; }
 
-        public UploadSplitter.SplitResult SplitResult { get; set; }
+        public Upload.UploadSplitter.SplitResult SplitResult { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using RalsaZo.Atlas.CommonClient.AddIn.QueryRunner;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.Excel.QueryRunner
 {

@@ -27,7 +27,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution.StatementRunner
 
         protected static void OnSuccess(StatementRun statement)
         {
-            statement.GetStatus().State = ExecutionState.Succeeded;
+            statement.GetStatus().State = ExecutionState.Success;
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution.StatementRunner
         protected static void OnError(StatementRun statement, string error)
         {
             var status = statement.GetStatus();
-            status.State = ExecutionState.Failed;
+            status.State = ExecutionState.Error;
             // Empty or null text is skipped so the error list holds only real messages.
             if (!string.IsNullOrEmpty(error))
             {

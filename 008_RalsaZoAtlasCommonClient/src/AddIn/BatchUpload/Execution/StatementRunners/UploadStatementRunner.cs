@@ -1,4 +1,4 @@
-using RalsaZo.Atlas.Common;
+using RalsaZo.Atlas.CommonClient.AddIn.Upload.UploadSplitter;
 using RalsaZo.Atlas.Common.PCL.Batch;
 using RalsaZo.Atlas.Common.PCL.Batch.Statements;
 using RalsaZo.Atlas.Common.PCL.Query;
@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.CommonClient.AddIn.BatchOperations;
-using RalsaZo.Atlas.Common.PCL.Batch.Visitors;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution.StatementRunners
 {
@@ -44,11 +43,11 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution.StatementRunner
                             ExecutionState state = item.GetStatus().State;
                             switch (state)
                             {
-                                case ExecutionState.Succeeded:
+                                case ExecutionState.Success:
                                 case ExecutionState.Running:
                                     return true;
                                 case ExecutionState.Pending:
-                                case ExecutionState.Failed:
+                                case ExecutionState.Error:
                                     return false;
                                 default:
                                     // A new ExecutionState value lands here and fails the whole

@@ -1,0 +1,21 @@
+namespace RalsaZo.Atlas.CommonClient.Compiler
+{
+    /// <summary>
+    /// Binary operators of the formula language.
+    /// </summary>
+    public enum Operation
+    {
+        Unknown,
+        ADD,
+        SUB,
+        MUL,
+        DIV,
+        MOD,
+        LT,
+        LTE,
+        GT,
+        GTE,
+        EQUAL,
+        NOTEQUAL
+    }
+}
