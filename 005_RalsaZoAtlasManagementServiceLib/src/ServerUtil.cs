@@ -5,6 +5,7 @@ using System.Net;
 using System.ServiceProcess;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.ServiceType;
+using RalsaZo.Atlas.ServerServiceLibrary.Resources;
 
 namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared
 {
@@ -59,7 +60,7 @@ namespace RalsaZo.Atlas.ManagementServiceLibrary.Shared
 		        // or unreachable server throws here.
 		        using (var controller = new ServiceController(service.Name, service.Server.ServerName))
                 {
-                    if (controller.Status != ServiceControllerStatus.Running)
+                    if (ServiceUtils.Status(controller, service.Name, service.Server.ServerName) != ServiceControllerStatus.Running)
                     {
                         stoppedServicesList.Add(service);
                     }

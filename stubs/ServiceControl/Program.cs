@@ -46,6 +46,8 @@ namespace ServiceControl
 
         private static int Main(string[] args)
         {
+            // "sc \\server command …" (Mono's parsing leaves one backslash): this machine is the only server.
+            if (args.Length > 0 && args[0].StartsWith(@"\")) args = args.Skip(1).ToArray();
             var services = Load();
             var command = args.FirstOrDefault()?.ToLowerInvariant();
             var name = args.Length > 1 && !args[1].EndsWith("=") ? args[1] : null;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.ServiceProcess;
 using System.Text.RegularExpressions;
 using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.ServiceConfig;
@@ -70,6 +71,18 @@ namespace RalsaZo.Atlas.ServerServiceLibrary.Resources
         public static void CacheDelete(IServiceConfig serviceConfig)
         {
             AtlasFile.Delete(ServiceName(serviceConfig) + ".cache", AtlasFile.AtlasIOLocation.DataDirectory);
+        }
+
+        /// <summary>
+        /// The state of the controller's service as it reports it, or, where ATLAS_SERVICE_CONTROL
+        /// is set (Mono's ServiceController answers nothing), from that program's "query" of it.
+        /// </summary>
+        public static ServiceControllerStatus Status(ServiceController controller, string serviceName, string machineName)
+        {
+            if (Environment.GetEnvironmentVariable("ATLAS_SERVICE_CONTROL") == null)
+                return controller.Status;
+            var state = Values(ServiceControl(@"\\" + machineName, "query", serviceName), "STATE").First();
+            return (ServiceControllerStatus)int.Parse(state.Split(' ')[0]);
         }
 
         private static string ServiceControl(params string[] arguments)

@@ -164,6 +164,7 @@ namespace RalsaZo.Atlas.Tests.P001_003
         {
             // the manifest the add-in registration points at, at the path the code builds
             var vsto = ClientServiceIO.GetClientInstallationFolder() + @"\AddIns\Excel\RalsaZo.Atlas.AddIn.Excel.vsto";
+            Directory.CreateDirectory(Path.GetDirectoryName(vsto.Replace('\\', Path.DirectorySeparatorChar)));
             File.WriteAllText(vsto, "");
             try
             {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using RalsaZo.Atlas.Common.LicensingUtilities;
 using RalsaZo.Atlas.Common.PCL;
@@ -41,6 +43,37 @@ namespace RalsaZo.Atlas.Tests.P001_003
             Assert.False(designer.IsProductionLiense);
             Assert.True(designer.Designer && designer.Concurrent);
             Assert.Null(new LicensePoolLicense(new License { LicenseCapabilities = LicenseCapabilities.Mobile }).LicenseType);
+        }
+    }
+
+    [Collection("AtlasFile")]
+    public class ServerUtilTests
+    {
+        [Fact]
+        public void StopServiceListAsksTheServiceManagerForEachService()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "scm-" + Guid.NewGuid().ToString("N"));
+            var sc = Path.Combine(Path.GetDirectoryName(typeof(ServerUtilTests).Assembly.Location), "sc.exe");
+            Environment.SetEnvironmentVariable("ATLAS_SERVICE_CONTROL", sc);
+            Environment.SetEnvironmentVariable("ATLAS_SERVICE_CONTROL_STORE", Path.Combine(folder, "services.txt"));
+            try
+            {
+                // the stand-in records services as sc.exe's create and start leave them
+                foreach (var command in new[] { "create Running binPath= a.exe", "create Stopped binPath= b.exe", "start Running" })
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(sc, command) { UseShellExecute = false }).WaitForExit();
+                var server = new Server { ServerName = Environment.MachineName };
+                server.Services = new List<Service> { new ODataService { Name = "Running", Server = server }, new ODataService { Name = "Stopped", Server = server } };
+
+                var stopped = ServerUtil.GetStopServiceList(new List<Server> { server });
+
+                Assert.Equal(new[] { "Stopped" }, stopped.Select(s => s.Name));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ATLAS_SERVICE_CONTROL", null);
+                Environment.SetEnvironmentVariable("ATLAS_SERVICE_CONTROL_STORE", null);
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            }
         }
     }
 }

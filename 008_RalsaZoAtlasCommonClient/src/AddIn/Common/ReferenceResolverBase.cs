@@ -1,6 +1,4 @@
 using System.Linq;
-using RalsaZo.Atlas.CommonClient.AddIn.Common;
-using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.Query;

@@ -85,8 +85,8 @@ namespace RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Operations
                     variableType = ColumnVariableType.Variable;
 
                     ColumnVariableNode columnVariableNode = token.Variable;
-                    // Operator "@" maps to Value, and any other operator maps to Attribute.
-                    op = columnVariableNode.Op == "@" ? TextOperator.Value : TextOperator.Label;
+                    // Operator "@" maps to Label, as FormulaTextEditor writes it, and any other operator to Value.
+                    op = columnVariableNode.Op == "@" ? TextOperator.Label : TextOperator.Value;
                     columnIndex = columnVariableNode.ColumnIndex;
                 }
                 else if (token.IsColumn)

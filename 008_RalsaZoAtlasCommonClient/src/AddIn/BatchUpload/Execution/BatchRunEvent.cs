@@ -1,5 +1,3 @@
-using RalsaZo.Atlas.Common.PCL.Batch.Statements;
-
 namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
 {
     /// <summary>
