@@ -47,8 +47,8 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
         }
 
         /// <summary>
-        /// Resume reruns Ready statements and failed ones reset to Ready. Incomplete and Skipped
-        /// statements are passed over.
+        /// Resume reruns Ready statements and failed ones reset to Ready. Succeeded, Incomplete and
+        /// Skipped statements are passed over.
         /// </summary>
         public IEnumerable<BatchRunEventArgs> RunResume(CancellationToken cancelToken)
         {
