@@ -12,8 +12,7 @@ namespace RalsaZo.Atlas.Common
     {
         public enum KeyType
         {
-            UserKey,
-            MachineKey
+            UserKey
         }
 
         public static string Encrypt(string plainText)
@@ -23,8 +22,7 @@ namespace RalsaZo.Atlas.Common
 
         public static string Encrypt(KeyType keyType, string plainText, string entropy)
         {
-            byte[] cipher = ProtectedData.Protect(Encoding.UTF8.GetBytes(plainText ?? string.Empty), Entropy(entropy),
-                keyType == KeyType.MachineKey ? DataProtectionScope.LocalMachine : DataProtectionScope.CurrentUser);
+            byte[] cipher = ProtectedData.Protect(Encoding.UTF8.GetBytes(plainText ?? string.Empty), Entropy(entropy), DataProtectionScope.CurrentUser);
             return Convert.ToBase64String(cipher);
         }
 

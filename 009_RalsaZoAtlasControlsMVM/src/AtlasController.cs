@@ -829,14 +829,14 @@ namespace RalsaZo.Atlas.Controls.MVM
             return runResult;
         }
 
-        /// <summary>
-        /// Reading Client calls the factory, so a failing service here also disables the add-in.
-        /// Only the first query at the current selection is inspected.
-        /// </summary>
         private void OnShowDataTab() => OnShowDataInspector(false);
 
         private void OnShowFilterTab() => OnShowDataInspector(true);
 
+        /// <summary>
+        /// Reading Client calls the factory, so a failing service here also disables the add-in.
+        /// Only the first query at the current selection is inspected.
+        /// </summary>
         private void OnShowDataInspector(bool isFilterTabActive)
         {
             try

@@ -14,7 +14,5 @@ namespace RalsaZo.Atlas.Controls.MVM
 		ReportSummary,
 		Table,
 		Lookup,
-		Grid,
-		Calculated,
 	}
 }

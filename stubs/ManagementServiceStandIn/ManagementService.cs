@@ -99,7 +99,7 @@ namespace ManagementServiceStandIn
 
         public static void Main(string[] args)
         {
-            var port = args.Length > 0 ? int.Parse(args[0]) : 6305;
+            var port = args.Length > 0 ? int.Parse(args[0]) : RalsaZo.Atlas.Common.ServiceConfig.ServiceConfigManagement.DefaultPort;
             var directory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "management.xml");
             using (new ManagementService(directory).Start("127.0.0.1", port))
             {

@@ -122,7 +122,7 @@ namespace Setup_VM.Install
         public override string DisplayName => Labels.SetupType;
 
         /// <summary>
-        /// Hides the base IsValid so a page only counts as valid once a complete setup type is
+        /// Overrides the base IsValid so a page only counts as valid once a complete setup type is
         /// chosen.
         /// </summary>
         public override bool IsValid

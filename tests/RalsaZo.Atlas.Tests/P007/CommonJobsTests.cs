@@ -8,7 +8,6 @@ using RalsaZo.Atlas.Common.Config;
 using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.Common.LicensingUtilities;
 using RalsaZo.Atlas.Common.Logging;
-using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;

@@ -793,9 +793,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
         public QueryPresentationType Type { get; set; }
 
         /// <summary>
-        /// Calculated and Table types switch OutputFields to the merged view of all masters.
+        /// Balance and Table types switch OutputFields to the merged view of all masters.
         /// </summary>
-        public bool IsFormula => Type == QueryPresentationType.Calculated || Type == QueryPresentationType.Table;
+        public bool IsFormula => Type == QueryPresentationType.Balance || Type == QueryPresentationType.Table;
 
         /// <summary>
         /// Taken from the first server query in master order; null when there are no server

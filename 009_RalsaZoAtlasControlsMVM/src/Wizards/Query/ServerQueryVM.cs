@@ -160,13 +160,13 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
         }
 
         /// <summary>
-        /// For Grid and ReportSummary queries, a numeric field defaults to Sum aggregation. The
+        /// For Balance and ReportSummary queries, a numeric field defaults to Sum aggregation. The
         /// field is stamped with ServerQueryId, which is Guid.Empty while no ServerQuery is set.
         /// </summary>
         public void AddField(FieldVM fieldVm)
         {
             var dataSource = fieldVm.DataSource;
-            if (Type == QueryPresentationType.Grid || Type == QueryPresentationType.ReportSummary)
+            if (Type == QueryPresentationType.Balance || Type == QueryPresentationType.ReportSummary)
             {
                 if (fieldVm.IsNumeric)
                     fieldVm.DataProperties.Aggregation = Aggregation.Sum;
@@ -384,7 +384,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
         public string Title { get; set; }
         public QueryPresentationType Type { get; set; }
 
-        public bool IsFormula => Type == QueryPresentationType.Grid || Type == QueryPresentationType.Table;
+        public bool IsFormula => Type == QueryPresentationType.Balance || Type == QueryPresentationType.Table;
 
         public QueryProperties Properties { get; set; }
 

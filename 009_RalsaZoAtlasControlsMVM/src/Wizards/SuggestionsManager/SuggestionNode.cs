@@ -23,11 +23,6 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SuggestionsManager
 
         public string Title => Suggestion.Title;
 
-        /// <summary>
-        /// Tables the list keeps for the manager's connection.
-        /// </summary>
-        public int TableCount { get; set; }
-
         public bool IsSelected
         {
             get { return _isSelected; }
