@@ -141,7 +141,7 @@ namespace RalsaZo.Atlas.ServerServiceUtils
         }
 
         /// <summary>
-        /// Missing config files are written only when the service is ODataV4. Existing files are
+        /// Missing config files are written only when the service is OData. Existing files are
         /// never overwritten.
         /// </summary>
         void ServicesRegister(IEnumerable<string> arguments)

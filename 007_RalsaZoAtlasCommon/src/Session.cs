@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using RalsaZo.Atlas.Common.Client;
 using RalsaZo.Atlas.Common.PCL;
 
 namespace RalsaZo.Atlas.Common
@@ -9,7 +8,6 @@ namespace RalsaZo.Atlas.Common
     /// Base of the sessions sent between client, server and management service: each has its own id.
     /// </summary>
     [DataContract(Namespace = Constants.XML_NAMESPACE)]
-    [KnownType(typeof(ClientSession))]
     public class Session
     {
         public Session() : this(Guid.NewGuid())

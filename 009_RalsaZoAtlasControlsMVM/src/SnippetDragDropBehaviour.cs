@@ -139,8 +139,8 @@ namespace RalsaZo.Atlas.Controls.MVM
 
                 if (showInspector)
                 {
-                    // Keeps the workbook active, opens the Data tab, and first selects the content
-                    // control whose title matches the query.
+                    // Loads the query afresh and clears the navigation, opens the Data tab, and first
+                    // selects the content control whose title matches the query.
                     var showOptions = new ShowInspectorOption(true, true)
                     {
                         ActiveTab = InspectorTab.Data,

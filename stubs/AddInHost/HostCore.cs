@@ -45,8 +45,8 @@ namespace AddInHost
 
         public ControlResolverBase GetControlResolver() => new HostControlResolver(Resolve);
 
-        /// <summary>The user picks the range the example was told, else the active cell.</summary>
-        public string PickRange(string label, bool absoluteReference) => _host.View.Told.PickedRange ?? Book.Active.ToString();
+        /// <summary>The user picks the active cell.</summary>
+        public string PickRange(string label, bool absoluteReference) => Book.Active.ToString();
 
         /// <summary>A field is a named input cell at the selection.</summary>
         public void InsertField(string name) => Book.Names[name] = new Block(Book.Active, 1, 1);

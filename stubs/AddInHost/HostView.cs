@@ -1,6 +1,7 @@
 /*
  * Host example: the add-in's window side (IAddInView) and ribbon (IAddInRibbon). Messages are
- * printed and kept; dialogs are answered as a user would, from what the example was told (Told).
+ * printed, errors also kept; dialogs are answered as a user would, the verify dialog from what the
+ * example was told (Told).
  * Members no job calls throw NotSupportedException.
  */
 using System;
@@ -22,16 +23,11 @@ namespace AddInHost
     {
         /// <summary>Data sources to remap in the verify dialog: old name to a live connection.</summary>
         public Dictionary<string, string> Remap { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        public bool AnswerYes { get; set; } = true;
-        public string OpenFile { get; set; }
-        public string SaveFile { get; set; }
-        public string PickedRange { get; set; }
     }
 
     public class HostView : IAddInView
     {
         public UserAnswers Told { get; } = new UserAnswers();
-        public List<string> Messages { get; } = new List<string>();
         public List<string> Errors { get; } = new List<string>();
         /// <summary>Data source groups of the last verify dialog, "name: ok/error".</summary>
         public List<string> VerifiedConnections { get; } = new List<string>();
@@ -47,7 +43,7 @@ namespace AddInHost
             Say(Errors, "ERROR " + string.Join(": ", new[] { message }.Concat(exceptions.Select(e => e?.GetBaseException().Message))));
         }
 
-        public void ShowInfoMessage(string message) => Say(Messages, message);
+        public void ShowInfoMessage(string message) => Console.WriteLine(message);
 
         public string LogError(string message, params Exception[] exceptions)
         {
@@ -57,19 +53,15 @@ namespace AddInHost
 
         public MessageBoxResult ShowMessage(string message, string title, MessageBoxButton button, MessageBoxImage icon)
         {
-            Say(Messages, $"{title}: {message}");
-            var yes = Told.AnswerYes;
-            switch (button)
-            {
-                case MessageBoxButton.OK: return MessageBoxResult.OK;
-                case MessageBoxButton.OKCancel: return yes ? MessageBoxResult.OK : MessageBoxResult.Cancel;
-                default: return yes ? MessageBoxResult.Yes : MessageBoxResult.No;
-            }
+            // The user agrees.
+            Console.WriteLine($"{title}: {message}");
+            return button == MessageBoxButton.OK || button == MessageBoxButton.OKCancel ? MessageBoxResult.OK : MessageBoxResult.Yes;
         }
 
         public FileInfo ShowSaveDialog(string title, string extension) => ShowSaveDialog(title, extension, null);
-        public FileInfo ShowSaveDialog(string title, string extension, string fileName) => Told.SaveFile == null ? null : new FileInfo(Told.SaveFile);
-        public FileInfo ShowOpenDialog(string title, string extension) => Told.OpenFile == null ? null : new FileInfo(Told.OpenFile);
+        /// <summary>File dialogs: the user cancels.</summary>
+        public FileInfo ShowSaveDialog(string title, string extension, string fileName) => null;
+        public FileInfo ShowOpenDialog(string title, string extension) => null;
 
         /// <summary>
         /// A modal dialog: shown, answered, closed. The verify-connections dialog gets the remaps
@@ -209,13 +201,11 @@ namespace AddInHost
         public IAddInButton EditOptions { get; } = new HostButton();
 
         public string Title { get; private set; }
-        public LicTypeAccessVisibility Capabilities { get; private set; }
 
         /// <summary>Designing a new query is offered to a designer licence only.</summary>
         public void Load(string title, LicTypeAccessVisibility capabilities)
         {
             Title = title;
-            Capabilities = capabilities;
             New.IsVisible = capabilities.IsDesigner;
         }
     }

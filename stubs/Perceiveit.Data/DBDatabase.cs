@@ -5,16 +5,6 @@ namespace Perceiveit.Data
 {
     public class DBDatabase
     {
-        public DBDatabase(string connectionString, string providerName, DbProviderFactory factory)
-        {
-            ConnectionString = connectionString;
-            ProviderName = providerName;
-            Factory = factory;
-        }
-
-        public string ConnectionString { get; }
-        public string ProviderName { get; }
-        public DbProviderFactory Factory { get; }
     }
 }
 
@@ -26,7 +16,6 @@ namespace Perceiveit.Data.SqLite
 
         public static DBSqLiteImplementaion Create() => new DBSqLiteImplementaion();
 
-        public DBDatabase CreateDatabase(string connectionString, string providerName, DbProviderFactory factory)
-            => new DBDatabase(connectionString, providerName, factory);
+        public DBDatabase CreateDatabase(string connectionString, string providerName, DbProviderFactory factory) => new DBDatabase();
     }
 }

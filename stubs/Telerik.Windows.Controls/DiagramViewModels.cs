@@ -55,8 +55,6 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions.ViewModels
 
     public class LinkViewModelBase<T> : ViewModelBase
     {
-        public LinkViewModelBase() { }
-
         public LinkViewModelBase(T source, T target)
         {
             Source = source;

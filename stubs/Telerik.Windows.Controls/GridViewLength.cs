@@ -7,8 +7,7 @@ namespace Telerik.Windows.Controls
 {
     public enum GridViewLengthUnitType { Auto, Pixel, SizeToCells, SizeToHeader, Star }
 
-    [TypeConverter(typeof(GridView.GridViewLengthConverter))]
-    public struct GridViewLength : IEquatable<GridViewLength>
+    public struct GridViewLength
     {
         public GridViewLength(double value, GridViewLengthUnitType unitType)
         {
@@ -21,14 +20,6 @@ namespace Telerik.Windows.Controls
         public double Value { get; }
 
         public GridViewLengthUnitType UnitType { get; }
-
-        public bool Equals(GridViewLength other) => UnitType == other.UnitType && Value.Equals(other.Value);
-
-        public override bool Equals(object obj) => obj is GridViewLength other && Equals(other);
-
-        public override int GetHashCode() => Value.GetHashCode() ^ (int)UnitType;
-
-        public override string ToString() => ToString(CultureInfo.CurrentCulture);
 
         public string ToString(IFormatProvider provider)
         {
@@ -46,9 +37,6 @@ namespace Telerik.Windows.Controls.GridView
 {
     public class GridViewLengthConverter : TypeConverter
     {
-        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
-            => sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
-
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
             if (!(value is string text)) return base.ConvertFrom(context, culture, value);

@@ -4,16 +4,10 @@ using RalsaZo.Atlas.Common.PCL;
 namespace RalsaZo.Atlas.Contracts.Contract
 {
     /// <summary>
-    /// Result of one query/formula pair of RunFormulaBatch: the formula's value, or the error
-    /// that stopped it.
+    /// Result of one query/formula pair of RunFormulaBatch; nothing here reads its contents.
     /// </summary>
     [DataContract(Namespace = Constants.XML_NAMESPACE)]
     public class RunQueryResult
     {
-        [DataMember]
-        public string Value { get; set; }
-
-        [DataMember]
-        public string ErrorMessage { get; set; }
     }
 }

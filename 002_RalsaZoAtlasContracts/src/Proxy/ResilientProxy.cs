@@ -69,7 +69,7 @@ namespace RalsaZo.Atlas.Contracts.Proxy
                     binding.Security.Message.ClientCredentialType = MessageCredentialType.Windows;
                     break;
                 case ChannelSecurityMode.Certificate:
-                    // Message mode still uses transport security on the wire; the client is
+                    // Certificate mode still uses transport security on the wire; the client is
                     // identified by the certificate set in InitializeAtlasServerClient, not by
                     // Windows credentials.
                     binding.Security.Mode = SecurityMode.Transport;
@@ -149,7 +149,7 @@ namespace RalsaZo.Atlas.Contracts.Proxy
                 : "AdministrativeService";
 
             EndpointAddress endpointAddress = null;
-            // Transport and None check the server against the SPN identity; Message checks it
+            // ActiveDirectory and None check the server against the SPN identity; Certificate checks it
             // against a DNS identity equal to the host name.
             if (securityMode == ChannelSecurityMode.ActiveDirectory ||
                 securityMode == ChannelSecurityMode.None)

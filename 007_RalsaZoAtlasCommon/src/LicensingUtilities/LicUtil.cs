@@ -335,7 +335,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
                     }
 
                     // The service reads these fields by position, and UpdateLicense sends the same
-                    // positions. Keep the order in step with line 484.
+                    // positions. Keep the order in step with ValidateLicense.
                     object[] customFields = { licenseDetails.FirstName, licenseDetails.LastName,
                                               licenseDetails.Email, userName, userDomainName,
                                               serviceConfig, dataPlatform};

@@ -218,7 +218,7 @@ namespace RalsaZo.Atlas.Common.LicensingUtilities
         }
 
         /// <summary>
-        /// Returns an empty string for any mode other than Windows; in Windows mode an unreachable
+        /// Returns an empty string for any mode other than ActiveDirectory; in that mode an unreachable
         /// domain throws to the caller.
         /// </summary>
         public static string GetDomainName(ChannelSecurityMode channelSecurityMode)

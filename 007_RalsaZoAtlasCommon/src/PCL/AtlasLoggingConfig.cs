@@ -48,7 +48,7 @@ namespace RalsaZo.Atlas.Common.PCL
 
         public static string Template { get; } = "{MachineName} {ThreadId} {Timestamp:yyyy-MM-dd HH:mm:ss:fff} [{Level}] {Indent:l}{Message}{NewLine}{Exception}";
 
-        protected static class AtlasAppSetting
+        protected internal static class AtlasAppSetting
         {
             public static string Logging { get; } = "AtlasLogging";
             public static string LoggingLevel { get; } = "AtlasLoggingLevel";

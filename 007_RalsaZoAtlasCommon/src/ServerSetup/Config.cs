@@ -16,8 +16,6 @@ namespace RalsaZo.Atlas.ServerServiceLibrary.Resources
     public static class Config
     {
         private const string ExeConfigResource = "ManagementService_RalsaZo_Atlas_ManagementWindowsService_exe_config";
-        private const string Logging = "AtlasLogging";
-        private const string LoggingPath = "AtlasLoggingPath";
 
         /// <summary>
         /// Missing files give the defaults, so a folder that does not exist yet loads too.
@@ -50,8 +48,8 @@ namespace RalsaZo.Atlas.ServerServiceLibrary.Resources
             serviceConfig.ServicePath = servicePath;
             if (string.IsNullOrEmpty(serviceConfig.ServerName))
                 serviceConfig.ServerName = Environment.MachineName;
-            serviceConfig.LoggingEnabled = properties.TryGetValue(Logging, out var logging) && bool.TryParse(logging, out var loggingEnabled) && loggingEnabled;
-            properties.TryGetValue(LoggingPath, out var logPath);
+            serviceConfig.LoggingEnabled = properties.TryGetValue(AtlasLoggingConfig.AtlasAppSetting.Logging, out var logging) && bool.TryParse(logging, out var loggingEnabled) && loggingEnabled;
+            properties.TryGetValue(AtlasLoggingConfig.AtlasAppSetting.LoggingPath, out var logPath);
             serviceConfig.LogPath = logPath;
             return serviceConfig;
         }
@@ -107,8 +105,8 @@ namespace RalsaZo.Atlas.ServerServiceLibrary.Resources
         /// </summary>
         public static void SaveDiagnostics(XDocument exeConfig, IServiceConfig serviceConfig)
         {
-            AppSettingSet(exeConfig, Logging, serviceConfig.LoggingEnabled.ToString());
-            AppSettingSet(exeConfig, LoggingPath, serviceConfig.LogPath);
+            AppSettingSet(exeConfig, AtlasLoggingConfig.AtlasAppSetting.Logging, serviceConfig.LoggingEnabled.ToString());
+            AppSettingSet(exeConfig, AtlasLoggingConfig.AtlasAppSetting.LoggingPath, serviceConfig.LogPath);
         }
 
         private static IEnumerable<XElement> AppSettings(XDocument exeConfig)

@@ -4,7 +4,8 @@ using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 namespace RalsaZo.Atlas.CommonClient.AddIn
 {
     /// <summary>
-    /// Auto, a full rebuild, or an incremental update of the cache.
+    /// Auto, a full rebuild, or an incremental update of the cache; Insert for a query being
+    /// inserted, Skip to leave the cache as it is.
     /// </summary>
     public enum CacheRunMode { Auto, Rebuild, Increment, Insert, Skip }
 

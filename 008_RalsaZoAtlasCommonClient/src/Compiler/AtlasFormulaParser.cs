@@ -8,10 +8,11 @@ namespace RalsaZo.Atlas.CommonClient.Compiler
     /// <summary>
     /// Parser of calculated-column formulas. A raw formula is either a text formula in single
     /// quotes or an expression.
-    /// Text: literal characters with embedded column variables @[Cn] (label) and %[Cn] (value),
-    /// nested expressions %(expression), each optionally followed by {format}; parsed into a
-    /// FormatExpressionNode whose format has a placeholder per variable.
-    /// Expression: numbers, "strings" ("" escapes a quote), true/false, column values [Cn], the
+    /// Text: literal characters with embedded column variables @[Cn] or {?n} (label) and %[Cn] or
+    /// {#n} (value) and nested expressions %(expression), each optionally followed by {format}, and
+    /// column values [Cn] or [#n]; parsed into a FormatExpressionNode whose format has a
+    /// placeholder per variable.
+    /// Expression: numbers, "strings" ("" escapes a quote), true/false, the column values,
     /// variables and nested expressions above, name(args), fmt"format"(args), unary minus,
     /// * / %, + -, comparisons &lt; &lt;= &gt; &gt;= = != and parentheses.
     /// Node ranges are inclusive indices into the parsed text, with the given offset.

@@ -22,7 +22,7 @@ namespace RalsaZo.Atlas.Controls.MVM.AddInOptions
 		{
 			get
 			{
-				// A new array is created on every read, holding Direct first and then UserDefined.
+				// A new array is created on every read, holding Native first and then UDF.
 				return new[] {FormulaInsertMethod.Native, FormulaInsertMethod.UDF};
 			}
 		}

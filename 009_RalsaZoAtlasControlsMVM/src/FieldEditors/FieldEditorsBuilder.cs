@@ -135,7 +135,7 @@ namespace RalsaZo.Atlas.Controls.MVM.FieldEditors
                 var displayLabel = filter.Label;
 
                 // Add/remove is allowed only when a server query view model is given and its type
-                // is not F_TABLE; a null serverQueryVm disables it.
+                // is not Table; a null serverQueryVm disables it.
                 var editField = fieldEditorBuilder.CreateEditor(dataSource, fieldName, serverQueryVm != null && serverQueryVm.Type != QueryPresentationType.Table);
                 var editFilter = filterEditorBuilder.CreateEditor(dataSource, fieldName);
                 compositeFieldVm = new CompositeFieldNode(

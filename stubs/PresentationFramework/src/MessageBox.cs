@@ -50,11 +50,6 @@ namespace System.Windows
     {
         public ThemeInfoAttribute(ResourceDictionaryLocation themeDictionaryLocation, ResourceDictionaryLocation genericDictionaryLocation)
         {
-            ThemeDictionaryLocation = themeDictionaryLocation;
-            GenericDictionaryLocation = genericDictionaryLocation;
         }
-
-        public ResourceDictionaryLocation ThemeDictionaryLocation { get; }
-        public ResourceDictionaryLocation GenericDictionaryLocation { get; }
     }
 }

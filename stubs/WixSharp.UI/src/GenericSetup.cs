@@ -19,14 +19,13 @@ namespace WixSharp.UI
         readonly string _msiFile;
         readonly Dictionary<string, string> _properties;
 
-        public GenericSetup(string msiFile, bool enableLoging = true)
+        public GenericSetup(string msiFile)
         {
             _msiFile = msiFile;
             _properties = File.ReadAllLines(Path.Combine(msiFile, "Property.txt"))
                 .Select(l => l.Split(new[] { '=' }, 2)).Where(p => p.Length == 2)
                 .ToDictionary(p => p[0].Trim(), p => p[1].Trim());
-            if (enableLoging)
-                LogFile = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(msiFile) + ".log");
+            LogFile = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(msiFile) + ".log");
         }
 
         public event EventHandler ProgressChanged;
@@ -53,11 +52,10 @@ namespace WixSharp.UI
         string[] PayloadFiles => Directory.GetFiles(PayloadRoot, "*", SearchOption.AllDirectories);
 
         /// <summary>Runs the install to its end: progress per file, then SetupComplete.</summary>
-        public void StartInstall(string msiParams = null)
+        public void StartInstall(string msiParams)
         {
             var parameters = ParseParams(msiParams);
-            var installDir = parameters.TryGetValue("INSTALLDIR", out var dir) ? dir
-                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), _properties["Manufacturer"], _properties["ProductName"]);
+            var installDir = parameters["INSTALLDIR"];
             var files = PayloadFiles;
             Begin(files.Length + 1, $"Install {_properties["ProductName"]} {_properties["ProductVersion"]} into '{installDir}' ({msiParams})");
             var installed = new List<string>();
@@ -83,7 +81,7 @@ namespace WixSharp.UI
         }
 
         /// <summary>Removes the recorded files, the install folder when it is left empty, and the record.</summary>
-        public void StartUninstall(string msiParams = null)
+        public void StartUninstall()
         {
             string[] files;
             string installDir;
@@ -110,7 +108,7 @@ namespace WixSharp.UI
 
         /// <summary>msiexec property syntax: NAME=value or NAME="value with spaces".</summary>
         static Dictionary<string, string> ParseParams(string msiParams) =>
-            Regex.Matches(msiParams ?? string.Empty, "([A-Za-z_][A-Za-z0-9_.]*)=(\"[^\"]*\"|\\S*)").Cast<Match>()
+            Regex.Matches(msiParams, "([A-Za-z_][A-Za-z0-9_.]*)=(\"[^\"]*\"|\\S*)").Cast<Match>()
                 .ToDictionary(m => m.Groups[1].Value.ToUpperInvariant(), m => m.Groups[2].Value.Trim('"'));
 
         void Begin(int total, string message)
@@ -135,7 +133,7 @@ namespace WixSharp.UI
 
         void Log(string message)
         {
-            if (LogFile != null) File.AppendAllText(LogFile, $"{DateTime.Now:O} {message}{Environment.NewLine}");
+            File.AppendAllText(LogFile, $"{DateTime.Now:O} {message}{Environment.NewLine}");
         }
     }
 }

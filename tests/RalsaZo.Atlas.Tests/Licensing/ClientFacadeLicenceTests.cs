@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Xml.Linq;
@@ -16,6 +14,7 @@ using RalsaZo.Atlas.Common.PCL.ServiceType;
 using RalsaZo.Atlas.ManagementServiceLibrary.Shared;
 using RalsaZo.Atlas.ManagementServiceLibrary.Shared.Contract;
 using RalsaZo.Atlas.ManagementServiceLibrary.Shared.Proxy;
+using RalsaZo.Atlas.Tests.P001_003;
 using Xunit;
 
 namespace RalsaZo.Atlas.Tests.Licensing
@@ -52,28 +51,16 @@ namespace RalsaZo.Atlas.Tests.Licensing
     /// there: the container hands the facade a ManagementChannel instead.
     /// </summary>
     [Collection("AtlasFile")]
-    public class ClientFacadeLicenceTests : IDisposable
+    public class ClientFacadeLicenceTests : AtlasFileTest
     {
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "facade-" + Guid.NewGuid().ToString("N"));
         private readonly ServiceHost _licensing, _management;
         private readonly ApplicationConfig _app = new ApplicationConfig();
         private readonly ClientConfig _client = new ClientConfig();
         private readonly IUnityContainer _container = ClientService.Container;
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         public ClientFacadeLicenceTests()
         {
-            Environment.SetEnvironmentVariable("APPDATA", Path.Combine(_root, "appdata"));
-            Environment.SetEnvironmentVariable("ProgramData", Path.Combine(_root, "common"));
-            var licensingAddress = "http://127.0.0.1:" + FreePort() + "/";
+            var licensingAddress = "http://127.0.0.1:" + LoopbackSoapService.FreePort() + "/";
             _licensing = new LicensingServerStandIn.LicensingServer().Start(new Uri(licensingAddress));
             Environment.SetEnvironmentVariable("ATLAS_LICENSING_SERVER", licensingAddress);
             // The shipped directory, with this machine's user put into the Sales group.
@@ -82,7 +69,7 @@ namespace RalsaZo.Atlas.Tests.Licensing
             Directory.CreateDirectory(_root);
             directory.Save(Path.Combine(_root, "management.xml"));
             _app.ManagementServiceServer = "127.0.0.1";
-            _app.ManagementServicePort = FreePort();
+            _app.ManagementServicePort = LoopbackSoapService.FreePort();
             _app.SecurityMode = ChannelSecurityMode.None;
             _management = new ManagementServiceStandIn.ManagementService(Path.Combine(_root, "management.xml")).Start("127.0.0.1", _app.ManagementServicePort);
             var address = new EndpointAddress(string.Format("net.tcp://127.0.0.1:{0}/ManagementService", _app.ManagementServicePort));
@@ -96,15 +83,13 @@ namespace RalsaZo.Atlas.Tests.Licensing
             _client.ServiceLogonDetails.Password = "";
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             ClientService.Container = _container;
             _management.Close();
             _licensing.Close();
             Environment.SetEnvironmentVariable("ATLAS_LICENSING_SERVER", null);
-            Environment.SetEnvironmentVariable("APPDATA", null);
-            Environment.SetEnvironmentVariable("ProgramData", null);
-            if (Directory.Exists(_root)) Directory.Delete(_root, true);
+            base.Dispose();
         }
 
         [Fact]

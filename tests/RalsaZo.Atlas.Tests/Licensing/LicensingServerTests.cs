@@ -1,10 +1,8 @@
 using System;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.LicensingUtilities;
+using RalsaZo.Atlas.Tests.P001_003;
 using Xunit;
 
 namespace RalsaZo.Atlas.Tests.Licensing
@@ -14,32 +12,23 @@ namespace RalsaZo.Atlas.Tests.Licensing
     /// refuses, and ATLAS_LICENSING_SERVER points the client at it on this machine.
     /// </summary>
     [Collection("AtlasFile")]
-    public class LicensingServerTests : IDisposable
+    public class LicensingServerTests : AtlasFileTest
     {
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "lic-" + Guid.NewGuid().ToString("N"));
         private readonly LicensingServerStandIn.LicensingServer _server = new LicensingServerStandIn.LicensingServer();
         private readonly ServiceHost _host;
 
         public LicensingServerTests()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var address = "http://127.0.0.1:" + port + "/";
+            var address = "http://127.0.0.1:" + LoopbackSoapService.FreePort() + "/";
             _host = _server.Start(new Uri(address));
             Environment.SetEnvironmentVariable("ATLAS_LICENSING_SERVER", address);
-            Environment.SetEnvironmentVariable("APPDATA", Path.Combine(_root, "appdata"));
-            Environment.SetEnvironmentVariable("ProgramData", Path.Combine(_root, "common"));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _host.Close();
             Environment.SetEnvironmentVariable("ATLAS_LICENSING_SERVER", null);
-            Environment.SetEnvironmentVariable("APPDATA", null);
-            Environment.SetEnvironmentVariable("ProgramData", null);
-            if (Directory.Exists(_root)) Directory.Delete(_root, true);
+            base.Dispose();
         }
 
         [Fact]

@@ -128,30 +128,20 @@ namespace RalsaZo.Atlas.Tests.P001_003
         public override List<UserGroup> GetUserGroups() => new List<UserGroup> { new UserGroup { Name = _caller } };
     }
 
-    public class ClientServiceIOTests
+    [Collection("AtlasFile")]
+    public class ClientServiceIOTests : AtlasFileTest
     {
         [Fact]
         public void ClearCacheDeletesTheCacheFilesOnly()
         {
-            var appData = Path.Combine(Path.GetTempPath(), "hC-appdata-" + Guid.NewGuid());
-            var saved = Environment.GetEnvironmentVariable("APPDATA");
-            Environment.SetEnvironmentVariable("APPDATA", appData);
-            try
-            {
-                var cache = Path.Combine(AtlasFile.GetPath(AtlasFile.AtlasIOLocation.AppData), "Cache");
-                Directory.CreateDirectory(cache);
-                foreach (var name in new[] { "a.cache", "b.cache", "keep.txt" })
-                    File.WriteAllText(Path.Combine(cache, name), "x");
+            var cache = Path.Combine(AtlasFile.GetPath(AtlasFile.AtlasIOLocation.AppData), "Cache");
+            Directory.CreateDirectory(cache);
+            foreach (var name in new[] { "a.cache", "b.cache", "keep.txt" })
+                File.WriteAllText(Path.Combine(cache, name), "x");
 
-                ClientServiceIO.ClearCache();
+            ClientServiceIO.ClearCache();
 
-                Assert.Equal(new[] { Path.Combine(cache, "keep.txt") }, Directory.GetFiles(cache));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("APPDATA", saved);
-                Directory.Delete(appData, true);
-            }
+            Assert.Equal(new[] { Path.Combine(cache, "keep.txt") }, Directory.GetFiles(cache));
         }
     }
 

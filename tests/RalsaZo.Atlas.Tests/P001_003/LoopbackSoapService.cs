@@ -24,14 +24,20 @@ namespace RalsaZo.Atlas.Tests.P001_003
         public LoopbackSoapService(Func<string, string> answer)
         {
             _answer = answer;
+            Address = $"http://127.0.0.1:{FreePort()}/";
+            _listener.Prefixes.Add(Address);
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        /// <summary>A port of this machine that nothing listens on.</summary>
+        internal static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Address = $"http://127.0.0.1:{port}/";
-            _listener.Prefixes.Add(Address);
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            return port;
         }
 
         private void Serve()

@@ -14,10 +14,8 @@ namespace RalsaZo.Atlas.Tests.P006
     /// are in a temporary folder.
     /// </summary>
     [Collection("AtlasFile")]
-    public class ServerServiceUtilsTests : IDisposable
+    public class ServerServiceUtilsTests : AtlasFileTest
     {
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "atlas-p006-" + Guid.NewGuid().ToString("N"));
-        private readonly string _programData = Environment.GetEnvironmentVariable("ProgramData");
         private readonly object _dataDirectory = AppDomain.CurrentDomain.GetData("DataDirectory");
 
         public ServerServiceUtilsTests()
@@ -25,17 +23,15 @@ namespace RalsaZo.Atlas.Tests.P006
             Directory.CreateDirectory(_root);
             Environment.SetEnvironmentVariable("ATLAS_SERVICE_CONTROL", Path.Combine(Path.GetDirectoryName(typeof(ServerServiceUtilsTests).Assembly.Location), "sc.exe"));
             Environment.SetEnvironmentVariable("ATLAS_SERVICE_CONTROL_STORE", Path.Combine(_root, "services.txt"));
-            Environment.SetEnvironmentVariable("ProgramData", Path.Combine(_root, "common"));
             AppDomain.CurrentDomain.SetData("DataDirectory", _root);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Environment.SetEnvironmentVariable("ATLAS_SERVICE_CONTROL", null);
             Environment.SetEnvironmentVariable("ATLAS_SERVICE_CONTROL_STORE", null);
-            Environment.SetEnvironmentVariable("ProgramData", _programData);
             AppDomain.CurrentDomain.SetData("DataDirectory", _dataDirectory);
-            Directory.Delete(_root, true);
+            base.Dispose();
         }
 
         private string Folder(string instanceName) => Path.Combine(_root, instanceName);

@@ -21,29 +21,11 @@ using Xunit;
 namespace RalsaZo.Atlas.Tests.P007
 {
     /// <summary>
-    /// One test per job of the base library (007). AtlasFile's roots (APPDATA, ProgramData) point
-    /// at a folder made for the tests; the collection keeps other users of them from running alongside.
+    /// One test per job of the base library (007), in a folder of their own (AtlasFileTest).
     /// </summary>
     [Collection("AtlasFile")]
-    public class CommonJobsTests : IDisposable
+    public class CommonJobsTests : AtlasFileTest
     {
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "p007-" + Guid.NewGuid().ToString("N"));
-        private readonly string _appData, _programData;
-
-        public CommonJobsTests()
-        {
-            _appData = Environment.GetEnvironmentVariable("APPDATA");
-            _programData = Environment.GetEnvironmentVariable("ProgramData");
-            Environment.SetEnvironmentVariable("APPDATA", Path.Combine(_root, "appdata"));
-            Environment.SetEnvironmentVariable("ProgramData", Path.Combine(_root, "common"));
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("APPDATA", _appData);
-            Environment.SetEnvironmentVariable("ProgramData", _programData);
-            if (Directory.Exists(_root)) Directory.Delete(_root, true);
-        }
 
         private static ServerQuery OrdersQuery(out FieldOutputField id, out FieldOutputField amount)
         {

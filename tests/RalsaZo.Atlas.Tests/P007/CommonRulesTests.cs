@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Xml;
 using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.LicensingUtilities;
@@ -13,21 +12,8 @@ using Xunit;
 namespace RalsaZo.Atlas.Tests.P007
 {
     [Collection("AtlasFile")]
-    public class CommonRulesTests : IDisposable
+    public class CommonRulesTests : AtlasFileTest
     {
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "p007r-" + Guid.NewGuid().ToString("N"));
-        private readonly string _appData = Environment.GetEnvironmentVariable("APPDATA");
-
-        public CommonRulesTests()
-        {
-            Environment.SetEnvironmentVariable("APPDATA", _root);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("APPDATA", _appData);
-            if (Directory.Exists(_root)) Directory.Delete(_root, true);
-        }
 
         [Fact]
         public void Transform_RoundsDatesToMonthThenSumsPerMonth()

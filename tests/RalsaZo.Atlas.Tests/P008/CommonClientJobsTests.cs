@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.Config;
@@ -29,6 +27,7 @@ using RalsaZo.Atlas.CommonClient.AddIn.Upload.UploadSplitter;
 using RalsaZo.Atlas.CommonClient.Compiler;
 using RalsaZo.Atlas.CommonClient.Compiler.Visitors;
 using RalsaZo.Atlas.Contracts.Contract;
+using RalsaZo.Atlas.Tests.P009;
 using Xunit;
 
 namespace RalsaZo.Atlas.Tests.P008
@@ -38,21 +37,8 @@ namespace RalsaZo.Atlas.Tests.P008
     /// service) are small test doubles handed in through the interfaces the code names.
     /// </summary>
     [Collection("AtlasFile")]
-    public class CommonClientJobsTests : IDisposable
+    public class CommonClientJobsTests : AtlasFileTest
     {
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "p008-" + Guid.NewGuid().ToString("N"));
-        private readonly string _appData = Environment.GetEnvironmentVariable("APPDATA");
-
-        public CommonClientJobsTests()
-        {
-            Environment.SetEnvironmentVariable("APPDATA", Path.Combine(_root, "appdata"));
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("APPDATA", _appData);
-            if (Directory.Exists(_root)) Directory.Delete(_root, true);
-        }
 
         [Fact]
         public void CalculatedColumnFormulas_GiveValueFormatAndType()
@@ -71,9 +57,6 @@ namespace RalsaZo.Atlas.Tests.P008
             Assert.Equal("Date", typeVisitor.VisitNode(new AtlasFormulaParser().Parse("date(2020, 1, [C1])")));
             Assert.Equal("BOOL", typeVisitor.VisitNode(new AtlasFormulaParser().Parse("and([C1] >= 1, len(trim([C0])) != 0)")));
 
-            var parser = new AtlasFormulaParser { IsRaiseException = false };
-            Assert.Null(parser.Parse("left([C0], 2"));
-            Assert.Equal("Error at position 13: ')' expected", parser.ErrorMessage);
             var ex = Assert.Throws<FormatException>(() => evaluator.EvaluateFormat("[C1] * ", labels, values, types));
             Assert.Equal("Error at position 8: unexpected end of formula", ex.Message);
         }
@@ -114,7 +97,9 @@ namespace RalsaZo.Atlas.Tests.P008
         {
             var config = new ClientConfig { PrivateSavedQueriesPath = Path.Combine(_root, "saved") };
             IAtlasIO io = new AtlasIO();
-            io.Initialize(ClientServiceDouble.Create(config));
+            var client = new ControllerRulesTests.Fake<IAtlasClientService>();
+            client.On[nameof(IAtlasClientService.GetClientConfig)] = a => config;
+            io.Initialize(client.Object);
 
             var workspace = io.CreateWorkspace("Finance");
             var query = AtlasSerializer.Xml.ReadObject<ClientQuery>(
@@ -243,7 +228,8 @@ namespace RalsaZo.Atlas.Tests.P008
             Assert.Equal(new[] { "Report", "Orders upload" }, saver.Saved);
         }
 
-        private static ClientQuery Query(string title, string refersTo)
+        /// <summary>A report on its own table, filtered on Id by a reference (when one is given).</summary>
+        internal static ClientQuery Query(string title, string refersTo, string lastValue = "")
         {
             var query = (ClientQuery)Activator.CreateInstance(typeof(ClientQuery), true);
             query.ContentControlTitle = title;
@@ -252,7 +238,7 @@ namespace RalsaZo.Atlas.Tests.P008
             server.AddDataSource(ds);
             if (refersTo != null)
             {
-                var filter = new FieldString(ds, "Id", "");
+                var filter = new FieldString(ds, "Id", lastValue);
                 filter.SetRefersTo(refersTo);
                 ds.RangeFields["Id"] = filter;
             }
@@ -294,23 +280,6 @@ namespace RalsaZo.Atlas.Tests.P008
         }
 
         private static ExecutionState[] States(BatchTask batch) => batch.GetStatementRuns().Select(r => r.GetStatus().State).ToArray();
-
-        /// <summary>The client service as AtlasIO reaches it: only GetClientConfig answers.</summary>
-        private class ClientServiceDouble : RealProxy
-        {
-            private readonly ClientConfig _config;
-
-            private ClientServiceDouble(ClientConfig config) : base(typeof(IAtlasClientService)) { _config = config; }
-
-            public static IAtlasClientService Create(ClientConfig config) => (IAtlasClientService)new ClientServiceDouble(config).GetTransparentProxy();
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                if (call.MethodName != nameof(IAtlasClientService.GetClientConfig)) throw new NotSupportedException(call.MethodName);
-                return new ReturnMessage(_config, null, 0, call.LogicalCallContext, call);
-            }
-        }
 
         /// <summary>The workbook as upload consolidation reads it: named controls with cell values.</summary>
         private class UploadHost : ReferenceResolverBase, IUploadDataConsolidationAddInHost

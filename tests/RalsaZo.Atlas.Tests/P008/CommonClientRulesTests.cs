@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RalsaZo.Atlas.Common.Extensions;
-using RalsaZo.Atlas.Common.PCL;
-using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Office;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
-using RalsaZo.Atlas.Common.PCL.Query;
 using RalsaZo.Atlas.CommonClient.AddIn.Common;
 using RalsaZo.Atlas.CommonClient.AddIn.Excel;
 using RalsaZo.Atlas.CommonClient.AddIn.Excel.ControlResolver;
@@ -80,10 +76,10 @@ namespace RalsaZo.Atlas.Tests.P008
         public void DirtyQueriesFinder_FindsQueriesWhoseFilterCellsChangedWithTheirDependents()
         {
             var book = new Workbook();
-            book.Add(Query("Orders", "=Customer", "C1"));
-            book.Add(Query("Lines", "=Orders", ""));
-            book.Add(Query("Regional", "=Region", "North"));
-            book.Add(Query("Rows", "[@Id]", "7"));
+            book.Add(CommonClientJobsTests.Query("Orders", "=Customer", "C1"));
+            book.Add(CommonClientJobsTests.Query("Lines", "=Orders", ""));
+            book.Add(CommonClientJobsTests.Query("Regional", "=Region", "North"));
+            book.Add(CommonClientJobsTests.Query("Rows", "[@Id]", "7"));
             book.Cells["Customer"] = "C2";
             book.Cells["Region"] = "North";
             book.Cells["Rows.Id"] = "7";
@@ -94,18 +90,6 @@ namespace RalsaZo.Atlas.Tests.P008
 
             book.Cells["Rows.Id"] = "8";
             Assert.Equal(new[] { "Orders", "Lines", "Rows" }, new DirtyQueriesFinder(book).Find().Result.Select(q => q.ContentControlTitle));
-        }
-
-        private static ClientQuery Query(string title, string refersTo, string lastValue)
-        {
-            var query = (ClientQuery)Activator.CreateInstance(typeof(ClientQuery), true);
-            query.ContentControlTitle = title;
-            var ds = DataSource.Create(DataSourceType.Table, title);
-            ((ServerQuery)query.GetServerQueries().Single()).AddDataSource(ds);
-            var filter = new FieldString(ds, "Id", lastValue);
-            filter.SetRefersTo(refersTo);
-            ds.RangeFields["Id"] = filter;
-            return query;
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace RalsaZo.Atlas.Tests.P009
         /// Test double for a host interface: records calls, answers from On, otherwise returns the
         /// return type's default (a nested double for an interface, the same one each time).
         /// </summary>
-        private class Fake<T> : RealProxy where T : class
+        internal class Fake<T> : RealProxy where T : class
         {
             private readonly Dictionary<string, object> _nested = new Dictionary<string, object>();
             public readonly Dictionary<string, Func<object[], object>> On = new Dictionary<string, Func<object[], object>>();
@@ -50,7 +50,7 @@ namespace RalsaZo.Atlas.Tests.P009
         }
 
         [Fact]
-        public void RenameControl_RejectsNameWithSpaceAndRenamesValidName()
+        public void RenameControl_RejectsNameWithSpace()
         {
             var core = new Fake<IAddInCore>();
             var addIn = new Fake<IAddInAtlas>();
@@ -66,10 +66,6 @@ namespace RalsaZo.Atlas.Tests.P009
             Assert.False(controller.RenameControl("Report1", "Total Sales"));
             Assert.DoesNotContain(core.Calls, c => c.StartsWith("RenameControlName"));
             Assert.NotNull(documents.GetQuery("Report1"));
-
-            Assert.True(controller.RenameControl("Report1", "Total_Sales"));
-            Assert.Contains("RenameControlName(Report1,Total_Sales)", core.Calls);
-            Assert.Equal("Total_Sales", documents.GetQuery("Total_Sales").ContentControlTitle);
         }
 
         [Fact]

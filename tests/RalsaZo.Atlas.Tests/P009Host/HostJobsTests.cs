@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.Common.PCL;
@@ -12,28 +10,25 @@ namespace RalsaZo.Atlas.Tests.P009Host
 {
     /// <summary>
     /// The add-in's jobs through the host example (in-memory workbook, client-service stand-in over
-    /// its demo data) and the real AtlasController. Each test works in its own folder, which also
-    /// becomes APPDATA for the add-in's settings.
+    /// its demo data) and the real AtlasController. Each test works in its own folder, which the
+    /// host also makes APPDATA for the add-in's settings.
     /// </summary>
     [Collection("AtlasFile")]
-    public class HostJobsTests : IDisposable
+    public class HostJobsTests : AtlasFileTest
     {
-        private readonly string _appData = Environment.GetEnvironmentVariable("APPDATA");
-        private readonly string _work = Path.Combine(Path.GetTempPath(), "p009host-" + Guid.NewGuid().ToString("N"));
         private readonly Host _host;
         private readonly AtlasController _controller;
 
         public HostJobsTests()
         {
-            _host = new Host(_work);
+            _host = new Host(_root);
             _controller = _host.Start();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _controller.Shutdown();
-            Environment.SetEnvironmentVariable("APPDATA", _appData);
-            Directory.Delete(_work, true);
+            base.Dispose();
         }
 
         private string[] Row(string name, int row) => Enumerable.Range(0, _host.Book.Names[name].Cols).Select(c => _host.Book[_host.Book.Names[name].TopLeft.Offset(row, c)]).ToArray();

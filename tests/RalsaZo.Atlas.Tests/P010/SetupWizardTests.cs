@@ -19,30 +19,23 @@ namespace RalsaZo.Atlas.Tests.P010
     /// leaves the product uninstalled. AtlasFile's roots (setup ini, licences) point at a test folder.
     /// </summary>
     [Collection("AtlasFile")]
-    public class SetupWizardTests : IDisposable
+    public class SetupWizardTests : AtlasFileTest
     {
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "p010-" + Guid.NewGuid().ToString("N"));
-        private readonly string _appData = Environment.GetEnvironmentVariable("APPDATA");
-        private readonly string _programData = Environment.GetEnvironmentVariable("ProgramData");
         private readonly string _eventLogType = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE");
         private readonly ViewModelLocator _locator = new ViewModelLocator();
         private InstallWizardViewModel _wizard;
 
         public SetupWizardTests()
         {
-            Environment.SetEnvironmentVariable("APPDATA", Path.Combine(_root, "appdata"));
-            Environment.SetEnvironmentVariable("ProgramData", Path.Combine(_root, "common"));
             // a product left installed by an earlier run or the example would change every page set
             if (_locator.SetupStatic.IsCurrentlyInstalled) _locator.SetupStatic.Installer.StartUninstall();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             if (_locator.SetupStatic.IsCurrentlyInstalled) _locator.SetupStatic.Installer.StartUninstall();
-            Environment.SetEnvironmentVariable("APPDATA", _appData);
-            Environment.SetEnvironmentVariable("ProgramData", _programData);
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", _eventLogType);
-            if (Directory.Exists(_root)) Directory.Delete(_root, true);
+            base.Dispose();
         }
 
         /// <summary>A new start of the setup: fresh messenger, model and wizard, taken from the locator.</summary>

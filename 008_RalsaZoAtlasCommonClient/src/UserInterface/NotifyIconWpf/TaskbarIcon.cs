@@ -1,5 +1,3 @@
-using System;
-using System.Windows;
 using System.Windows.Forms;
 
 namespace RalsaZo.Atlas.Common.UserInterface.NotifyIconWpf
@@ -7,7 +5,7 @@ namespace RalsaZo.Atlas.Common.UserInterface.NotifyIconWpf
     /// <summary>
     /// Notification-area icon for WPF windows, over the Windows shell's notify icon.
     /// </summary>
-    public class TaskbarIcon : FrameworkElement, IDisposable
+    public class TaskbarIcon
     {
         private readonly NotifyIcon _notifyIcon = new NotifyIcon { Icon = System.Drawing.SystemIcons.Application, Visible = true };
 
@@ -17,11 +15,6 @@ namespace RalsaZo.Atlas.Common.UserInterface.NotifyIconWpf
         public void ShowBalloonTip(string title, string message, BalloonIcon symbol)
         {
             _notifyIcon.ShowBalloonTip(10000, title, message, (ToolTipIcon)symbol);
-        }
-
-        public void Dispose()
-        {
-            _notifyIcon.Dispose();
         }
     }
 }

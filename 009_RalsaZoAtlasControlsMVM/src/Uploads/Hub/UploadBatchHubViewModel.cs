@@ -100,9 +100,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Hub
                 var uploads = Atlas.GetUploadQueries().Select(
                     (template) =>
                     {
-                        // Maps the stored query type onto the hub's display type: Table and Figure
-                        // both become Journal, and any type not listed falls back to Append, so a
-                        // Figure query shows as a Journal upload.
+                        // Maps the stored query type onto the hub's display type: a journal header or
+                        // line becomes Journal, and any type not listed falls back to Append.
                         UploadQueryType queryType;
                         switch (template.QueryType)
                         {
@@ -115,8 +114,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Hub
                             case QueryType.Replace:
                                 queryType = UploadQueryType.FindReplace;
                                 break;
-                            case QueryType.Table:
-                            case QueryType.Figure:
+                            case QueryType.JournalHeader:
+                            case QueryType.JournalLine:
                                 queryType = UploadQueryType.Journal;
                                 break;
                             default:

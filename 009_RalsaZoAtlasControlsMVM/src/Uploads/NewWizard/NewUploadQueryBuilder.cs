@@ -47,7 +47,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard
             model.Title = uploadQuery.Title;
             model.MetaData = new MetaData();
             uploadQuery.MetaData.UpdateModel(model.MetaData);
-            // For a journal this gives UploadTemplateHeader, so the top-level type of a journal
+            // For a journal this gives JournalHeader, so the top-level type of a journal
             // query equals its header template's type. The preview checks for exactly that type.
             model.QueryType = GetModelType(uploadQuery.UploadType);
             switch (uploadQuery.UploadType)

@@ -179,7 +179,7 @@ namespace RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Operations
 
         public void ChangeEditorText(Editor.FormulaTextEditor editor, string text)
         {
-            // Every text set through this method uses assumePlainText: true, including the quoted
+            // Every text set through this method uses isCheckSyntax: true, including the quoted
             // text from SurroundEditorTextWithQuotes.
             TextEditorOperations.SetEditorText(editor, text, isCheckSyntax: true);
             ResetBuilderErrors();

@@ -138,7 +138,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Common
             // DataSource is read right after the assignment.
             this.Info = fieldVm;
 
-            // Recomputed on every load. A field from a CacheTable data source never shows the key
+            // Recomputed on every load. A field from a Cache data source never shows the key
             // icon; see DisplayKeyIcon.
             this.IsCacheField = fieldVm.DataSource.DsType ==
                 DataSourceType.Cache;
@@ -169,7 +169,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Common
             get
             {
                 // Both conditions are needed. For example, a field whose UniqueField attribute is
-                // "True" but whose data source is a CacheTable gives false.
+                // "True" but whose data source is a Cache gives false.
                 return this.IsUniqueField && !this.IsCacheField; 
             }
         }

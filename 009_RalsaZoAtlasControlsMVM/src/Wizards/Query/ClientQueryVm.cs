@@ -262,7 +262,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
 
                 var field = col as FieldVM;
 
-                // For a summary, numeric columns whose aggregation is None get Summation for the
+                // For a summary, numeric columns whose aggregation is None get Sum for the
                 // field's data aggregation (FieldVM only) and for the total aggregation; values
                 // already set are kept.
                 if (newType == QueryPresentationType.ReportSummary)
@@ -371,7 +371,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
             //add to report right away
             if (Presentation is NewReport report)
             {
-                // The new column goes at the end of the report, gets the summary's Summation
+                // The new column goes at the end of the report, gets the summary's Sum
                 // defaults when numeric, and then the report's column group totals are rebuilt to
                 // include it.
                 Report.OutputColumns.Add(output);

@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.CommonClient;
 using RalsaZo.Atlas.Controls.MVM.Common;
@@ -81,9 +82,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SuggestionsManager
 
         private string UniqueTitle(string title)
         {
-            var result = title;
-            for (var i = 2; FindNode(result) != null; i++) result = $"{title} {i}";
-            return result;
+            return new UniqueNameResolver { ContentNameExists = name => FindNode(name) != null }.GetUniqueContentName(title, false);
         }
 
         /// <summary>

@@ -36,8 +36,6 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.TableSelector
 
         public string Label { get; set; }
 
-        public string DisplayLabel => string.IsNullOrWhiteSpace(Label) ? Name : Label;
-
         public bool IsEnabled
         {
             get { return _isEnabled; }

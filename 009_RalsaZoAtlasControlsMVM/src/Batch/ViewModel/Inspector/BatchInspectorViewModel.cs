@@ -767,7 +767,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector
 
         bool HasExecutedStatements()
         {
-            // A run counts as executed when its state is anything other than Waiting; a new batch
+            // A run counts as executed when its state is anything other than Ready; a new batch
             // has none.
             return BatchTask != null && BatchTask.GetAllStatementRuns().Any(item => item.GetStatus().State != ExecutionState.Ready);
         }

@@ -79,7 +79,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
             foreach (Statement statement in collection)
             {
                 List<StatementRun> runs = batchTask.GetRunsForStatement(statement).ToList();
-                // Prefers the latest run whose state is Error, NotRun or Running, and otherwise
+                // Prefers the latest run whose state is Error, Ready or Running, and otherwise
                 // takes the latest run; for runs in the order Error, then one in any other state,
                 // the Error run is shown even though it is not the latest.
                 StatementRun lastStatementRun = runs.LastOrDefault(run => run.GetStatus().State == ExecutionState.Error || run.GetStatus().State == ExecutionState.Ready || run.GetStatus().State == ExecutionState.Running) ?? runs.LastOrDefault();

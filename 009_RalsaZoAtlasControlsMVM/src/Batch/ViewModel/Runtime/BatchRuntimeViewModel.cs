@@ -258,7 +258,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
             var status = statement.Status;
             // States are assigned around the middle of the flattened list; with seven view models,
             // 7/2 is 3, so indexes 0 to 2 become Success, 3 Warning, 4 running, 5 Error and 6
-            // NotStarted.
+            // Ready.
             if (statementIndex < statements.Count/2)
             {
               status.State = ExecutionState.Success;
@@ -496,7 +496,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
 
     /// <summary>
     /// Reduces all runs, nested ones included, to one state, checking in order. For example,
-    /// [Success, NotStarted] gives StoppedNoErrors, [Success, Error, NotStarted] gives
+    /// [Success, Ready] gives StoppedNoErrors, [Success, Error, Ready] gives
     /// StoppedWithErrors, and an empty list gives NotStarted because All is true on no elements.
     /// </summary>
     private BatchState GetStoppedState()

@@ -64,7 +64,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
             if (UploadStatistics != null)
             {
                 // Running is kept while IsRunning is true, and also when not running but State is
-                // neither Failure nor Success; for example IsRunning false with State Failure
+                // neither Error nor Success; for example IsRunning false with State Error
                 // gives Error.
                 var status = RuntimeStatus.Running;
                 if (!IsRunning)

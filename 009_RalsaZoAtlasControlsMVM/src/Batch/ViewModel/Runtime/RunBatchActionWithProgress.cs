@@ -300,7 +300,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
         }
 
         /// <summary>
-        /// Derives the step number from how many statements have left the NotRun state, and builds
+        /// Derives the step number from how many statements have left the Ready state, and builds
         /// a label through a chain of fallbacks.
         /// </summary>
         private string GetStatementProgressLabel(
@@ -310,11 +310,11 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
             out int currentStepIndex, out int totalStepCount)
         {
             var statementList = batchTask.GetAllStatementRuns().ToList();
-            // Counts the statements no longer in NotRun and adds one: with 5 statements of which 2
-            // have left NotRun, the index is 3.
+            // Counts the statements no longer Ready and adds one: with 5 statements of which 2
+            // have left Ready, the index is 3.
             currentStepIndex = statementList.Count(r => r.GetStatus().State != ExecutionState.Ready) + 1;
 
-            // Clamps so the step number never passes the total: when all 5 have left NotRun, the
+            // Clamps so the step number never passes the total: when all 5 have left Ready, the
             // raw value 6 becomes 5; an empty list gives 0 of 0.
             if (currentStepIndex >= statementList.Count)
             {

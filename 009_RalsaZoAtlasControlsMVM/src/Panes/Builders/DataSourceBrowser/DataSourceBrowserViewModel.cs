@@ -2,7 +2,6 @@
  * Shows the first rows of one table: BrowseDataSource builds a query over every field of the entity,
  * runs it off the UI thread and puts the rows in Data.
  */
-using System;
 using System.Data;
 using System.Linq;
 using System.Threading;
@@ -10,6 +9,7 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
 using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL.Query;
+using RalsaZo.Atlas.Controls.MVM.Panes.Builders.FieldLookup;
 
 namespace RalsaZo.Atlas.Controls.MVM.Panes.Builders.DataSourceBrowser
 {
@@ -19,8 +19,6 @@ namespace RalsaZo.Atlas.Controls.MVM.Panes.Builders.DataSourceBrowser
         private DataTable _data;
         private bool _isBusy;
         private string _errorMessage;
-
-        public string Title { get; private set; }
 
         public DataTable Data
         {
@@ -42,7 +40,6 @@ namespace RalsaZo.Atlas.Controls.MVM.Panes.Builders.DataSourceBrowser
 
         public Task BrowseDataSource(IAtlasController atlas, string connectionName, Entity entity)
         {
-            Title = entity.GetLabel() ?? entity.GetName();
             IsBusy = true;
             return Task.Run(() => ReadRows(atlas, CreateQuery(atlas, connectionName, entity)))
                 .ContinueWith(task =>
@@ -56,30 +53,13 @@ namespace RalsaZo.Atlas.Controls.MVM.Panes.Builders.DataSourceBrowser
         }
 
         /// <summary>
-        /// One server query over the entity with one column per field, in field order.
+        /// The field lookup's query over the entity, with one column per field in field order.
         /// </summary>
         private static UnionQuery CreateQuery(IAtlasController atlas, string connectionName, Entity entity)
         {
-            var query = new UnionQuery();
-            var mq = new MasterQuery(false);
-            var sq = new ServerQuery { RecordLimit = RecordLimit };
-            mq.AddServerQuery(sq);
-            query.AddMasterQuery(mq);
-
-            var ds = DataSource.Create(entity.DsType, entity.GetName(), entity.GetLabel(), -1);
-            sq.AddDataSource(ds);
-            sq.DataConnection = new DataConnection { Name = connectionName };
-            var order = 0;
-            foreach (var field in entity.Fields.Values)
-            {
-                var outputField = FieldOutputField.Create(null, field.GetName(), field.GetLabel(), ds, "String");
-                ds.OutputFields.Add(outputField.Key, outputField);
-                var column = FieldColumn.Create(sq, outputField, order++);
-                mq.Columns.Add(column);
-                query.Columns.Add(column);
-            }
-
-            atlas.Core.GetReferenceResolver().ResolveServerQuery(sq, false);
+            var columns = entity.Fields.Values.Select(field => new LookupColumn(field.GetName(), field.GetLabel())).ToList();
+            var query = new FieldLookupViewModel(atlas, null, connectionName, entity.GetName(), null, null).CreateQuery(entity, columns);
+            query.PrimaryMasterQuery.ServerQueries.First().RecordLimit = RecordLimit;
             return query;
         }
 

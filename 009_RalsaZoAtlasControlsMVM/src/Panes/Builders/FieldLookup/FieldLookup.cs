@@ -452,7 +452,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Panes.Builders.FieldLookup
             columns.Add(new LookupColumn("id", titles[idTitleKey]));
             columns.Add(new LookupColumn("name", titles[nameTitleKey]));
 
-            // The entity is built here rather than loaded, with only a name and the AXTable data
+            // The entity is built here rather than loaded, with only a name and the Table data
             // source type.
             var entity = new Entity() {DsType = DataSourceType.Table, Attributes = {{"Name", "dataArea"}}};
             var query = context.CreateQuery(entity, columns);

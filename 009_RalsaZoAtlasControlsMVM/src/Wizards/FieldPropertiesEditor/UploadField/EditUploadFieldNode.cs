@@ -38,8 +38,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField
         public string ConnectionName { get { return UploadTemplate.ServerQueryVm.ConnectionName; } }
 
         /// <summary>
-        /// Matches any platform in the D365 display group, which is broader than IsD365Connection
-        /// below: that one matches only Dynamics365Online exactly.
+        /// Matches any platform in the OData display group, which is broader than IsD365Connection
+        /// below: that one matches only the OData platform exactly.
         /// </summary>
         public bool IsNumberSequenceAllowed { get { return DataPlatforms.DataPlatformDisplayGroup(UploadTemplate.ServerQueryVm.Connection.DataPlatform) == DataPlatformDisplayGroup.OData; } }
 
@@ -458,8 +458,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField
         }
 
         /// <summary>
-        /// Only Dynamics365Online gets the two conditions. Every other platform, including others
-        /// in the D365 display group, gets an empty list, and a new list is built on each read.
+        /// Only the OData platform gets the two conditions. Every other platform, including others
+        /// in the OData display group, gets an empty list, and a new list is built on each read.
         /// </summary>
         public List<NumberSequenceCondition> NumberSequenceList
         {
