@@ -6,6 +6,7 @@ using System.Xml;
 using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Contracts.Contract;
 using AtlasSnippet = RalsaZo.Atlas.Common.PCL.PresentationLayer.AtlasSnippet;
+using DataPlatform = RalsaZo.Atlas.Common.PCL.DataPlatform;
 using RalsaZo.Atlas.Common.PCL.Serialization;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects;
 

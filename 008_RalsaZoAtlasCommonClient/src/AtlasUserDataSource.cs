@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using RalsaZo.Atlas.Common.PCL;
+using RalsaZo.Atlas.Common.PCL.Query;
+using RalsaZo.Atlas.Common;
 
 namespace RalsaZo.Atlas.CommonClient
 {

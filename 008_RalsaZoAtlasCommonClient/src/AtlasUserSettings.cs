@@ -1,4 +1,8 @@
 using System.Runtime.Serialization;
+using RalsaZo.Atlas.Common.PCL;
+using RalsaZo.Atlas.Common.PCL.Query;
+using RalsaZo.Atlas.Common;
+using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 
 namespace RalsaZo.Atlas.CommonClient
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using RalsaZo.Atlas.Common.PCL;
 
 namespace RalsaZo.Atlas.CommonClient
 {

@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 
 namespace RalsaZo.Atlas.CommonClient

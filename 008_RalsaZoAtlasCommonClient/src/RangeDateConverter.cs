@@ -1,4 +1,5 @@
 using RalsaZo.Atlas.Common;
+using RalsaZo.Atlas.Common.PCL;
 using static RalsaZo.Atlas.Common.PCL.AxConstants;
 using RalsaZo.Atlas.Common.PCL.Query;
 using System;

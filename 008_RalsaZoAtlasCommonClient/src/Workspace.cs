@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;

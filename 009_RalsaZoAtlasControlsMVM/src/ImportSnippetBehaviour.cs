@@ -23,6 +23,7 @@ using RalsaZo.Atlas.Client.Shared;
 using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.CommonClient.AddIn.Common;
 using RalsaZo.Atlas.CommonClient.AddIn.Upload;
+using Telerik.Windows.Controls;
 
 namespace RalsaZo.Atlas.Controls.MVM
 {

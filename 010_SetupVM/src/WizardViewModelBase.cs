@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using WixSharp.UI;
 
 namespace Setup_VM
 {

@@ -3,6 +3,8 @@ using System.IO;
 using System.Runtime.Serialization;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.ServiceConfig;
+using Serilog;
+using Serilog.Events;
 
 namespace RalsaZo.Atlas.Common.Config
 {

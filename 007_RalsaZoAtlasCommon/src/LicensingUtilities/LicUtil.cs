@@ -5,13 +5,17 @@ using global::System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
 using System.ServiceModel.Security;
 using System.Net;
 using RalsaZo.Atlas.LicensingProxy;
+using RalsaZo.Atlas.LicensingContracts;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.Linq;
+using System.Management;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.ServiceType;
 

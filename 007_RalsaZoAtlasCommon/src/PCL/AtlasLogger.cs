@@ -1,6 +1,8 @@
 using System;
 using System.Reflection;
+using Serilog;
 using Serilog.Core;
+using Serilog.Formatting.Compact;
 
 namespace RalsaZo.Atlas.Common.PCL
 {

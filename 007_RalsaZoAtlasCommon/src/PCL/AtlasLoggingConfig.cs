@@ -1,5 +1,6 @@
 using Serilog;
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using Serilog.Events;

@@ -8,6 +8,7 @@ using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.Query;
 using RalsaZo.Atlas.Common.SQLite;
+using Perceiveit.Data;
 using Perceiveit.Data.Query;
 
 namespace RalsaZo.Atlas.Common.Query

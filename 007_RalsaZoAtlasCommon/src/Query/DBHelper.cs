@@ -1,11 +1,13 @@
 using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL.AtlasType;
 using RalsaZo.Atlas.Common.SQLite;
+using Perceiveit.Data;
 using Perceiveit.Data.Query;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Data.SQLite;
 using System.Text.RegularExpressions;
 using RalsaZo.Atlas.Common.Extensions;
 

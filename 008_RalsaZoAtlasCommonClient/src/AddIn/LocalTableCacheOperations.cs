@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.Common.Metadata;
 using RalsaZo.Atlas.Common.PCL;

@@ -1,5 +1,7 @@
 using RalsaZo.Atlas.Common;
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace RalsaZo.Atlas.CommonClient.WPF
 {

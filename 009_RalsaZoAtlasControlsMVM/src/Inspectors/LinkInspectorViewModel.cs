@@ -20,6 +20,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Collections.Generic;
+using Telerik.Windows.Controls.Diagrams;
 
 namespace RalsaZo.Atlas.Controls.MVM.Inspectors
 {

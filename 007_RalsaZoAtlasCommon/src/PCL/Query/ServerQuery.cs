@@ -3,6 +3,7 @@ namespace RalsaZo.Atlas.Common.PCL.Query
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Serilog;
     using System.Runtime.Serialization;
     using System.Text.RegularExpressions;
 

@@ -1,3 +1,6 @@
+using RalsaZo.Atlas.Common.ConfigXml;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 namespace RalsaZo.Atlas.Common.PCL.Serialization
 {
     public static class AtlasSerializer

@@ -1,4 +1,7 @@
 using System.Linq;
+using RalsaZo.Atlas.CommonClient.AddIn;
+using RalsaZo.Atlas.CommonClient.AddIn.Common;
+using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.Query;

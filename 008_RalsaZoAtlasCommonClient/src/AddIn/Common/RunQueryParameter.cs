@@ -1,3 +1,4 @@
+using RalsaZo.Atlas.CommonClient.AddIn;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.Common

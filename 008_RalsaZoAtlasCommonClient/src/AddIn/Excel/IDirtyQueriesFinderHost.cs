@@ -1,6 +1,7 @@
 using RalsaZo.Atlas.CommonClient.AddIn.Excel.ControlResolver;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Office;
+using RalsaZo.Atlas.CommonClient.AddIn.Excel;
 using System.Collections.Generic;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.Excel

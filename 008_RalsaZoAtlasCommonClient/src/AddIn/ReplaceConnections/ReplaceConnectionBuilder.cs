@@ -5,6 +5,7 @@ using RalsaZo.Atlas.Common.PCL.Batch;
 using RalsaZo.Atlas.Common.PCL.Batch.Statements;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
+using RalsaZo.Atlas.CommonClient.AddIn.Excel.Parser;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.ReplaceConnections
 {

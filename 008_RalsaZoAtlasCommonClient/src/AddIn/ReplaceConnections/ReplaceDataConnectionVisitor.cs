@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.ReplaceConnections
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalsaZo.Atlas.CommonClient.AddIn.Common;
+using RalsaZo.Atlas.CommonClient.AddIn.BatchUpload;
 using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Common.PCL.Query;

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using RalsaZo.Atlas.CommonClient.Common.Controls.Window;
 
 namespace RalsaZo.Atlas.CommonClient.Common.About
 {

@@ -22,6 +22,7 @@ using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.Controls.MVM.Panes.Builders.Common;
 using RalsaZo.Atlas.Controls.MVM.Wizards.Common;
 using RalsaZo.Atlas.Contracts;
+using Telerik.Windows.Controls;
 
 namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
 {

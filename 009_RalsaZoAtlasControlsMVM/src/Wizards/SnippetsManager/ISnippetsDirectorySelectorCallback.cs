@@ -3,6 +3,7 @@
  * directory's snippets in a workspace.
  */
 
+using Telerik.Windows.Controls;
 using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.CommonClient;
 

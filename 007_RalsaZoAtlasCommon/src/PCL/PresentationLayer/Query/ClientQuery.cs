@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using System.Security.Cryptography.X509Certificates;
 using RalsaZo.Atlas.Common.Extensions;
 using RalsaZo.Atlas.Common.PCL;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer;

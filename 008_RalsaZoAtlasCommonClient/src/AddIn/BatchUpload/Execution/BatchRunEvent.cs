@@ -1,3 +1,5 @@
+using RalsaZo.Atlas.Common.PCL.Batch;
+using RalsaZo.Atlas.Common.PCL.Batch.Statements;
 namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
 {
     /// <summary>

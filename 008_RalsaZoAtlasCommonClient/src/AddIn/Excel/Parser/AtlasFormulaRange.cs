@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using RalsaZo.Atlas.Common.PCL;
 using Constants = RalsaZo.Atlas.Common.PCL.Constants;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.Excel.Parser

@@ -1,5 +1,6 @@
 using RalsaZo.Atlas.CommonClient.AddIn.Common;
 using RalsaZo.Atlas.CommonClient.AddIn.QueryRunner;
+using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.Excel.QueryRunner
 {

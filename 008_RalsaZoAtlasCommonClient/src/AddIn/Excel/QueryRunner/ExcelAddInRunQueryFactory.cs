@@ -1,3 +1,4 @@
+using RalsaZo.Atlas.CommonClient.AddIn.QueryRunner;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.Excel.QueryRunner
 {

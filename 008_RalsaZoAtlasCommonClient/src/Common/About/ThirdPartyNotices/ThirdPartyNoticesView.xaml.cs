@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace RalsaZo.Atlas.CommonClient.Common.About.ThirdPartyNotices

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Input;
+using System.Windows.Controls;
 using RalsaZo.Atlas.Common;
 
 namespace RalsaZo.Atlas.CommonClient.Common.Controls.Window

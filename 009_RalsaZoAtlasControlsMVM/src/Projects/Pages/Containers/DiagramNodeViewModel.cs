@@ -14,6 +14,7 @@ using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.Projects.Messages;
 using RalsaZo.Atlas.Controls.MVM.Projects.Pages.Contents;
 using RalsaZo.Atlas.Controls.MVM.Projects.Pages.Layouts;
+using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Extensions.ViewModels;
 
 namespace RalsaZo.Atlas.Controls.MVM.Projects.Pages.Containers

@@ -6,6 +6,7 @@
  * the style unusable.
  */
 using System.Windows.Media;
+using Telerik.Windows.Controls;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Projects;
 using TextAlignment = System.Windows.TextAlignment;
 using VerticalAlignment = System.Windows.VerticalAlignment;

@@ -14,6 +14,7 @@ using RalsaZo.Atlas.Controls.MVM.Common;
 using RalsaZo.Atlas.Controls.MVM.Projects.Pages.Containers;
 using RalsaZo.Atlas.Controls.MVM.Projects.Pages.Contents;
 using RalsaZo.Atlas.Controls.MVM.Projects.Messages;
+using Telerik.Windows.Controls;
 
 namespace RalsaZo.Atlas.Controls.MVM.Projects.Pages.Layouts
 {

@@ -25,6 +25,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields.ManualJoin
 
     using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.Command;
+    using Telerik.Windows.Controls.Diagrams;
 
 
     public class ManualJoinViewModel
