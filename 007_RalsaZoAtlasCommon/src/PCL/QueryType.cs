@@ -33,10 +33,6 @@ namespace RalsaZo.Atlas.Common.PCL
 
         JournalLine,
 
-        Table,
-
-        Figure,
-
         ContactPerson,
 
         SqlStatement,
@@ -49,11 +45,6 @@ namespace RalsaZo.Atlas.Common.PCL
 
         List,
 
-        Param,
-
-        // Journal upload kinds (general journal, sub-ledger journal): a header and a line template
-        G_J_ENTRIES,
-
-        SL_JOURNAL_ENTRIES
+        Param
     }
 }

@@ -201,7 +201,12 @@ namespace RalsaZo.Atlas.CommonClient.Compiler
         {
             SkipSpaces();
             int start = _pos;
-            if (_pos >= _end) Fail("unexpected end of formula");
+            if (_pos >= _end)
+            {
+                // An empty or blank formula is an empty format with no arguments.
+                if (string.IsNullOrWhiteSpace(_text)) return Ranged(new FormatExpressionNode(string.Empty, new AstNode[0]), start);
+                Fail("unexpected end of formula");
+            }
 
             var node = Variable();
             if (node != null) return node;

@@ -79,7 +79,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
             Navigation.Clear();
             var uploadBatchHubViewModel = new UploadBatchHubViewModel(Atlas, this, showBatch);
             Navigation.Push(uploadBatchHubViewModel);
-            Navigation.SetActive(uploadBatchHubViewModel, false);
+            Navigation.SetActive(uploadBatchHubViewModel, true);
         }
 
         public void ShowBatchInspector(BatchTask batchTask)
@@ -93,18 +93,19 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
             };
             Navigation.ClearForwardHistory();
             Navigation.Push(batchViewModel);
-            Navigation.SetActive(batchViewModel, false);
+            Navigation.SetActive(batchViewModel, true);
         }
 
         public void ShowBatchRuntime(BatchTask batchTask)
         {
             var runtimeViewModel = new BatchRuntimeViewModel(Atlas, batchTask, ShowPopup);
             runtimeViewModel.BackCommand = Navigation.BackCommand;
+            runtimeViewModel.InspectBatchTaskCallback = ShowBatchInspector;
             // Pops everything above the hub, so the run page replaces any inspector that was open.
             Navigation.PopUntilContent(Navigation.Pages.First());
             Navigation.ClearForwardHistory();
             Navigation.Push(runtimeViewModel);
-            Navigation.SetActive(runtimeViewModel, false);
+            Navigation.SetActive(runtimeViewModel, true);
         }
 
         public void ShowUploadInspector(UploadQuery upload)
@@ -125,7 +126,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
                     
                     Navigation.ClearForwardHistory();
                     Navigation.Push(inspectorViewModel);
-                    Navigation.SetActive(inspectorViewModel, false);
+                    Navigation.SetActive(inspectorViewModel, true);
                 }
                 else
                     Atlas.ShowErrorMessage("The upload contains invalid data connections.");
@@ -146,7 +147,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
                     Navigation.PopUntilContent(Navigation.Pages.First());
                     Navigation.ClearForwardHistory();
                     Navigation.Push(runtimeViewModel);
-                    Navigation.SetActive(runtimeViewModel, false);
+                    Navigation.SetActive(runtimeViewModel, true);
                 }
                 else
                     Atlas.ShowErrorMessage("The upload contains invalid data connections.");
@@ -167,7 +168,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
             resultViewModel.BackCommand = Navigation.BackCommand;
             Navigation.ClearForwardHistory();
             Navigation.Push(resultViewModel);
-            Navigation.SetActive(resultViewModel, false);
+            Navigation.SetActive(resultViewModel, true);
 
             await resultViewModel.RunUploadAsync(uploadQuery);
         }
@@ -211,7 +212,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
             batchViewModel.BackCommand = Navigation.BackCommand;
             Navigation.ClearForwardHistory();
             Navigation.Push(batchViewModel);
-            Navigation.SetActive(batchViewModel, false);
+            Navigation.SetActive(batchViewModel, true);
         }
 
         private void OnSaveBatchAndReturn(BatchTask batch)

@@ -181,6 +181,31 @@ namespace RalsaZo.Atlas.Tests.P008
         }
 
         [Fact]
+        public void JournalUpload_SplitKeepsItsHeaderAndLineRows()
+        {
+            var upload = new UploadQuery { Title = "Journal", QueryType = QueryType.JournalHeader };
+            var data = new List<IQueryResult>();
+            foreach (var (table, values) in new[] { ("Header", new[] { "J1" }), ("Line", new[] { "D1", "D2", "D1" }) })
+            {
+                var server = new ServerQuery();
+                var ds = DataSource.Create(DataSourceType.Table, table);
+                server.AddDataSource(ds);
+                var field = FieldOutputField.Create(ds, "Key", "Key", "String");
+                ds.OutputFields[field.Key] = field;
+                var template = new UploadTemplate(server);
+                template.Columns.Add(new UploadColumn(field, 0));
+                upload.UploadTemplates.Add(template);
+                data.Add(new QueryResult(server, values.Select(v => (IDictionary<string, object>)new Dictionary<string, object> { { field.Key, v } })));
+            }
+
+            var split = new UploadTaskSplitter().SplitTask(new UploadStatement(upload) { SplitByColumnFieldKey = "Table.Line.Key" }, data);
+
+            Assert.Equal(new[] { "D1", "D2" }, split.SplitItems.Select(s => s.SplitByValue));
+            Assert.Equal(new[] { "J1" }, Rows(split.SplitItems[0].UploadData[0], "Table.Header.Key"));
+            Assert.Equal(new[] { "D1", "D1" }, Rows(split.SplitItems[0].UploadData[1], "Table.Line.Key"));
+        }
+
+        [Fact]
         public void BatchRunnerLogic_RunsResumesAndSkips()
         {
             var host = new BatchHost();

@@ -53,6 +53,9 @@ namespace RalsaZo.Atlas.Tests.P008
             Assert.Equal("Error at position 7: '}' expected", parser.ErrorMessage);
             Assert.NotNull(parser.Parse("'100% sure'"));
             Assert.Null(parser.ErrorMessage);
+            // Value mode starts from an empty formula.
+            Assert.Equal("", Assert.IsType<FormatExpressionNode>(parser.Parse("")).Format);
+            Assert.Null(parser.ErrorMessage);
 
             var types = new EvaluateTypeVisitor { ColumnTypes = new List<string> { "String" } };
             var ex = Assert.Throws<Exception>(() => types.VisitNode(new AtlasFormulaParser().Parse("date([C0], 1, 1)")));

@@ -28,9 +28,6 @@ namespace RalsaZo.Atlas.Common.PCL.Batch
         Running,
 
         [EnumMember]
-        Incomplete,
-
-        [EnumMember]
-        Pending
+        Incomplete
     };
 }

@@ -71,10 +71,10 @@ namespace RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Variables
         }
 
         /// <summary>
-        /// Creates a new command on each read; the command flips If to Case and turns any other
-        /// operator, Case included, into If.
+        /// Creates a new command on each read; the command switches Value to Label and Label to
+        /// Value.
         /// </summary>
-        public RelayCommand ToggleTextOperatorCommand => new RelayCommand(() => Operator = Operator == TextOperator.If ? TextOperator.Case : TextOperator.If);
+        public RelayCommand ToggleTextOperatorCommand => new RelayCommand(() => Operator = Operator == TextOperator.Value ? TextOperator.Label : TextOperator.Value);
 
 
         public void SetField(OutputFieldNode field, int columnIndex)

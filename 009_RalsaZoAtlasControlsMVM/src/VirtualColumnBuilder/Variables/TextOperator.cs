@@ -4,7 +4,5 @@ namespace RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Variables
     {
         Label,
         Value,
-        If,
-        Case,
     }
 }

@@ -406,7 +406,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Upload.UploadSplitter
 
         private static bool IsJournal(UploadQuery uploadQuery)
         {
-            return uploadQuery.QueryType == QueryType.G_J_ENTRIES || uploadQuery.QueryType == QueryType.SL_JOURNAL_ENTRIES;
+            return uploadQuery.QueryType == QueryType.JournalHeader || uploadQuery.QueryType == QueryType.JournalLine;
         }
 
         private static IEnumerable<FieldString> GetRangeFields(UploadQuery uploadQuery)

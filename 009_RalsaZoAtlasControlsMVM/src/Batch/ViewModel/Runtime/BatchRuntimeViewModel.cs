@@ -391,8 +391,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
     {
       get
       {
-        // A new command is created on every read; if no inspect callback was set, Invoke throws
-        // and the catch reports it as an inspect failure.
+        // A new command is created on every read; the catch reports a failing inspect callback
+        // as an inspect failure.
         return new RelayCommand(() =>
         {
           try

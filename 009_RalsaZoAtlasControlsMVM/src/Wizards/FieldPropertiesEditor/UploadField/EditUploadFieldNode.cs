@@ -402,7 +402,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField
             var pane = new SnippetsLibrarySelectorPaneViewModel(snippetSelector);
             pane.BackCommand = Navigation.PreviousCommand;
             Navigation.Push(pane);
-            Navigation.SetActive(pane, false);
+            Navigation.SetActive(pane, true);
         }
 
         public void ShowPopup(ShowDialogParameter parameter)

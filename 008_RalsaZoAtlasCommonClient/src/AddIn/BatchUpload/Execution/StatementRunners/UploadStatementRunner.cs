@@ -1,4 +1,5 @@
 using RalsaZo.Atlas.CommonClient.AddIn.Upload.UploadSplitter;
+using RalsaZo.Atlas.Common;
 using RalsaZo.Atlas.Common.PCL.Batch;
 using RalsaZo.Atlas.Common.PCL.Batch.Statements;
 using RalsaZo.Atlas.Common.PCL.Query;
@@ -8,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RalsaZo.Atlas.Common.PCL.PresentationLayer.Query;
 using RalsaZo.Atlas.CommonClient.AddIn.BatchOperations;
+using RalsaZo.Atlas.Common.PCL.Batch.Visitors;
 
 namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution.StatementRunners
 {
@@ -46,7 +48,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution.StatementRunner
                                 case ExecutionState.Success:
                                 case ExecutionState.Running:
                                     return true;
-                                case ExecutionState.Pending:
+                                case ExecutionState.Ready:
                                 case ExecutionState.Error:
                                     return false;
                                 default:
