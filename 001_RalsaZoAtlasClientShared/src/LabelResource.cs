@@ -50,9 +50,8 @@ namespace RalsaZo.Atlas.Client.Shared
                 labelDictionary = new Dictionary<string, string>();
                 foreach (var label in labels)
                 {
-                    // A duplicate key in labels makes Add throw inside the catch block, so that
-                    // exception reaches the caller.
-                    labelDictionary.Add(label, label);
+                    // A duplicate key in labels is stored once, mapped to itself.
+                    labelDictionary[label] = label;
                 }
             }
             
