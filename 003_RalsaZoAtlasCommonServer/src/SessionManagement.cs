@@ -94,10 +94,10 @@ namespace RalsaZo.Atlas.CommonServer
                 {
                     AtlasEventLog.Write("Server session contains duplicate users. Logging " + session.Username +
                                         " off.");
-                    // Logoff looks the session up by this client session id used as a server
-                    // session id; if that lookup fails, Logoff only logs it and the Add below can
-                    // still throw on the duplicate key.
-                    Logoff(session.ClientSessionId, true);
+                    // Logoff looks the older session up by its server session id; if that lookup
+                    // fails, Logoff only logs it and the Add below can still throw on the
+                    // duplicate key. The licence stays, as the new session holds it.
+                    Logoff(SessionsByClientSessionId[session.ClientSessionId].ServerSessionId, false);
                 }
 
                 SessionsByClientSessionId.Add(session.ClientSessionId, session.GenerateLicenseSession());
@@ -183,7 +183,7 @@ namespace RalsaZo.Atlas.CommonServer
         public void LogoffAllUsers()
         {
             // Works on a snapshot because Logoff removes entries from _sessions during the loop.
-            foreach (var session in _sessions.Values.ToList())
+            foreach (var session in GetAllServerSessions())
             {
                 Logoff(session.Id, true);
             }
@@ -266,7 +266,10 @@ namespace RalsaZo.Atlas.CommonServer
 
         public List<LicenseSession> GetValidUsers()
         {
-            return SessionsByClientSessionId.Values.ToList();
+            lock (SessionsLock)
+            {
+                return SessionsByClientSessionId.Values.ToList();
+            }
         }
 
         public void SetManagementService(string serverName, int port, string snpIdentity)
@@ -312,7 +315,10 @@ namespace RalsaZo.Atlas.CommonServer
                     ((IServerLicensing)managementService).RemoveUsersServiceSession(session.ClientSessionId, serviceId);
                     // Removal runs only after the remote call succeeds; on failure the client
                     // entry stays.
-                    SessionsByClientSessionId.Remove(session.ClientSessionId);
+                    lock (SessionsLock)
+                    {
+                        SessionsByClientSessionId.Remove(session.ClientSessionId);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -334,9 +340,10 @@ namespace RalsaZo.Atlas.CommonServer
                 try
                 {
                     ((IServerLicensing)managementService).RemoveUsers(new List<Guid> { session.ClientSessionId });
-                    // This removal runs without SessionsLock when reached from Logon's failure
-                    // path.
-                    SessionsByClientSessionId.Remove(session.ClientSessionId);
+                    lock (SessionsLock)
+                    {
+                        SessionsByClientSessionId.Remove(session.ClientSessionId);
+                    }
                 }
                 catch (Exception ex)
                 {
