@@ -219,13 +219,6 @@ namespace RalsaZo.Atlas.Common.Config
                 }
             }
 
-            // Exactly two stored cloud storage credentials causes all of them to be discarded on
-            // load.
-            if (cc.ServiceLogonDetails.CloudStorageCredentialsDictionary.Count == 2)
-            {
-                cc.ServiceLogonDetails.CloudStorageCredentialsDictionary.Clear();
-            }
-
             return cc;
         }
 
