@@ -8,7 +8,8 @@ namespace RalsaZo.Atlas.Common.Exceptions
     {
         /// <summary>
         /// Fault exceptions that are already typed are passed on with their own action. Any other
-        /// exception is wrapped as an ExceptionDetail fault, which sends its details to the client.
+        /// exception is wrapped as an ExceptionDetail fault, which sends only the exception's message to
+        /// the client, without its stack trace or inner exceptions.
         /// </summary>
         public void ProvideFault(System.Exception error, MessageVersion version, ref Message fault)
         {
@@ -20,7 +21,7 @@ namespace RalsaZo.Atlas.Common.Exceptions
             }
             else if (error is FaultException<ExceptionDetail> == false)
             {
-                var faultException = new FaultException<ExceptionDetail>(new ExceptionDetail(error), new FaultReason(error.Message));
+                var faultException = new FaultException<ExceptionDetail>(new ExceptionDetail(new System.Exception(error.Message)), new FaultReason(error.Message));
                 var faultExceptionMessage = faultException.CreateMessageFault();
                 fault = Message.CreateMessage(version, faultExceptionMessage, faultException.Action);
             }
