@@ -12,6 +12,7 @@ namespace RalsaZo.Atlas.Common.Exe
     public static class CommandLine
     {
         private static int Count { get; set; }
+        private static readonly object OutputLock = new object();
         public static StringBuilder Output { get; private set; }
 
         /// <summary>
@@ -43,7 +44,9 @@ namespace RalsaZo.Atlas.Common.Exe
 
             Output.AppendLine($"{Count}:=> end {DateTime.Now}");
 
-            return process.ExitCode;
+            int exitCode = process.ExitCode;
+            process.Dispose();
+            return exitCode;
         }
 
         /// <summary>
@@ -62,6 +65,7 @@ namespace RalsaZo.Atlas.Common.Exe
             };
 
             process.Start();
+            process.Dispose();
 
         }
 
@@ -91,7 +95,7 @@ namespace RalsaZo.Atlas.Common.Exe
         {
             if (!String.IsNullOrEmpty(outLine.Data))
             {
-                Output.AppendLine(outLine.Data);
+                lock (OutputLock) Output.AppendLine(outLine.Data);
             }
         }
 
@@ -112,25 +116,29 @@ namespace RalsaZo.Atlas.Common.Exe
 
         /// <summary>
         /// The task completes from the Exited event, which fires only because EnableRaisingEvents
-        /// is set. The "end" line is written right after the start, not when the process exits.
+        /// is set. The "end" line is written when the process exits.
         /// </summary>
         private static Task<int> CallAsync(Process process)
         {
             var tcs = new TaskCompletionSource<int>();
+            int call;
+            lock (OutputLock) call = ++Count;
 
-            process.Exited += (s, ea) => tcs.SetResult(process.ExitCode);
+            process.Exited += (s, ea) =>
+            {
+                lock (OutputLock) Output.AppendLine($"{call}:=> end {DateTime.Now}");
+                tcs.SetResult(process.ExitCode);
+            };
             process.OutputDataReceived += new DataReceivedEventHandler(OutputDataReceived);
             process.ErrorDataReceived += new DataReceivedEventHandler(OutputDataReceived);
 
-            Output.AppendLine($"{++Count}:=> start {DateTime.Now} {process.StartInfo.FileName} {process.StartInfo.Arguments}");
+            lock (OutputLock) Output.AppendLine($"{call}:=> start {DateTime.Now} {process.StartInfo.FileName} {process.StartInfo.Arguments}");
             if (!process.Start())
             {
                 throw new InvalidOperationException("Could not start process: " + process);
             }
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-
-            Output.AppendLine($"{Count}:=> end {DateTime.Now}");
 
             return tcs.Task;
         }
