@@ -5,7 +5,7 @@ namespace RalsaZo.Atlas.Common.Exe
 {
     public static class SysWOW64Exe
     {
-        private static string SystemRoot { get; } = @"c:\windows";
+        private static string SystemRoot { get; } = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
         private static string _exe64;
         private static string _exe32;
 
