@@ -152,10 +152,9 @@ namespace RalsaZo.Atlas.Common.Extensions
         /// </summary>
         public static bool ContainsContentId(UploadQuery uploadQuery, string contentId)
         {
-            // This pattern is not anchored and not escaped, so a content id followed by other
-            // text, or one holding regex characters, can still match.
-            return uploadQuery.UploadTemplates.SelectMany(templates => templates.Columns)
-                .Count(template => System.Text.RegularExpressions.Regex.IsMatch(template.UploadValue ?? string.Empty, string.Format(@"={0}(\..+)?", contentId))) > 0;
+            // Uses the same anchored, case-insensitive pattern as renaming.
+            return ContainsContentId(contentId, uploadQuery.UploadTemplates.SelectMany(templates => templates.Columns)
+                .Select(template => template.UploadValue ?? string.Empty));
         }
 
         /// <summary>
