@@ -15,9 +15,9 @@ namespace RalsaZo.Atlas.Common
         {
             _iniFileName = iniFileName;
             var iniDirectory = Path.GetDirectoryName(iniFileName);
-            // A bare file name gives an empty directory, for which CreateDirectory throws
-            // ArgumentException.
-            if(!Directory.Exists(iniDirectory))
+            // A bare file name gives an empty directory, which is skipped because CreateDirectory
+            // throws ArgumentException for it.
+            if(!string.IsNullOrEmpty(iniDirectory) && !Directory.Exists(iniDirectory))
                 Directory.CreateDirectory(iniDirectory);
 
         }
