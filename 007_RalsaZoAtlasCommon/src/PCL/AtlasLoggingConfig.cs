@@ -114,9 +114,9 @@ namespace RalsaZo.Atlas.Common.PCL
                            retainedFileCountLimit: RetainedFileCountLimit)
                  .ReadFrom.AppSettings();
 
-                // LoggingLevel is only set when logging is enabled, which this branch guarantees;
+                // LoggingLevel may be missing even when logging is enabled, in which case the default applies;
                 // "profile" maps to Verbose so every event is written.
-                switch (LoggingLevel.ToLower())
+                switch ((LoggingLevel ?? string.Empty).ToLowerInvariant())
                 {
                     case "debug":
                         configuration.MinimumLevel.Debug();
