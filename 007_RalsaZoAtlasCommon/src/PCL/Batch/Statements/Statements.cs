@@ -85,7 +85,7 @@ namespace RalsaZo.Atlas.Common.PCL.Batch.Statements
         /// </summary>
         private void OnDuplicate(StatementDuplicateContext context)
         {
-            string oldId = Id;
+            string oldId = GetId();
             string newId = NewId();
             context.OldIdToNewId[oldId] = Id = newId;
 
