@@ -33,8 +33,15 @@ namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Office
         public static string XPathSearchById(string xmlns, string batchTitle)
         {
             // A null title becomes an empty string, matching entries whose Id is empty. The value
-            // is not escaped, so quotes break the query.
-            return "/" + xmlns + ":" + nameof(JetUploaderBatchQueryEntry) + "[" + xmlns + ":" + nameof(Id) + "=\"" + (batchTitle ?? string.Empty) + "\"]";
+            // is written as an XPath string literal, using concat() when it holds both quote kinds.
+            return "/" + xmlns + ":" + nameof(JetUploaderBatchQueryEntry) + "[" + xmlns + ":" + nameof(Id) + "=" + XPathLiteral(batchTitle ?? string.Empty) + "]";
+        }
+
+        private static string XPathLiteral(string value)
+        {
+            if (!value.Contains("\"")) return "\"" + value + "\"";
+            if (!value.Contains("'")) return "'" + value + "'";
+            return "concat(\"" + value.Replace("\"", "\",'\"',\"") + "\")";
         }
     }
 }
