@@ -24,8 +24,16 @@ namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Office
 
         public static string XPathSearchById(string xmlns, string id)
         {
-            // Matches on the nested Details/Id element; the id is inserted unescaped.
-            return "/" + xmlns + ":" + nameof(JetUploaderProjectEntry) + "[" + xmlns + ":" + nameof(Details) + "/" + xmlns + ":" + nameof(Details.Id) + "=\"" + id + "\"]";
+            // Matches on the nested Details/Id element; the id is inserted as an XPath literal.
+            return "/" + xmlns + ":" + nameof(JetUploaderProjectEntry) + "[" + xmlns + ":" + nameof(Details) + "/" + xmlns + ":" + nameof(Details.Id) + "=" + XPathLiteral(id) + "]";
+        }
+
+        private static string XPathLiteral(string value)
+        {
+            value = value ?? string.Empty;
+            if (!value.Contains("\"")) return "\"" + value + "\"";
+            if (!value.Contains("'")) return "'" + value + "'";
+            return "concat(\"" + value.Replace("\"", "\", '\"', \"") + "\")";
         }
 
         public static string XPathRoot(string xmlns)
