@@ -614,6 +614,7 @@ namespace RalsaZo.Atlas.Common.PCL.Query
                 //modify the key, because the key is derived from the name
                 string oldKey = Key;
                 _key = null;
+                _outputFieldKey0 = string.Empty;
                 //now modify all fields that contain keys based off this datasource
                 List<FieldOutputField> outputFields = OutputFields.Values.ToList();
                 // The dictionaries are rebuilt because each field key contains the data source key
