@@ -143,8 +143,8 @@ namespace RalsaZo.Atlas.Common.PCL.Query
         [SuppressMessage("Microsoft.Globalization", "CA1306:SetLocaleForDataTypes")]
         public override string ToString()
         {
-            // Throws if Value is null, as it always is for FieldRelation.
-            return Value.ToString();
+            // Returns an empty string if Value is null, as it always is for FieldRelation.
+            return Value == null ? string.Empty : Value.ToString();
         }
 
         #endregion //ToString
