@@ -417,6 +417,8 @@ namespace RalsaZo.Atlas.Common.PCL.Query
             {
                 rawList.Clear();
             }
+
+            _currentIndex = -1;
         }
 
         /// <summary>
