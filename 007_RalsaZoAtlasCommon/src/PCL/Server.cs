@@ -52,7 +52,7 @@ namespace RalsaZo.Atlas.Common.PCL
         /// </summary>
         public bool PortInUse(int port)
         {
-            return Services.Count(s => s.Port.Equals(port)) != 0;
+            return Services != null && Services.Count(s => s.Port.Equals(port)) != 0;
         }
     }
 }
