@@ -122,8 +122,8 @@ namespace RalsaZo.Atlas.Common.PCL
                     var firstDayOfWeek = CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
                     // Steps back to the culture's first weekday; adding 7 before the modulo keeps
                     // the result non-negative, e.g. Wednesday with Monday first steps back (7+2)%7
-                    // = 2 days. The time of day is kept.
-                    date = date.AddDays(-((7 + (date.DayOfWeek - firstDayOfWeek)) % 7));
+                    // = 2 days. The time of day is dropped.
+                    date = date.Date.AddDays(-((7 + (date.DayOfWeek - firstDayOfWeek)) % 7));
                     break;
                 case DataRoundingType.Month:
                     date = new DateTime(date.Year, date.Month, 1);
