@@ -501,7 +501,7 @@ namespace RalsaZo.Atlas.Common.Query
             // Sort clauses follow the order of query.Fields. A field whose SortOrder is neither
             // Ascending nor Descending would still be added with ascending order.
             var columnsOrder = query.Fields
-                .Where(col => col.SortOrder != PCL.SortOrder.None);
+                .Where(col => col != null && col.SortOrder != PCL.SortOrder.None);
             var hasOrder = false;
 
             foreach (var column in columnsOrder)
