@@ -172,16 +172,25 @@ namespace RalsaZo.Atlas.Common.Query
         }
 
         /// <summary>
-        /// Both bounds share one field type, so they get the same field function. Only the max
-        /// bound's function is kept, and it always equals the min bound's.
+        /// Both bounds share one field type, but a DateTime bound without a time part gets the DATE
+        /// function. When only one bound has a time part, the full column value is compared, and a
+        /// date-only max covers its whole day.
         /// </summary>
         public static Criterion Between(CriterionField field, string min, string max, Dictionary<string, string> paramsList)
         {
             var fieldType = field.FieldType;
-            var minParamName = AddSelectFilterParameter(fieldType, min, paramsList, out var fieldFunction);
+            var minParamName = AddSelectFilterParameter(fieldType, min, paramsList, out var minFieldFunction);
             // The min bound is added before the max bound, so the order of ParameterNames is
             // always min first, then max.
-            var maxParamName = AddSelectFilterParameter(fieldType, max, paramsList, out fieldFunction);
+            var maxParamName = AddSelectFilterParameter(fieldType, max, paramsList, out var fieldFunction);
+            if (minFieldFunction != fieldFunction)
+            {
+                if (!string.IsNullOrEmpty(fieldFunction) && DateTime.TryParse(max, Culture, DateTimeStyles.None, out var maxDate))
+                {
+                    paramsList[maxParamName] = SQLiteUtility.FormatDate(maxDate) + " 23:59:59.9999999";
+                }
+                fieldFunction = string.Empty;
+            }
             var criterion = CreateCriterion(field, CompareOperation.Between, minParamName, maxParamName);
             criterion.FieldFunction = fieldFunction;
             return criterion;
