@@ -208,14 +208,13 @@ namespace RalsaZo.Atlas.Common.Query
         public static string BuildCreateTableFromExistingSql(IDbCommand command, string sourceDatabaseName, string targetDatabaseName, string sourceTableName, string targetTableName)
         {
             // The stored CREATE statement is read from sqlite_master in the source database. The
-            // table name is matched with LIKE, so '%' or '_' in the name act as wildcards, and
-            // when there are several matches only the first row is used.
+            // table name must match exactly, and only the first row is used.
             var tableClause = DBTable.Table(sourceDatabaseName, "sqlite_master");
             string sql = SQLiteUtility.ToSQL(DBQuery.Select(DBField.Field("sql"))
                                 .From(tableClause)
                                 .Where(DBComparison.All(
                                 DBComparison.Compare(DBField.Field("type"), Compare.Equals, DBConst.String("table")),
-                                DBComparison.Compare(DBField.Field("tbl_name"), Compare.Like, DBConst.String(sourceTableName)))));
+                                DBComparison.Compare(DBField.Field("tbl_name"), Compare.Equals, DBConst.String(sourceTableName)))));
 
             command.CommandText = sql;
 
