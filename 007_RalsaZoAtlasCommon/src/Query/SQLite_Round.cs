@@ -8,8 +8,8 @@ namespace RalsaZo.Atlas.Common.Query
 {
     /// <summary>
     /// Registered under the name "round", so it replaces SQLite's built-in round on connections
-    /// where it is bound. It only returns a value for the two-argument (mode, date) form and gives
-    /// NULL otherwise.
+    /// where it is bound. It returns a value for the two-argument (mode, date) and (number, digits)
+    /// forms and gives NULL otherwise.
     /// </summary>
     [SQLiteFunction(Name = NAME, FuncType = FunctionType.Scalar)]
     public class SQLite_Round : SQLiteFunction
@@ -22,6 +22,11 @@ namespace RalsaZo.Atlas.Common.Query
             {
                 object dateRoundingMode = args[0];
                 object dateValue = args[1];
+
+                if (dateRoundingMode == null || dateRoundingMode is DBNull || dateValue == null || dateValue is DBNull)
+                    return null;
+                if (dateValue is long && (dateRoundingMode is long || dateRoundingMode is double))
+                    return Math.Round(Convert.ToDouble(dateRoundingMode), (int)Math.Max(0, Math.Min(15, (long)dateValue)), MidpointRounding.AwayFromZero);
 
                 // If the mode cannot be parsed, dataRoundingType is left as the enum's default
                 // value.
