@@ -178,7 +178,7 @@ namespace RalsaZo.Atlas.Common.Query
                         {
 
                             //Subtract one. AX OFFSET is 0 based, which would mean the page below would overlap
-                            pageStartIndex = pageStartIndex - 1;
+                            pageStartIndex = Math.Min(Math.Max(pageStartIndex - 1, 0), queryResult.Count());
                             //Chop out the records before our required starting point.
 
                             queryResult.RemoveRange(0, pageStartIndex);
