@@ -33,7 +33,8 @@ namespace RalsaZo.Atlas.Common.Registry
             {
                 // A null from OpenSubKey means the key is missing and yields false without
                 // logging; only exceptions such as access denied reach the catch.
-                if (RegistryHive.OpenSubKey(_subKey) != null)
+                using (RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey))
+                if (sk1 != null)
                 {
                     subKeyExists = true;
                 }
@@ -57,8 +58,8 @@ namespace RalsaZo.Atlas.Common.Registry
             {
                 // Opened writable so CreateSubKey can add a child; if _subKey does not exist, the
                 // null-conditional makes this a silent no-op that nothing logs.
-                RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey, true);
-                sk1?.CreateSubKey(keyName);
+                using (RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey, true))
+                    sk1?.CreateSubKey(keyName)?.Dispose();
             }
             catch (Exception exception)
             {
@@ -76,7 +77,7 @@ namespace RalsaZo.Atlas.Common.Registry
             bool isExists = false;
             try
             {
-                RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey);
+                using (RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey))
                 if (sk1 != null)
                 {
                     // Contains is an ordinal, case-sensitive match, while registry key names are
@@ -103,7 +104,7 @@ namespace RalsaZo.Atlas.Common.Registry
             var result = new string[] { };
             try
             {
-                RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey);
+                using (RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey))
                 if (sk1 != null)
                 {
                     result = sk1.GetSubKeyNames();
@@ -126,7 +127,7 @@ namespace RalsaZo.Atlas.Common.Registry
             var result = new string[] { };
             try
             {
-                RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey);
+                using (RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey))
                 if (sk1 != null)
                 {
                     result = sk1.GetValueNames();
@@ -153,7 +154,7 @@ namespace RalsaZo.Atlas.Common.Registry
             string result = null;
             try
             {
-                RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey);
+                using (RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey))
 
                 if (sk1 != null)
                 {
@@ -192,8 +193,8 @@ namespace RalsaZo.Atlas.Common.Registry
                 RegistryKey rk = RegistryHive;
                 // CreateSubKey opens the key writable, creating it first if needed, so a write
                 // never fails just because the subkey is missing.
-                RegistryKey sk1 = rk.CreateSubKey(_subKey);
-                sk1.SetValue(keyName, value);
+                using (RegistryKey sk1 = rk.CreateSubKey(_subKey))
+                    sk1.SetValue(keyName, value);
                 isWritten = true;
             }
             catch (Exception exception)
@@ -315,6 +316,7 @@ namespace RalsaZo.Atlas.Common.Registry
                 RegistryKey sk1 = RegistryHive.OpenSubKey(_subKey, true);
                 if (sk1 != null)
                 {
+                    sk1.Dispose();
                     RegistryHive.DeleteSubKeyTree(_subKey);
                 }
                 isDeleted = true;
