@@ -19,12 +19,15 @@ namespace RalsaZo.Atlas.Common.Registry
             var result = false;
             try
             {
-                // The opened key is not disposed here. A missing subkey gives null, which counts
+                // The opened keys are disposed after the check. A missing subkey gives null, which counts
                 // as "does not exist".
-                var key = RegistryKey.OpenBaseKey(RegistryHive, RegistryView.Registry64).OpenSubKey(SubKey);
-                if (key != null)
+                using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive, RegistryView.Registry64))
+                using (var key = baseKey.OpenSubKey(SubKey))
                 {
-                    result = true;
+                    if (key != null)
+                    {
+                        result = true;
+                    }
                 }
             }
             catch (Exception ex)
@@ -43,17 +46,20 @@ namespace RalsaZo.Atlas.Common.Registry
             string result = null;
             try
             {
-                var key = RegistryKey.OpenBaseKey(RegistryHive, RegistryView.Registry64).OpenSubKey(SubKey);
-                if (key != null)
+                using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive, RegistryView.Registry64))
+                using (var key = baseKey.OpenSubKey(SubKey))
                 {
-                    // GetValueKind throws for a missing value name. The catch then logs it at the
-                    // given level; callers pass Information to skip logging for values that are
-                    // expected to be absent.
-                    if (key.GetValueKind(keyName).Equals(RegistryValueKind.String))
+                    if (key != null)
                     {
-                        // Non-string values (DWORD, multi-string and so on) give null, the same as
-                        // a missing value.
-                        result = (string)key.GetValue(keyName);
+                        // GetValueKind throws for a missing value name. The catch then logs it at the
+                        // given level; callers pass Information to skip logging for values that are
+                        // expected to be absent.
+                        if (key.GetValueKind(keyName).Equals(RegistryValueKind.String))
+                        {
+                            // Non-string values (DWORD, multi-string and so on) give null, the same as
+                            // a missing value.
+                            result = (string)key.GetValue(keyName);
+                        }
                     }
                 }
             }
@@ -102,11 +108,13 @@ namespace RalsaZo.Atlas.Common.Registry
             {
                 // CreateSubKey opens the subkey when it already exists, and writing needs
                 // permission on the chosen hive.
-                var key = RegistryKey.OpenBaseKey(RegistryHive, RegistryView.Registry64).CreateSubKey(SubKey);
-
-                // The registry type comes from the runtime type of the value, for example int
-                // gives DWORD and string gives String, and Read only returns String values.
-                key.SetValue(keyName, value);
+                using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive, RegistryView.Registry64))
+                using (var key = baseKey.CreateSubKey(SubKey))
+                {
+                    // The registry type comes from the runtime type of the value, for example int
+                    // gives DWORD and string gives String, and Read only returns String values.
+                    key.SetValue(keyName, value);
+                }
                 result = true;
             }
             catch (Exception ex)
