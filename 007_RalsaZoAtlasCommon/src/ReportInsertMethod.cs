@@ -34,7 +34,7 @@ namespace RalsaZo.Atlas.Common
 
         public void SysLabelUpdate(string[] values)
         {
-            _label = values.ToString();
+            _label = string.Concat(values);
         }
 
         public string[] Labels
