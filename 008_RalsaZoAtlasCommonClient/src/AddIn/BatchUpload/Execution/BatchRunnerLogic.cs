@@ -149,6 +149,9 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
             var progressArg = new BatchRunEventArgs(BatchRunEvent.Progress, statementRun);
             foreach (var stillGoing in operation.Run(cancelToken))
             {
+                // Counted before the report, so the count shown includes the current item.
+                count++;
+
                 // At most about four updates a second. The same event object is reused for every
                 // update.
                 if ((DateTime.Now - lastUpdate).TotalMilliseconds > 250)
@@ -156,18 +159,17 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution
                     lastUpdate = DateTime.Now;
                     var totalTime = (DateTime.Now - startTime).TotalSeconds;
                     // Example: 100 items in 20 s gives a rate of 5/s, and with 300 estimated gives
-                    // 20 / 100 × 200 = 40 s left. On the first update count can be 0, which gives
-                    // a zero rate and an infinite or NaN time left.
+                    // 20 / 100 × 200 = 40 s left. The count is at least 1 here.
                     var rate = count / totalTime;
                     var timeLeft = totalTime / count * (estimateTotalCount - count);
                     var text = $"{count:N0} of {estimateTotalCount:N0} | {rate:N2}/s | {timeLeft:N2} s left";
                     progressArg.SetProgress(count, estimateTotalCount, text);
                     yield return progressArg;
                 }
-
-                // Counted after the report, so the count shown lags one item behind.
-                count++;
             }
+
+            progressArg.SetProgress(count, estimateTotalCount, $"{count:N0} of {estimateTotalCount:N0}");
+            yield return progressArg;
         }
 
         public BatchTask BatchTask { get; }
