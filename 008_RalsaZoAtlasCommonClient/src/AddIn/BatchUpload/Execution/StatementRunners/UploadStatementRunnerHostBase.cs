@@ -28,9 +28,11 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution.StatementRunner
                 throw new System.NullReferenceException("SplitUploadStatement: 'uploadStatement.UploadQuery' is null");
 
             UploadQuery originalUploadQuery = uploadStatement.UploadQuery;
-            // From here to the restore at the end nothing catches exceptions, so a throw leaves
-            // the clone set on the statement.
+            // The restore at the end runs in a finally block, so a throw still puts the
+            // original back on the statement.
             uploadStatement.UploadQuery = ObjectCopier.Clone(uploadStatement.UploadQuery);
+            try
+            {
 
             //
             // resolve the query to be used in splitting into multiple uploads
@@ -46,7 +48,11 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution.StatementRunner
                 result.SplitResult = splitter.SplitTask(uploadStatement, new List<IQueryResult>(res.Data));
             }
 
-            uploadStatement.UploadQuery = originalUploadQuery;
+            }
+            finally
+            {
+                uploadStatement.UploadQuery = originalUploadQuery;
+            }
             return result;
         }
 
@@ -74,8 +80,8 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.BatchUpload.Execution.StatementRunner
         {
             if (uploadQuery == null)
                 throw new System.NullReferenceException("RunUpload: 'uploadQuery' is null");
-            // This checks uploadQuery again, so a null uploadData still reaches the upload logic.
-            if (uploadQuery == null)
+            // The rows to upload must be present as well.
+            if (uploadData == null)
                 throw new System.NullReferenceException("RunUpload: 'uploadData' is null");
 
             return GetUploadLogic().RunUploadQuery(uploadQuery, uploadData);
