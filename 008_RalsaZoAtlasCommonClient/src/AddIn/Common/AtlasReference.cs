@@ -16,7 +16,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Common
         private static readonly Regex NameRegex = new Regex(@"^=?(?<Name>.+)$", RegexOptions.Compiled);
 
         private static readonly Regex ExcelRelativeColumnRegex =
-            new Regex(@"^=?(\[@\[(?<ColumnName>[^\]]+)\]\])|(\[@(?<ColumnName>[^\]]+)\])$", RegexOptions.Compiled);
+            new Regex(@"^=?(?:(\[@\[(?<ColumnName>[^\]]+)\]\])|(\[@(?<ColumnName>[^\]]+)\]))$", RegexOptions.Compiled);
 
         public string Name { get; set; }
         public string ColumnName { get; set; }
@@ -99,7 +99,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Common
             }
 
             var match = TableColumnRegex.Match(refersTo);
-            if (match.Success)
+            if (match.Success && !ExcelRelativeColumnRegex.IsMatch(refersTo))
             {
                 var tableName = match.Groups["TableName"].Value;
                 var columnName = match.Groups["ColumnName"].Value;
