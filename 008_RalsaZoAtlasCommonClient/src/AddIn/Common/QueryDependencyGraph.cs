@@ -46,7 +46,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Common
             foreach (var query in queries)
             {
                 if (query == null) continue;
-                var name = query.ContentControlTitle;
+                var name = query.ContentControlTitle?.ToUpperInvariant();
                 var referencedControls = GetQueryReferences(query).ToArray();
                 // A query with no references is added as a node of its own so that the sort still
                 // returns it.
@@ -56,7 +56,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Common
                     {
                         // Relative-column references have a null Name, so they are passed here as
                         // a null node.
-                        _graph.DependsOn(name, reference.Name);
+                        _graph.DependsOn(name, reference.Name?.ToUpperInvariant());
                     }
                 }
                 else
@@ -80,7 +80,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Common
             {
                 LookupQueryByName.TryGetValue(name, out var _ );
                 var dependentQueries =
-                    _graph.NodesDependingOn(name)
+                    _graph.NodesDependingOn(name?.ToUpperInvariant())
                         .Select(node =>
                         {
                             LookupQueryByName.TryGetValue(node, out var clientQuery);
