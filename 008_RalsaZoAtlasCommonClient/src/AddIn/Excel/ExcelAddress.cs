@@ -86,8 +86,11 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Excel
         {
             // The cache lookup runs before upper-casing, which is safe only because the cache
             // ignores case.
-            if (GetColumnNumberCache.TryGetValue(column, out int cachedValue))
-                return cachedValue;
+            lock (GetColumnNumberCache)
+            {
+                if (GetColumnNumberCache.TryGetValue(column, out int cachedValue))
+                    return cachedValue;
+            }
             int ndx = 0;
             int location_length = A1ColumnLetters.Length;
             column = column.ToUpper();
@@ -96,7 +99,10 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Excel
                 int ndx_char_val = A1ColumnLetters.IndexOf(col_char) + 1;
                 ndx = (ndx * location_length) + ndx_char_val;
             }
-            GetColumnNumberCache[column] = ndx;
+            lock (GetColumnNumberCache)
+            {
+                GetColumnNumberCache[column] = ndx;
+            }
             return ndx;
         }
 
