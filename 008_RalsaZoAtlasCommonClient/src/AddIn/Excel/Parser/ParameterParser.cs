@@ -217,8 +217,8 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Excel.Parser
 	void EndParenthesis()
 	{
 	    var args = ParameterResultStack.Pop();
-	    // EndIndex is the position of the ")" itself, not the position after it.
-	    args.EndIndex = la.pos; // The next token is the close paren in this case, but no other token HOPEFULLY.
+	    // EndIndex is the position just after the ")", so a range ends with it.
+	    args.EndIndex = t.pos + 1; // t is the ")" that was just matched.
 	    // Inserting at the front orders results with the outermost group first.
 	    Results.Insert(0, args);
 	}
