@@ -37,7 +37,7 @@ namespace RalsaZo.Atlas.CommonClient.AddIn
 
                 double val = System.Convert.ToDouble(cellValue);
                 // Only values above int.MaxValue set isLong; large negative values do not.
-                isLong = val > int.MaxValue;
+                isLong = isLong || val > int.MaxValue;
 
                 // Zero and whole numbers like 3.0 give no type; 2.5 gives "Real".
                 if (Math.Abs(val) > double.Epsilon && Math.Abs(val % 1) > double.Epsilon)
