@@ -923,10 +923,17 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Upload
                             foreach (int index in list3)
                             {
                                 string str2 = stringValues[index][i];
-                                if (fieldTypes[index].Equals("Int64") || fieldTypes[index].Equals("Integer") || fieldTypes[index].Equals("Real"))
+                                if (fieldTypes[index].Equals("Int64") || fieldTypes[index].Equals("Integer") || fieldTypes[index].Equals("Int16") || fieldTypes[index].Equals("Real"))
                                 {
                                     switch (fieldTypes[index])
                                     {
+                                        case "Int16":
+                                            short shortValue;
+                                            if (short.TryParse(str2, out shortValue) && !shortValue.Equals((short)0))
+                                            {
+                                                flag3 = false;
+                                            }
+                                            break;
                                         case "Int64":
                                             long longValue;
                                             if (long.TryParse(str2, out longValue) && !longValue.Equals(0L))
