@@ -168,11 +168,11 @@ namespace RalsaZo.Atlas.CommonClient.Common.AttachedProperties
 				if (!_updatingView)
 				{
 					_updatingView = true;
-					// The view selection is rebuilt only from NewItems of the event, so a Remove
-					// or Reset empties it and an Add leaves only the added items.
+					// The view selection is rebuilt from the whole bound list, so it matches
+					// the list after any add, remove or reset.
 					ListBox.SelectedItems.Clear();
-					if (e.NewItems != null)
-						foreach (var item in e.NewItems)
+					if (sender is IList list)
+						foreach (var item in list)
 							ListBox.SelectedItems.Add(item);
 					_updatingView = false;
 				}
@@ -274,11 +274,11 @@ namespace RalsaZo.Atlas.CommonClient.Common.AttachedProperties
 				if (!_updatingView)
 				{
 					_updatingView = true;
-					// As in CollectionEventHandler, only NewItems survive; removals clear the
-					// selection.
+					// As in CollectionEventHandler, the selection is rebuilt from the whole
+					// bound list.
 					Selector.SelectedItems.Clear();
-					if (e.NewItems != null)
-						foreach (var item in e.NewItems)
+					if (sender is IList list)
+						foreach (var item in list)
 							Selector.SelectedItems.Add(item);
 					_updatingView = false;
 				}
