@@ -66,9 +66,9 @@ namespace RalsaZo.Atlas.CommonClient.Common.Controls
 
         public static CustomPopupPlacement[] RightMiddle(Size size, Size targetSize, Point offset)
         {
-            // Abs means a popup shorter than the target is still shifted upward, not down; heights
-            // 30 and 50 both give -10 against a target of 40.
-            offset.Offset(targetSize.Width, -(System.Math.Abs(size.Height - targetSize.Height) / 2));
+            // Centres vertically beside the target; heights 30 and 50 give +5 and -5 against a
+            // target of 40.
+            offset.Offset(targetSize.Width, -(size.Height - targetSize.Height) / 2);
 
             return new CustomPopupPlacement[]
             {
