@@ -82,8 +82,8 @@ namespace RalsaZo.Atlas.CommonClient.Compiler.Visitors
             }
             catch (Exception ex)
             {
-                // Reports the CLR type of the result object, not the formula type name.
-                var type = eval == null ? "<NULL>" : eval.GetType().ToString();
+                // Reports the CLR type of the result value, not the formula type name.
+                var type = eval == null || eval.Value == null ? "<NULL>" : eval.Value.GetType().ToString();
 
                 throw new InvalidCastException(string.Format("Failed to cast '{0}' to decimal.", type), ex);
             }
