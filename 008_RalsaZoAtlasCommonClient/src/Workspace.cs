@@ -120,8 +120,10 @@ namespace RalsaZo.Atlas.CommonClient
 
         public void Rename(string newTitle)
         {
-            // This moves the folder but does not update Title or SnippetsDirectory.
+            // This moves the folder and updates Title and SnippetsDirectory.
             RootDirectory.MoveTo(Path.Combine(RootDirectory.Parent.FullName, newTitle));
+            Title = RootDirectory.Name;
+            SnippetsDirectory = new DirectoryInfo(Path.Combine(RootDirectory.FullName, SnippetsDirectoryName));
         }
 
         private static void DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs)
@@ -160,8 +162,8 @@ namespace RalsaZo.Atlas.CommonClient
         public void SaveSnippet(AtlasSnippet snippet, string subDirectoryName, string fileTitle, bool isOverwrite)
         {
             var snippetFile = GetSnippetFile(subDirectoryName, fileTitle);
-            // Without isOverwrite an existing file is opened and written over from the start. A
-            // shorter snippet would leave trailing bytes from the old file.
+            // Without isOverwrite an existing file is opened and truncated before it is written
+            // over from the start.
             if (snippetFile.Exists && isOverwrite)
                 snippetFile.Delete();
 
@@ -172,7 +174,7 @@ namespace RalsaZo.Atlas.CommonClient
                 parentDirectory.Refresh();
             }
 
-            using (var stream = snippetFile.OpenWrite())
+            using (var stream = snippetFile.Open(FileMode.Create, FileAccess.Write))
             {
                 AtlasIO.Serialize(snippet, stream);
             }
