@@ -58,8 +58,8 @@ namespace RalsaZo.Atlas.Controls.MVM
         private readonly Func<IAtlasClientService>? _getClient;
         private readonly SnippetDragDropBehaviour _snippetDragState;
         /// <summary>
-        /// Keys are plain concatenations of the names, e.g. connection "Sales" and table "Orders"
-        /// give "SalesOrders". MainTable appends the field name and may store null values, and
+        /// Keys join the names with a '\0' separator, e.g. connection "Sales" and table "Orders"
+        /// give "Sales\0Orders". MainTable appends the field name and may store null values, and
         /// EntityByName and Entity write to the same dictionary.
         /// </summary>
         private readonly Dictionary<string, Entity> _entityCache = new Dictionary<string, Entity>();
@@ -551,7 +551,7 @@ namespace RalsaZo.Atlas.Controls.MVM
                 throw new Exception("Table name cannot be empty");
             }
 
-            var key = connection + tableName;
+            var key = connection + "\0" + tableName;
             var entity = Client.Entity(connection, tableName, refresh);
             if (entity == null)
             {
@@ -598,7 +598,7 @@ namespace RalsaZo.Atlas.Controls.MVM
                 throw new Exception("Table name cannot be empty");
             }
 
-            var key = connection + tableName;
+            var key = connection + "\0" + tableName;
             if (!_entityCache.TryGetValue(key, out var entity))
             {
                 try
@@ -639,7 +639,7 @@ namespace RalsaZo.Atlas.Controls.MVM
                 throw new Exception("Field name cannot be empty");
             }
 
-            var key = connectionName + tableName + fieldName;
+            var key = connectionName + "\0" + tableName + "\0" + fieldName;
             if (!_entityCache.TryGetValue(key, out var entity))
             {
                 entity = Client.MainTable(connectionName, tableName, fieldName);
