@@ -586,6 +586,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector
                     if (!selectedStatements.Any())
                     {
                         selectedStatements.Add(statement);
+                        statement.IsChecked = true;
                     }
 
                     // One context is shared by every copy made in this command.
