@@ -162,6 +162,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.Forms
                         b.UploadQueries.Add(new UploadQueryItem(query2, b));
                         b.SelectedUpload = b.UploadQueries.First();
                         b.IsSplitByColumn = true;
+                        r.StatementBuilders.Add(b);
+                        r.SelectedBuilder = b;
                         return r;
                     });
                 }
