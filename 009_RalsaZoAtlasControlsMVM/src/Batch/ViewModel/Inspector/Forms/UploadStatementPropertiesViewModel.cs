@@ -51,10 +51,10 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.Forms
 			    {
 				    if (value.IsSelected)
 				    {
-					    // The field is reset first so that Set sees a change and raises
-					    // PropertyChanged even though the same column was picked again.
+					    // The field is cleared and PropertyChanged is raised so bound views
+					    // drop the selection when the same column is picked again.
 					    _splitByColumn = null;
-						Set(() => SplitByColumn, ref _splitByColumn, value);
+						RaisePropertyChanged(() => SplitByColumn);
 					    value.IsSelected = false;
 					    Statement.Common.SplitByColumnFieldKey = string.Empty;
 				    }
