@@ -326,9 +326,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.StepBuilders
 
             if (IsSplitByColumn)
             {
-                // string.Equals compares ordinally and case-sensitively here. SplitByColumn?.Key
+                // string.Equals ignores case here, as the constructor's match does. SplitByColumn?.Key
                 // yields null when no column is set, which differs from any non-blank stored key.
-                if (!string.Equals(SplitByColumn?.Key, statementSplitByColumnField))
+                if (!string.Equals(SplitByColumn?.Key, statementSplitByColumnField, System.StringComparison.InvariantCultureIgnoreCase))
                 {
                     return true;
                 }
