@@ -501,7 +501,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
     /// </summary>
     private BatchState GetStoppedState()
     {
-      var states = BatchRunner.BatchTask.GetAllStatementRuns().Select(statement => statement.Status.State).ToList();
+      var states = BatchTask.GetAllStatementRuns().Select(statement => statement.Status.State).ToList();
 
       if (states.All(state => state == ExecutionState.Ready))
       {
