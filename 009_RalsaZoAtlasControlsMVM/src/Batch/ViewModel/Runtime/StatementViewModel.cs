@@ -125,12 +125,28 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Runtime
                     }
                 }
 
+                if (e.Action == NotifyCollectionChangedAction.Reset)
+                {
+                    foreach (var previous in _knownChildren)
+                    {
+                        if (!Statements.Contains(previous))
+                        {
+                            previous.Parent = null;
+                        }
+                    }
+                }
+
+                _knownChildren.Clear();
+                _knownChildren.AddRange(Statements);
+
                 foreach (var item in Statements)
                 {
                     item.Parent = this;   
                 }
             });
         }
+
+        private readonly System.Collections.Generic.List<StatementViewModel> _knownChildren = new();
 
         private StatementViewModel _Parent;
 
