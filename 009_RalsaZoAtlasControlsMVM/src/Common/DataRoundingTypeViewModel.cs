@@ -82,7 +82,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
         {
             // Equality rests on the hash code alone, which is the hash of Value, so two instances
             // that hold the same value are equal even if their labels differ.
-            return obj.GetHashCode().Equals(this.GetHashCode());
+            return obj != null && obj.GetHashCode().Equals(this.GetHashCode());
         }
 
         public override string ToString()
