@@ -33,7 +33,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
             {
                 return ((DataRoundingTypeViewModel)value).Value;
             }
-            return RalsaZo.Atlas.Common.PCL.SortOrder.None;
+            return DataRoundingType.None;
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider)
