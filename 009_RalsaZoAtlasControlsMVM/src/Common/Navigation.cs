@@ -109,7 +109,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
                 // Next activates the page just after the active one without changing the history.
                 return new RelayCommand(
                     () => this.SetActive(this.Pages[this.Pages.IndexOf(this.Active) + 1], true),
-                    () => this.Active != null && this.Pages.Contains(this.Active) && this.Active != this.Pages.LastOrDefault());
+                    () => this.Active != null && this.Pages.Contains(this.Active) && this.Pages.IndexOf(this.Active) < this.Pages.Count - 1);
             }
         }
 
