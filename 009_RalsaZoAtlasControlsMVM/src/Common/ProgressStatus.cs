@@ -55,7 +55,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
                     _stats.Elapsed(current, total, out _, out var remaining);
                     return $"{current:N0} / {this._total:N0} | remaining: {remaining:N2}s";
                 };
-                await progress.ReportAsync(this._count, this._total);
+                await progress.ReportAsync(this._count - 1, this._total);
             }
         }
 
@@ -107,7 +107,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
                     _stats.Elapsed(current, total, out var rate, out var remaining);
                     return $"{current:N0} / {this._total:N0} | rate: {rate:N0}/s | remaining: {remaining:N2}s | start mem: {this._startMem:N2}MB | mem: {mem:N2}MB | delta mem: {memD:N2}MB";
                 };
-                await progress.ReportAsync(this._count, this._total);
+                await progress.ReportAsync(this._count - 1, this._total);
             }
         }
 
