@@ -106,17 +106,21 @@ namespace RalsaZo.Atlas.Controls.MVM.DocumentProperties.Navigation
 
             _isUpdating = true;
 
-            if (!_isSelectingControl)
+            try
             {
-                ReloadControls();
+                if (!_isSelectingControl)
+                {
+                    ReloadControls();
 
-                RebuildPages();
+                    RebuildPages();
 
-                MarkSelectedControl();
+                    MarkSelectedControl();
+                }
             }
-
-
-            _isUpdating = false;
+            finally
+            {
+                _isUpdating = false;
+            }
         }
 
 
