@@ -173,6 +173,10 @@ namespace RalsaZo.Atlas.Controls.MVM.DocumentProperties.Parameters
 
 		private void FindUsages()
 		{
+			if (Callback == null)
+			{
+				return;
+			}
 			var queryManager = Callback.Atlas.AtlasAddIn.DocumentQueryManager;
 			// Usages are searched by the wrapped parameter's name rather than the edited Name
 			// field.
