@@ -143,7 +143,7 @@ namespace RalsaZo.Atlas.Controls.MVM.DrillDown.ContextPane.Comparers
         {
             // A page matches only when title, orientation, page layout, layout, visibility and
             // aspect ratio all match.
-            if (!left.Title.Equals(right.Title))
+            if (!(left.Title ?? string.Empty).Equals(right.Title ?? string.Empty))
             {
                 return false;
             }
