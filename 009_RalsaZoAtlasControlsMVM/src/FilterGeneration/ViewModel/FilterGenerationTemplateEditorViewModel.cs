@@ -84,6 +84,7 @@ namespace RalsaZo.Atlas.Controls.MVM.FilterGeneration.ViewModel
         {
             foreach(FilterLayoutEditorViewModel layout in LayoutEditors)
             {
+                CollectionChangedEventManager.RemoveHandler(layout.Layout.Filters, OnLayoutFiltersCollectionChanged);
                 layout.Cleanup();
             }
             InQueryLayoutEditor.Cleanup();
