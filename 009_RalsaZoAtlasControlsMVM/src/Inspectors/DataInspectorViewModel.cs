@@ -276,12 +276,12 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
         }
 
         /// <summary>
-        /// Cleans up each server group reached through Connections, which detaches its
+        /// Cleans up each server group of every master query's connections, which detaches its
         /// SelectedFields handler.
         /// </summary>
         public override void Cleanup()
         {
-            foreach (var serverGroup in Connections.SelectMany(con => con.ServerQueries))
+            foreach (var serverGroup in MasterQueryVms.SelectMany(m => m.Connections).SelectMany(con => con.ServerQueries))
             {
                 serverGroup.Cleanup();
             }
