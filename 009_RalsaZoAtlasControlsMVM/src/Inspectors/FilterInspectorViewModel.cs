@@ -63,15 +63,15 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
         /// </returns>
         private List<string> InnerValidate()
         {
-            // Any failure while checking is swallowed and reported as an empty list, which reads
-            // as "no filter issues".
+            // Any failure while checking is reported as an issue carrying the error's message, so
+            // the filters are not taken as valid.
             try
             {
                 return ClientQueryVMValidation.CheckFilterIssues(this.Inspector.ClientQueryVm, this.Inspector.Atlas);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return new List<string>();
+                return new List<string> { ex.Message };
             }
         }
         
