@@ -279,7 +279,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
         private void RefreshFiltersView()
         {
             FiltersView.Clear();
-            FiltersView.AddRange(Filters.Where(filterNode => !FilterGenerationEditor.IsGenerateFilter(filterNode)));
+            FiltersView.AddRange(Filters.Where(filterNode => FilterGenerationEditor is null || !FilterGenerationEditor.IsGenerateFilter(filterNode)));
         }
 
         private bool IsUploadQuery { get; }
