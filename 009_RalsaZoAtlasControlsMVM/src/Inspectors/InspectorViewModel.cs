@@ -179,6 +179,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors {
 			this.Filters.LoadQuery(clientQueryVm);
 			this.Style.LoadQuery(clientQueryVm);
 			this.Link.LoadQuery(clientQueryVm);
+			this.RegisterTabItemEvents();
 
 			// Called after every tab has loaded, because it reads the IsVisible values of Link and
 			// Style, which the load can change.
