@@ -62,7 +62,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
             // before then.
             if (QueryVm != null)
             {
-                CollectionChangedEventManager.RemoveHandler(QueryVm.OutputFields, OnOutputFieldsChanged);
+                CollectionChangedEventManager.RemoveHandler(QueryVm.MasterQueryVms, OnMasterQueriesChanged);
+                foreach (var masterQuery in QueryVm.MasterQueryVms)
+                    CollectionChangedEventManager.RemoveHandler(masterQuery.OutputFields, OnOutputFieldsChanged);
                 PropertyChangedEventManager.RemoveHandler(QueryVm, OnLinksValidityChanged, GetPropertyName(() => QueryVm.AreLinksValid));
             }
 
@@ -118,12 +120,15 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
             // Cleanup works on the current QueryVm, so it must run before QueryVm is replaced, or
             // the old query's handlers would stay attached.
             Cleanup();
+            CollectionChangedEventManager.AddHandler(MasterQueryVmLinks, OnLinksChanged);
 
             QueryVm = queryVm;
             // The handler fires only for the AreLinksValid property of the query, not for its
             // other property changes.
             PropertyChangedEventManager.AddHandler(QueryVm, OnLinksValidityChanged, GetPropertyName(() => QueryVm.AreLinksValid));
             CollectionChangedEventManager.AddHandler(QueryVm.MasterQueryVms, OnMasterQueriesChanged);
+            foreach (var masterQuery in QueryVm.MasterQueryVms)
+                CollectionChangedEventManager.AddHandler(masterQuery.OutputFields, OnOutputFieldsChanged);
             RebuildLinks(queryVm);
             RaisePropertyChanged(() => AreLinksValid);
             RaisePropertyChanged(() => HasLinks);
