@@ -167,7 +167,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Panes
 				if (list.Any())
 				{
 					var pane = LeftPane.GetTaskPane();
-					if (!pane.Visible)
+					if (pane != null && !pane.Visible)
 					{
 						pane.Visible = true;
 					}
