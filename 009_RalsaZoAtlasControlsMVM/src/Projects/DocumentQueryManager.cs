@@ -198,13 +198,13 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects
         {
             // Iterates a copy of the entries, because removing from the dictionary while
             // enumerating it would throw InvalidOperationException.
-            foreach (var entry in this.Projects.ToList())
+            foreach (var entry in this.ContentIdToQueryLookup.ToList())
             {
                 var controlName = entry.Key;
-                // Only projects whose key the predicate rejects are removed;
-                // ContentIdToQueryLookup is not touched.
+                // Only queries whose content id the predicate rejects are removed;
+                // Projects is not touched.
                 if (!isContentExist(controlName))
-                    DeleteProject(controlName);
+                    DeleteQuery(controlName);
             }
         }
 
