@@ -22,6 +22,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects.Pages.Contents
     public class ImageContentViewModel : ContentViewModelBase
     {
         private BitmapImage _imageSource;
+        private byte[] _data;
 
         public BitmapImage ImageSource
         {
@@ -45,6 +46,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects.Pages.Contents
 
         private void Load(byte[] data)
         {
+            _data = data;
+
             try
             {
                 // The error is cleared first, so a successful reload removes an earlier failure
@@ -143,8 +146,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects.Pages.Contents
             try
             {
                 // The bitmap is re-encoded as PNG whatever its original format was. If ImageSource
-                // is null or encoding fails, ImageData is stored as null while the other settings
-                // are still saved.
+                // is null or encoding fails, the bytes last loaded are stored as ImageData while the
+                // other settings are still saved.
                 var encoder = new PngBitmapEncoder();
 
                 var frame = BitmapFrame.Create(ImageSource);
@@ -157,7 +160,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects.Pages.Contents
             }
             catch
             {
-                data = null;
+                data = _data;
             }
 
             return new ImageContent
