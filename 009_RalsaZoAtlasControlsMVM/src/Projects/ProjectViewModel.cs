@@ -372,6 +372,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Projects
 
         private ProjectViewModel(string title)
         {
+            _project = new Project();
             Title = title;
             DocumentQueryManager = new DocumentQueryManager();
         }
