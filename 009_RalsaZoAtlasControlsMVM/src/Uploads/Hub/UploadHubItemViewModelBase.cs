@@ -96,7 +96,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Hub
         /// </summary>
         public RelayCommand PasteCommand
         {
-            get { return Callback.PasteSnippetCommand; }
+            get { return Callback?.PasteSnippetCommand; }
         }
 
         public RelayCommand PreviewCommand
@@ -153,7 +153,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Hub
                     Callback.Rename(this, title);
                 }, delegate (string title)
                 {
-                    return (Callback.CanDesignUpload && !string.IsNullOrEmpty(title) && !Title.Equals(title));
+                    return (CallbackCanDesignUpload() && !string.IsNullOrEmpty(title) && !Title.Equals(title));
                 });
             }
         }
