@@ -169,13 +169,13 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Inspectors
                 templates.Add(template);
 
             }
-            // For journals this sets the first two titles again and needs at least two templates;
-            // with only one, templates[1] throws ArgumentOutOfRangeException.
+            // For journals this sets the first two titles again; the second only when there is one.
             switch (UploadQuery.UploadType)
             {
                 case UploadQueryType.Journal:
                     templates[0].Title = AtlasLabel.Instance.JournalHeader;
-                    templates[1].Title = AtlasLabel.Instance.JournalLine;
+                    if (templates.Count > 1)
+                        templates[1].Title = AtlasLabel.Instance.JournalLine;
                     break;
             }
             Templates.Clear();
