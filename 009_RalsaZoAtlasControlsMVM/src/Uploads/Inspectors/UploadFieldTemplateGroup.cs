@@ -85,7 +85,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Inspectors
         /// </summary>
         public override void Cleanup()
         {
-            CollectionChangedEventManager.RemoveHandler(Template.UploadFields, OnFieldsChanged);
+            if (Template != null)
+                CollectionChangedEventManager.RemoveHandler(Template.UploadFields, OnFieldsChanged);
         }
         private void OnFieldsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -127,9 +128,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Inspectors
 
                 foreach (var output in Template.UploadFields)
                 {
-                    // Only Fields is searched, so a field that currently sits in UniqueFields gets
-                    // a new node.
-                    var field = Fields.FirstOrDefault(node => node.Info == output);
+                    // Both lists are searched, so a field keeps its node when it moves between
+                    // them.
+                    var field = GetAllFields().FirstOrDefault(node => node.Info == output);
 
                     if (field == null)
                     {
@@ -245,7 +246,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Inspectors
                        }
 
                    },
-                   () => !DataSource.IsMissing
+                   () => DataSource != null && !DataSource.IsMissing
                );
             }
         }   
