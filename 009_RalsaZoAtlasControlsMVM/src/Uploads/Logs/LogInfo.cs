@@ -38,7 +38,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Logs
                         {
                             var dataRowDetails = dataRow as DataRowDetails;
                             writer.WriteLine(string.Join("\t", dataRow.ItemArray));
-                            if(dataRowDetails != null)
+                            if(dataRowDetails != null && dataRowDetails.Details != null)
                                 writer.WriteLine(string.Join(System.Environment.NewLine, dataRowDetails.Details));
                         }
         }
