@@ -70,7 +70,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewOptions
 
         bool IsBatch { get; }
 
-        public Visibility BatchOptionsVisibility => Visibility.Collapsed;
+        public Visibility BatchOptionsVisibility => IsBatch ? Visibility.Visible : Visibility.Collapsed;
 
         public Visibility UploadOptionsVisibility => IsBatch ? Visibility.Collapsed : Visibility.Visible;
 
