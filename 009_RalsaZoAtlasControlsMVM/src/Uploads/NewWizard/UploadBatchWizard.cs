@@ -494,6 +494,17 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard
                 Query.UploadTemplates.Clear();
                 Query.UploadTemplates.Add(template);
             }
+            else
+            {
+                // The kept header takes the current upload type; a lines template stays only for Journal.
+                Query.Template1.UploadType = Query.UploadType;
+                if (Query.UploadType != UploadQueryType.Journal)
+                {
+                    var header = Query.UploadTemplates.Take(1).ToList();
+                    Query.UploadTemplates.Clear();
+                    Query.UploadTemplates.AddRange(header);
+                }
+            }
             var item = ShowTemplate1Fields();
 
             // Append and Update have no steps after the fields, so that page becomes the last
