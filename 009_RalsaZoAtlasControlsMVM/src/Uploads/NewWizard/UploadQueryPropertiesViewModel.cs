@@ -32,7 +32,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard
             {
                 Help = HelpViewModel.CreateFeatureHelp(Atlas,HelpFeatureCodes.Upload.Properties);
             }
-            MetaDataEditor = new MetaDataEditorViewModel(Atlas,Query.MetaData);
+            MetaDataEditor = new MetaDataEditorViewModel(Atlas,Query?.MetaData);
             JournalHeaderColumns = new List<ReturnFieldNode>();
             // The "(None)" entry has no FieldVm; the code below relies on that to tell it apart
             // from real columns.
@@ -117,7 +117,10 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.NewWizard
                     {
                         key = value.FieldVm.Key;
                     }
-                    Query.ReturnFieldKey = key;
+                    if (Query!=null)
+                    {
+                        Query.ReturnFieldKey = key;
+                    }
                 }
             }
         }
