@@ -125,8 +125,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Result
             }
             catch (Exception x)
             {
-                // A failure anywhere in the run is shown as an error message. Values set before
-                // the failure are left as they are.
+                // A failure anywhere in the run is shown as an error message and marks the status
+                // as Error. Other values set before the failure are left as they are.
+                UploadResultStatistics.Status = RuntimeStatus.Error;
                 Atlas.ShowErrorMessage("Upload failed", x);
             }
         }
