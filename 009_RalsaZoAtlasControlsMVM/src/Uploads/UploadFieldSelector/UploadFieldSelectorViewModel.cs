@@ -50,8 +50,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.UploadFieldSelector
 		private Dictionary<string, UploadFieldNode> PrimaryFieldsLookup { get; set; }
 
 		/// <summary>
-		/// Its Key is compared in LoadQuery to decide whether to reload the fields. Its Name is
-		/// used in LoadSelection to tell primary fields from fields of joined data sources.
+		/// Its Key is compared in LoadQuery to decide whether to reload the fields. Its Key is
+		/// also used in LoadSelection to tell primary fields from fields of joined data sources.
 		/// </summary>
 		private NewDataSource PrimaryDataSource { get; set; }
 
@@ -534,7 +534,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.UploadFieldSelector
 			foreach (var fieldVm in ServerQueryMv.SelectedFields)
 			{
 				UploadFieldNode fieldNode;
-				if (fieldVm.DataSource.Name.Equals(PrimaryDataSource.Name))
+				if (fieldVm.DataSource.Key.Equals(PrimaryDataSource.Key))
 				{
 					if (PrimaryFieldsLookup.ContainsKey(fieldVm.Name))
 					{
