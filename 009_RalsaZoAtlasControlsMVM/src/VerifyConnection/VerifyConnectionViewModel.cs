@@ -233,10 +233,10 @@ namespace RalsaZo.Atlas.Controls.MVM.VerifyConnection
 
         bool ReplaceLiveConnections()
         {
-            // Keys are original connection names, matched case-insensitively; each selected,
-            // matched group whose target differs from its original name adds one entry and has its
-            // error cleared.
-            var replacementLookup = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            // Keys are original connection names, matched case-sensitively as the groups are; each
+            // selected, matched group whose target differs from its original name adds one entry
+            // and has its error cleared.
+            var replacementLookup = new Dictionary<string, string>(StringComparer.Ordinal);
 
             var connectionGroups = new List<ConnectionGroup>();
             foreach (ConnectionGroup connection in GetAllConnections())
