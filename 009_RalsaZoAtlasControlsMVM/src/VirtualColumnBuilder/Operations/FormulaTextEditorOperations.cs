@@ -198,14 +198,14 @@ namespace RalsaZo.Atlas.Controls.MVM.VirtualColumnBuilder.Operations
             var nestedEditor = Factory.CreateEditor(editor.Navigation, editor, EditorSyntax.NestedValueFormula);
             var formulaEditor = editor.Navigation.Host as FormulaEditorBase;
             // The seed text is the nested editor's first field, but only when the host is a
-            // FormulaEditorBase and that field's index is above 0. It is inserted through an empty
+            // FormulaEditorBase and that field's index is 0 or above. It is inserted through an empty
             // selection, so the text is only the variable's name; in every other case the text is
             // the constant 0.
             var firstInputField = formulaEditor != null ? nestedEditor.Fields.FirstOrDefault() : null;
             if (firstInputField != null)
             {
                 var columnIndex = formulaEditor.GetFieldIndex(firstInputField);
-                if (columnIndex > 0)
+                if (columnIndex >= 0)
                 {
                     InsertFieldAtEditorSelection(formulaEditor, nestedEditor, new SelectionText("", "", ""), columnIndex);
                 }
