@@ -48,7 +48,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields
             using (new BusyCursor())
             {
                 Callback = callback;
-                Help = HelpViewModel.CreateFeatureHelp(Callback.Atlas, HelpFeatureCodes.AddMore.Fields);
+                Help = Callback == null ? null : HelpViewModel.CreateFeatureHelp(Callback.Atlas, HelpFeatureCodes.AddMore.Fields);
                 foreach (TableInfo table in tables)
                 {
                     DataSourceFieldSelectorViewModel selector = new DataSourceFieldSelectorViewModel(table, this);
