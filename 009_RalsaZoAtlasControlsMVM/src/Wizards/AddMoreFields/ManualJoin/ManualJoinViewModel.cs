@@ -383,12 +383,14 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields.ManualJoin
         }
 
         /// <summary>
-        /// Only the text is cleared; the source field, target table and target field error flags
-        /// keep their values.
+        /// Clears the text along with the source field, target table and target field error flags.
         /// </summary>
         private void ClearErrorMessages()
         {
             this.Error = string.Empty;
+            this.IsSourceFieldError = false;
+            this.IsTargetTableError = false;
+            this.IsTargetFieldError = false;
         }
 
         /// <summary>
