@@ -484,7 +484,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Common
         {
             // Layout group membership is kept by the filter generation editor, not by the node,
             // and the getter asks the editor each time.
-            get { return FilterGenerationEditor.GetFilterLayout( this); }
+            get { return FilterGenerationEditor?.GetFilterLayout( this); }
             set 
             { 
                 // The editor moves the node first, and the change is raised afterwards so bindings
