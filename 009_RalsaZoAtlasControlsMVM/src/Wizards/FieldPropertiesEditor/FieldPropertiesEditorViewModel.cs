@@ -183,12 +183,15 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor
                     HideAction();
                 var range = Atlas.Core.PickRange(title, absoluteReference);
                 pickCallback(range);
-                if (UnhideAction != null)
-                    UnhideAction();
             }
             catch (Exception ex)
             {
                 Atlas.ShowErrorMessage("Failed to show pick for filter", ex);
+            }
+            finally
+            {
+                if (UnhideAction != null)
+                    UnhideAction();
             }
         }
 
