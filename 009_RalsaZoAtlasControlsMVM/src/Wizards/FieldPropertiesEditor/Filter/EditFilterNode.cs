@@ -153,7 +153,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.Filter {
                             }
                             RaisePropertyChanged(() => IsExist);
                         } catch (Exception ex) {
-                            Atlas.ShowErrorMessage("Unexpected error when toggling filter", ex);
+                            Atlas?.ShowErrorMessage("Unexpected error when toggling filter", ex);
                         }
                     }
                 );
