@@ -106,6 +106,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField
             {
                 ValueEditors.Add(new UploadValueEditor(FieldVm, value, Atlas, PickAction, LookupFieldValue));
             }
+            RaisePropertyChanged(() => PrimaryValueEditor);
         }
 
         /// <summary>
