@@ -124,7 +124,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector
             // selected.
             if (dsKey.Equals(PrimaryDataSource.Key))
             {
-                fieldNode = AllFields.First(n => n.Name.Equals(fieldName));
+                fieldNode = AllFields.FirstOrDefault(n => n.Name.Equals(fieldName))
+                    ?? CreateFieldNode(fieldInfo.EntityField, new FieldVM(ds, fieldInfo.EntityField));
             }
             else
             {
@@ -161,7 +162,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector
             foreach (FieldVM fieldVm in ServerQueryMv.SelectedFields)
             {
                 FieldNode fieldNode;
-                if (fieldVm.DataSource.Name.Equals(PrimaryDataSource.Name))
+                if (fieldVm.DataSource.Key.Equals(PrimaryDataSource.Key))
                 {
                     // A primary field with no node, such as one left out by the numeric-only
                     // filter, gets a standalone node with no entity field so it still appears in
@@ -365,7 +366,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector
             {
                 if (IsSnippetsSupported)
                 {
-                    if (IsSnippetTabActive)
+                    if (IsSnippetTabActive && SnippetsLibrary != null)
                     {
                         if (SnippetsLibrary.LoadSnippetCommand.CanExecute(null))
                         {
