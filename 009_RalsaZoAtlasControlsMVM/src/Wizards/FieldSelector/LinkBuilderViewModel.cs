@@ -88,6 +88,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector
 			TargetServerQueryVm = targetServerQueryVm;
 
 			CollectionChangedEventManager.AddHandler(FieldJoins, OnFieldJoinsCollectionChanged);
+			OnFieldJoinsCollectionChanged( FieldJoins, new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Reset ) );
 		}
 
 		/// <summary>
@@ -183,13 +184,13 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector
 		/// With more than one join and a non-negative index from GetSourceQueryIndex, only fields
 		/// of that source query stay active; otherwise all are. Example: two joins and index 1
 		/// leave the index-1 fields active and the index-0 fields inactive, while a single join
-		/// leaves all active. Needs TargetServerQueryVm and its Relation to be set.
+		/// leaves all active. Without TargetServerQueryVm or its Relation all fields are active.
 		/// </summary>
 		private void UpdateActiveSourceFields()
 		{
-			var relation = TargetServerQueryVm.Relation;
-			int index = relation.GetSourceQueryIndex();
-			int fieldJoinCount = relation.FieldJoins.Count;
+			var relation = TargetServerQueryVm?.Relation;
+			int index = relation != null ? relation.GetSourceQueryIndex() : -1;
+			int fieldJoinCount = relation != null ? relation.FieldJoins.Count : 0;
 			foreach (var field in SourceFields)
 			{
 				if (fieldJoinCount > 1 && index >= 0)
@@ -483,6 +484,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldSelector
 				FieldJoins.Remove(fieldJoin);
 				TargetServerQueryVm.Relation.RemoveFieldJoin(fieldJoin.FieldJoin );
 				UpdateActiveSourceFields();
+				RaisePropertyChanged( () => AreLinksValid );
 			}
 		}
 		#endregion
