@@ -161,7 +161,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FilterSelector
             SelectedFieldsView.Filter = item =>
             {
                 FilterNode node = item as FilterNode;
-                return node != null && !FilterGenerationEditor.IsGenerateFilter(node);
+                return node != null && FilterGenerationEditor?.IsGenerateFilter(node) != true;
             };
 
             if (Callback != null)
@@ -371,9 +371,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FilterSelector
                 {
                     FilterNode node;
 
-                    // Here the primary data source is matched by name, while OnFieldAdded matches
-                    // it by key.
-                    if (filter.DataSource.Name.Equals(PrimaryDataSource.Name))
+                    // Here the primary data source is matched by key, as OnFieldAdded matches it.
+                    if (filter.DataSource.Key.Equals(PrimaryDataSource.Key))
                     {
                         // The indexer throws if a primary filter names a field that is not in the
                         // lookup.
