@@ -56,7 +56,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
                             if ((((FieldVM)queryVm.MasterQueryVms[0].OutputFields[fieldId]).Type != null) ||
                                 (((FieldVM)queryVm.MasterQueryVms[queryId].OutputFields[fieldId]).Type != null))
                             {
-                                if (!((FieldVM)queryVm.MasterQueryVms[0].OutputFields[fieldId]).Type.Equals(((FieldVM)queryVm.MasterQueryVms[queryId].OutputFields[fieldId]).Type))
+                                if (!object.Equals(((FieldVM)queryVm.MasterQueryVms[0].OutputFields[fieldId]).Type, ((FieldVM)queryVm.MasterQueryVms[queryId].OutputFields[fieldId]).Type))
                                 {
                                     var issueString = $"Query {queryId + 1}, column {fieldId + 1} data type mismatch";
                                     issueStringList.Add(issueString);
