@@ -145,8 +145,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
         public NewReport Report => Presentation as NewReport;
 
         /// <summary>
-        /// Type and every server query's Type are assigned before the old-to-new pair is checked,
-        /// so a rejected conversion throws after both already hold newType. Matrix and pivot may
+        /// Type and every server query's Type are assigned before the old-to-new pair is checked; a
+        /// rejected conversion restores the old Type on both, then rethrows. Matrix and pivot may
         /// switch between themselves with no rebuild, while list, summary and lookup may only
         /// become list or summary, which builds a new report.
         /// </summary>
@@ -159,6 +159,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
             foreach (ServerQueryVM serverQuery in ServerQueryVms)
                 serverQuery.Type = Type;
 
+            try
+            {
             switch (oldType)
             {
                 case QueryPresentationType.ReportMatrix:
@@ -205,6 +207,16 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
+            }
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                Type = oldType;
+
+                foreach (ServerQueryVM serverQuery in ServerQueryVms)
+                    serverQuery.Type = oldType;
+
+                throw;
             }
         }
 
@@ -541,7 +553,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
         {
             SuspendAllEvents();
 
-            if (moveTo < 0)
+            if (moveTo < 0 && Report != null)
                 moveTo = Report.Groups.Count - 1;
 
             if (Report != null)
