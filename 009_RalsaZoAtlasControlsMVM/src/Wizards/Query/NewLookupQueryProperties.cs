@@ -16,9 +16,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
             get => _isFormula;
             set
             {
-                // IsNamedRange is notified here only when IsFormula changes to true. The
+                // IsNamedRange is notified here whenever IsFormula changes. The
                 // IsNamedRange setter raises its own notification.
-                if (Set(() => IsFormula, ref _isFormula, value) && value)
+                if (Set(() => IsFormula, ref _isFormula, value))
                 {
                     RaisePropertyChanged(() => IsNamedRange);
                 }
