@@ -435,7 +435,6 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
                 if (!Equals(source.SourceField.SourceQueryIndex, other.SourceField.SourceQueryIndex))
                     return FALSE(other);
             }
-            else
             {
                 if (!AreNullEqual(source.TargetFieldVm, other.TargetFieldVm))
                     return FALSE(other);
@@ -556,7 +555,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
         }
 
         /// <summary>
-        /// Compares the record-limit flag. The remaining settings are compared only inside the
+        /// Compares the record-limit flag. The record limit itself is compared only inside the
         /// branch below.
         /// </summary>
         private bool AreEqual(QueryProperties source, QueryProperties other)
@@ -581,16 +580,16 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
             {
                 if (!Equals(source.RecordLimit, other.RecordLimit))
                     return FALSE(other);
-
-                if (!Equals(source.IsManualRefresh, other.IsManualRefresh))
-                    return FALSE(other);
-
-                if (!Equals(source.IsRefreshOnDocumentOpen, other.IsRefreshOnDocumentOpen))
-                    return FALSE(other);
-
-                if (!AreEqual(source.MetaData, other.MetaData))
-                    return FALSE(other);
             }
+
+            if (!Equals(source.IsManualRefresh, other.IsManualRefresh))
+                return FALSE(other);
+
+            if (!Equals(source.IsRefreshOnDocumentOpen, other.IsRefreshOnDocumentOpen))
+                return FALSE(other);
+
+            if (!AreEqual(source.MetaData, other.MetaData))
+                return FALSE(other);
 
             return TRUE(other);
         }
@@ -734,6 +733,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
                 return FALSE(other);
 
             if (!AreNullEqual(source.CalculationQuerySnippet, other.CalculationQuerySnippet))
+                return FALSE(other);
+
+            if (!Equals(source.CalculationQuerySnippet, other.CalculationQuerySnippet))
                 return FALSE(other);
 
             return TRUE(other);
