@@ -288,7 +288,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
         /// </summary>
         public void ChangeConnection(IAtlasController atlas, ServiceViewModel service)
         {
-            Connection = service.CreateNewDataConnection();
+            _connection = service.CreateNewDataConnection();
             try
             {
                 foreach (var newDataSource in DataSources)
