@@ -224,6 +224,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
         // The summary is built differently for each value type, so it must be refreshed when the
         // type changes.
         RaisePropertyChanged(() => ValueSummary);
+        RaisePropertyChanged(() => IsValueError);
       }
     }
 
