@@ -338,8 +338,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
 
         /// <summary>
         /// The flag is stored for any upload type, but fields are moved and reconfigured only for
-        /// Update uploads. The flag is set before the search, so when turning it on the field
-        /// itself counts among the unique fields; when turning it off the target is the last field,
+        /// Update uploads. When turning it on the target is the last other unique field, or the
+        /// first field when there is none; when turning it off the target is the last field,
         /// so MoveField sends it to the end.
         /// </summary>
         public void SetUniqueField(FieldVM fieldVm, bool isUnique)
@@ -352,7 +352,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
                 FieldVM targetFieldVm;
                 if (isUnique)
                 {
-                    targetFieldVm = UploadFields.LastOrDefault(item => item.UploadProperties.IsUnique);
+                    targetFieldVm = UploadFields.LastOrDefault(item => item != fieldVm && item.UploadProperties.IsUnique)
+                        ?? UploadFields.FirstOrDefault();
                 }
                 else
                 {
