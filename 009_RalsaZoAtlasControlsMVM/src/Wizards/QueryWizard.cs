@@ -301,15 +301,15 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards
                   break;
               case NewObjectType.Lookup:
                   queryType = QueryPresentationType.Lookup;
-                  QueryProperties.Add(new NewLookupQueryProperties());
+                  if (!QueryProperties.OfType<NewLookupQueryProperties>().Any()) QueryProperties.Add(new NewLookupQueryProperties());
                   break;
               case NewObjectType.List:
                   queryType = QueryPresentationType.ReportList;
-                  QueryProperties.Add(new NewReportProperties());
+                  if (!QueryProperties.OfType<NewReportProperties>().Any()) QueryProperties.Add(new NewReportProperties());
                   break;
               case NewObjectType.Summary:
                   queryType = QueryPresentationType.ReportSummary;
-                  QueryProperties.Add(new NewReportProperties());
+                  if (!QueryProperties.OfType<NewReportProperties>().Any()) QueryProperties.Add(new NewReportProperties());
                   break;
               // Unlisted values throw after Title and NewType have already been updated.
               default:
