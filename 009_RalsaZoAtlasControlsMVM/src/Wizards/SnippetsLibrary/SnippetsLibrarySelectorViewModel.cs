@@ -848,6 +848,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsLibrary
                     AreSnippetOperationsEnabled = this.IsSnippetsManagementEnabled,
                     SnippetsChangedAction = () =>
                     {
+                        this.ViewState = CommonViewState.Normal;
                         this.LoadSnippets();
                     }
                 };
