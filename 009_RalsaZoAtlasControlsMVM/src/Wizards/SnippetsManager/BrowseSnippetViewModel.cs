@@ -65,7 +65,11 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
                                     // The snippet is wrapped in a SnippetNode with no parent, only
                                     // so the preview can display it. A parse failure gets its own
                                     // message, apart from dialog errors.
-                                    AtlasSnippet snippet = AtlasIO.Deserialize<AtlasSnippet>(file.OpenRead());
+                                    AtlasSnippet snippet;
+                                    using (System.IO.FileStream stream = file.OpenRead())
+                                    {
+                                        snippet = AtlasIO.Deserialize<AtlasSnippet>(stream);
+                                    }
 
                                     Preview.LoadSnippet(new SnippetNode(null, snippet));
                                 }
