@@ -44,7 +44,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
         public static MoveCopySnippetViewModel Sample
         {
             get {
-                return new MoveCopySnippetViewModel(null, null,null)
+                return new MoveCopySnippetViewModel(null, SnippetNode.CreateSample("Test", SnippetPresentationType.Balance), null)
                 {
                     Snippet = SnippetNode.CreateSample("Test", SnippetPresentationType.Balance),
                 };
