@@ -142,12 +142,12 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
                 if (clientQuery != null) {
                     foreach(var query in this.Atlas.GetUploadQueries()) {
                         // The pattern is "=" followed by the escaped title and an optional dot
-                        // suffix, and IsMatch searches anywhere in the value. Example: the title
-                        // "Sales" matches "=Sales" and "=Sales.Amount". Null upload values and
-                        // null titles count as empty strings.
-                        if(query.UploadTemplates.SelectMany(
+                        // suffix, and it must match the whole value. Example: the title
+                        // "Sales" matches "=Sales" and "=Sales.Amount". Null upload values
+                        // count as empty strings; an empty or null title matches nothing.
+                        if(!string.IsNullOrEmpty(clientQuery.ContentControlTitle) && query.UploadTemplates.SelectMany(
                             template => template.Columns.Where(
-                                column => Regex.IsMatch(column.UploadValue ?? string.Empty, "=" + Regex.Escape(clientQuery.ContentControlTitle ?? string.Empty) + @"(\..+)?"))).Any()) {
+                                column => Regex.IsMatch(column.UploadValue ?? string.Empty, "^=" + Regex.Escape(clientQuery.ContentControlTitle ?? string.Empty) + @"(\..+)?$"))).Any()) {
                             var node = new QueryNode(query.Title, query, this.SelectSaveLocation.OnPreviewQueryCommand);
                             dependentQueries.Add(node);
                         }
@@ -215,9 +215,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
                 // IsSaved stays unchanged and no message is shown.
                 if (!string.IsNullOrEmpty(this.Context.SnippetTitle) && this.Context.Workspace != null && this.Context.Directory != null)
                 {
-                    this.IsSaved = true;
                     // Persist the snippet
                     this.Callback.OnSaveCompleted(Context, _snippetNode.Snippet); // we can save it!
+                    this.IsSaved = true;
                 }
             }
             catch (Exception ex) {
