@@ -192,9 +192,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
 
                 // This strips an existing copy suffix so copies of copies don't stack. For
                 // example, "Sales - copy 3" gives prefix "Sales" and count 3, while "Sales - copy"
-                // gives prefix "Sales" with the count left at 1. The suffix group matches a single
-                // digit only.
-                Match m = Regex.Match(title, @"(?<prefix>.+) - copy( (?<suffix>\d))?");
+                // gives prefix "Sales" with the count left at 1. The suffix group matches one or
+                // more digits.
+                Match m = Regex.Match(title, @"^(?<prefix>.+) - copy( (?<suffix>\d+))?$");
 
                 if(m.Success)
                 {
