@@ -191,7 +191,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
             {
                 DirectoryInfo dirInfo = dirNode.Dir;
 
-                if(dirInfo != null && dirInfo.Exists)
+                if(dirInfo != null && dirInfo.Exists && !this.IsSnippetsRoot(dirInfo))
                 {
                     // GetFiles counts only files directly in the folder. A folder that holds only
                     // subfolders is deleted recursively without a prompt, and the count in the
@@ -222,6 +222,20 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
             {
                 this.Atlas.ShowErrorMessage("Failed to delete directory", e);
             }
+        }
+
+        private bool IsSnippetsRoot(DirectoryInfo dirInfo)
+        {
+            if (this.Workspace == null || this.Workspace.SnippetsDirectory == null)
+            {
+                return false;
+            }
+
+            char[] separators = { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
+            return string.Equals(
+                dirInfo.FullName.TrimEnd(separators),
+                this.Workspace.SnippetsDirectory.FullName.TrimEnd(separators),
+                StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
