@@ -146,7 +146,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SuggestionsManager.TableSelector
         }
 
         // ReSharper disable once UnusedAutoPropertyAccessor.Local
-        private bool IsNewTableList { get; }
+        private bool IsNewTableList { get; set; }
 
         // ReSharper disable once UnusedAutoPropertyAccessor.Local
         private AtlasDataSourceList TableList { get; }
@@ -413,6 +413,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SuggestionsManager.TableSelector
                             if (IsNewTableList)
                             {
                                 Suggestion.List.Add(TableList);
+                                IsNewTableList = false;
                             }
 
                             // Written under the suggestion's title. IsDirty is cleared and the
