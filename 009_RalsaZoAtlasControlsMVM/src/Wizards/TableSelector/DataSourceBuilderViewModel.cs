@@ -1110,7 +1110,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.TableSelector
                 // Atlas is null here, so the Connection setter stores the value without loading
                 // help.
                 vm.Connection = ServiceBaseViewModel.CreateServiceSample("LocalHost", DataPlatform.Unknown);
-                sugCtrl.ConnectionList.Add(list);
+                if (!sugCtrl.ConnectionList.Contains(list))
+                    sugCtrl.ConnectionList.Add(list);
                 vm.ActiveList = list;
                 if (hasTables)
                     list.TableNodes.AddRange(new[]
