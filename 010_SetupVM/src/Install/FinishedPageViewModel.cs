@@ -21,8 +21,8 @@ namespace Setup_VM.Install
 
     public override void Cleanup()
     {
-      // Unregisters every SetupType handler with this token, not only this instance's.
-      Messenger.Default.Unregister<SetupType>(Message.SelectedSetupTypeChanged);
+      // Unregisters this instance's SetupType handler for this token.
+      Messenger.Default.Unregister<SetupType>(this, Message.SelectedSetupTypeChanged);
       base.Cleanup();
     }
 
