@@ -71,7 +71,7 @@ namespace Setup_VM.Install
             Messenger.Default.Unregister<bool>(this, Message.RemoveSettingsChanged, RemoveSettingsChanged);
             Messenger.Default.Unregister<bool>(this, Message.SetupUpgradeChanged, SetupUpgradeChanged);
             Messenger.Default.Unregister<int>(this, Message.ManagementServicePortChanged, ManagementServicePortChanged);
-            Messenger.Default.Unregister<SetupType>(Message.SelectedSetupTypeChanged);
+            Messenger.Default.Unregister<SetupType>(this, Message.SelectedSetupTypeChanged, SelectedSetupTypeChanged);
             Messenger.Default.Unregister<string>(this, Message.ManagementServiceHostNameChanged, ManagementServiceHostNameChanged);
 
             base.Cleanup();
@@ -208,7 +208,19 @@ namespace Setup_VM.Install
 
             Task.Run(() =>
             {
-                Uninstall();
+                try
+                {
+                    Uninstall();
+                }
+                catch (Exception ex)
+                {
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        ShowBusy(false);
+                        InstallerEnabled = true;
+                        MessageBox.Show(ex.Message);
+                    });
+                }
             });
         }
 
