@@ -49,7 +49,7 @@ namespace Setup_VM.Install
         public override void Cleanup()
         {
             Messenger.Default.Unregister<bool>(this, Message.SetupUpgradeChanged, SetupUpgradeChanged);
-            Messenger.Default.Unregister<SetupType>(Message.SelectedSetupTypeChanged);
+            Messenger.Default.Unregister<SetupType>(this, Message.SelectedSetupTypeChanged, SelectedSetupTypeChanged);
             Messenger.Default.Unregister<string>(this, Message.ManagementServiceHostNameChanged, ManagementServiceHostNameChanged);
             Messenger.Default.Unregister<int>(this, Message.ManagementServicePortChanged, ManagementServicePortChanged);
 
@@ -110,7 +110,10 @@ namespace Setup_VM.Install
             // The type setters change the other two flags' fields directly without raising change
             // events, so the view is told here.
             RaisePropertyChanged(nameof(SetupTypeClient));
+            RaisePropertyChanged(nameof(SetupTypeServer));
+            RaisePropertyChanged(nameof(SetupTypeDemonstration));
             RaisePropertyChanged(nameof(PortIsEnabled));
+            RaisePropertyChanged(nameof(IsValid));
         }
 
         private void SetDefaultHostNamePort()
