@@ -77,7 +77,7 @@ namespace Setup_VM
         /// on it.
         /// </summary>
         internal virtual bool Validate() => true;
-        internal void PageActivated()
+        internal virtual void PageActivated()
         {
             if (!PageActivatedMessage.Equals(Messages.Message.Na))
                 Messenger.Default.Send(true, PageActivatedMessage);

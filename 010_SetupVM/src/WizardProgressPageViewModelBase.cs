@@ -35,7 +35,7 @@ namespace Setup_VM
         public override void Cleanup()
         {
             Messenger.Default.Unregister<bool>(this, Messages.Message.ProgressShow, ProgressShow);
-            Messenger.Default.Unregister<int>(this, Messages.Message.ProgressCurrent, (int p) => { Progress = p; });
+            Messenger.Default.Unregister<int>(this, Messages.Message.ProgressCurrent);
             base.Cleanup();
         }
         void ProgressShow(bool show)
@@ -48,12 +48,13 @@ namespace Setup_VM
         }
 
         /// <summary>
-        /// This hides rather than overrides the base method; IsCurrentPage calls the base version,
-        /// so the reset below runs only when called through this type.
+        /// Resets the progress field (the setter ignores smaller values), then runs the base
+        /// activation.
         /// </summary>
-        internal void PageActivated()
+        internal override void PageActivated()
         {
-            Progress = 0;
+            _progress = 0;
+            RaisePropertyChanged(nameof(Progress));
             base.PageActivated();
         }
         #endregion
