@@ -64,7 +64,7 @@ namespace Setup_VM.Install
 
         public override void Cleanup()
         {
-            Messenger.Default.Unregister<bool>(Message.LicenseClick);
+            Messenger.Default.Unregister<bool>(this, Message.LicenseClick, LicenseAcceptedClick);
             Messenger.Default.Unregister<bool>(this, Message.LicenseScrollToEnd, LicenseScrollToEnd);
 
             base.Cleanup();
