@@ -109,6 +109,11 @@ namespace RalsaZo.Atlas.Tests.P008
             var file = loaded.GetSnippets().Single();
             Assert.Equal("Sales", Assert.IsType<ClientQuery>(loaded.LoadSnippet(file.FileName).Queries.Single()).Title);
 
+            // After a rename, snippets are saved in the renamed folder.
+            workspace.Rename("Planning");
+            workspace.SaveSnippet(AtlasSnippet.Create(query), "Reports", "Weekly", true);
+            Assert.Equal(2, io.LoadWorkspaces().Single(w => w.Title == "Planning").GetSnippets().Count());
+
             io.SaveUserSettings(new AtlasUserSettings { LastActiveWorkspaceTitle = "Finance", IsShowSystemNames = true });
             var settings = io.LoadUserSettings();
             Assert.Equal("Finance", settings.LastActiveWorkspaceTitle);
@@ -178,6 +183,14 @@ namespace RalsaZo.Atlas.Tests.P008
             Assert.Equal(new[] { "C1", "C2" }, split.SplitItems.Select(s => s.SplitByValue));
             Assert.Equal(new[] { "C1|10", "C1|30" }, Rows(split.SplitItems[0].UploadData.Single(), Customer, Amount));
             Assert.NotSame(upload, split.SplitItems[0].UploadQuery);
+
+            // A zero in a SkipZero Int16 column drops its record.
+            var skipping = OrdersUpload(out var withQuantity, "Quantity:Int16:=Quantities");
+            withQuantity.Columns.Last().IsSkipZero = true;
+            host.Controls["Quantities"] = new List<object> { "0", "5", "2", "" };
+            data.Clear();
+            UploadDataConsolidation.ResolveUploadTemplate(skipping, data, logs, host);
+            Assert.Equal(new[] { "C2|5", "C1|2" }, Rows(data.Single(), Customer, "Table.Orders.Quantity"));
         }
 
         [Fact]
@@ -270,7 +283,7 @@ namespace RalsaZo.Atlas.Tests.P008
             return query;
         }
 
-        private static UploadQuery OrdersUpload(out UploadTemplate template)
+        private static UploadQuery OrdersUpload(out UploadTemplate template, params string[] moreColumns)
         {
             var server = new ServerQuery();
             ((IServerQuery)server).DataConnection = new DataConnection { Name = "Test" };
@@ -278,7 +291,7 @@ namespace RalsaZo.Atlas.Tests.P008
             server.AddDataSource(ds);
             template = new UploadTemplate(server);
             int order = 0;
-            foreach (var column in new[] { "Customer:String:=Customers", "Amount:Real:=Amounts", "Status:String:Open" })
+            foreach (var column in new[] { "Customer:String:=Customers", "Amount:Real:=Amounts", "Status:String:Open" }.Concat(moreColumns))
             {
                 var parts = column.Split(':');
                 var field = FieldOutputField.Create(ds, parts[0], parts[0], parts[1]);
