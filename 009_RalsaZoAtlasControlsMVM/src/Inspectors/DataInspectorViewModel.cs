@@ -67,8 +67,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
 
 
         /// <summary>
-        /// Returns the issues reported by CheckDataIssues; any exception thrown by the check yields
-        /// an empty list, which reports no issues.
+        /// Returns the issues reported by CheckDataIssues; any exception thrown by the check is
+        /// reported as an issue carrying its message.
         /// </summary>
         private List<string> InnerValidate()
         {
@@ -76,9 +76,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
             {
                 return ClientQueryVMValidation.CheckDataIssues(ClientQueryVm, Atlas);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return new List<string>();
+                return new List<string> { ex.Message };
             }
         }
 

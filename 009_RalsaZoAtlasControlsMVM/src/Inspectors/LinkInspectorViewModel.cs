@@ -82,8 +82,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
         public InspectorValidation Validation { get; }
 
         /// <summary>
-        /// Any exception from the check is caught and becomes an empty list, the same result as a
-        /// query with no link issues.
+        /// Any exception from the check is caught and reported as an issue carrying its message, so
+        /// the links are not taken as valid.
         /// </summary>
         private List<string> InnerValidate()
         {
@@ -91,9 +91,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
             {
                 return ClientQueryVMValidation.CheckLinkIssues(QueryVm, Atlas);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return new List<string>();
+                return new List<string> { ex.Message };
             }
         }
 

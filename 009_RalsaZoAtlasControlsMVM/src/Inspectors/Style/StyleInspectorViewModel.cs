@@ -30,8 +30,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors.Style
         }
 
         /// <summary>
-        /// Any exception during the check yields an empty list, so a failed check shows up as no
-        /// style issues.
+        /// Any exception during the check is reported as an issue carrying its message, so a failed
+        /// check does not show up as no style issues.
         /// </summary>
         private List<string> InnerValidate()
         {
@@ -39,9 +39,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors.Style
             {
                 return ClientQueryVMValidation.CheckStyleIssues(QueryVm, Atlas);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return new List<string>();
+                return new List<string> { ex.Message };
             }
         }
 
