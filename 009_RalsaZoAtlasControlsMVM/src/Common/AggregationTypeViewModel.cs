@@ -170,7 +170,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Common
         {
             if (obj == null) { return false; }
 
-            return obj.GetHashCode().Equals(GetHashCode());
+            return obj != null && obj.GetHashCode().Equals(GetHashCode());
         }
 
         public override string ToString()
