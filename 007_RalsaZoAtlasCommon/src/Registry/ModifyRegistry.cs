@@ -222,7 +222,7 @@ namespace RalsaZo.Atlas.Common.Registry
             try
             {
                 RegistryKey rk = RegistryHive;
-                RegistryKey sk1 = rk.CreateSubKey(_subKey);
+                using (RegistryKey sk1 = rk.CreateSubKey(_subKey))
                 // Upper-cased by default, so writing "Width" stores "WIDTH"; the log entry on
                 // failure records the name as passed, before upper-casing.
                 sk1.SetValue(upperCaseKeyName
@@ -255,7 +255,7 @@ namespace RalsaZo.Atlas.Common.Registry
             var isSuccessful = false;
             try
             {
-                RegistryHive.CreateSubKey(keyName);
+                RegistryHive.CreateSubKey(keyName)?.Dispose();
 
                 isSuccessful = true;
             }
@@ -282,7 +282,7 @@ namespace RalsaZo.Atlas.Common.Registry
             bool isDeleted = false;
             try
             {
-                RegistryKey rk = RegistryHive.CreateSubKey(_subKey);
+                using (RegistryKey rk = RegistryHive.CreateSubKey(_subKey))
                 // DeleteValue throws when the value does not exist, so deleting a missing value
                 // logs an error and returns false.
                 rk?.DeleteValue(keyName);

@@ -83,7 +83,7 @@ namespace RalsaZo.Atlas.Common.Registry
             var result = false;
             try
             {
-                var key = RegistryKey.OpenBaseKey(RegistryHive, RegistryView.Registry64);
+                using (var key = RegistryKey.OpenBaseKey(RegistryHive, RegistryView.Registry64))
 
                 // Passing false means a missing subkey is not an error, so this returns true
                 // whether or not anything was deleted.
