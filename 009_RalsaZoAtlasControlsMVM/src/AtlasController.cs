@@ -186,7 +186,8 @@ namespace RalsaZo.Atlas.Controls.MVM
             var dialogFile = View.ShowOpenDialog("Select snippet", IO.GetDialogFilter(typeof(AtlasSnippet)));
             if (dialogFile != null)
             {
-                snippet = AtlasIO.Deserialize<AtlasSnippet>(dialogFile.OpenRead());
+                using (var stream = dialogFile.OpenRead())
+                    snippet = AtlasIO.Deserialize<AtlasSnippet>(stream);
             }
 
             return snippet;

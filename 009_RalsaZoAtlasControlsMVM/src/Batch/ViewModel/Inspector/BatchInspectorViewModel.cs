@@ -197,11 +197,17 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector
         void PickRange(string label, ShowDialogParameter parameter, Action<string> callback, bool absoluteReference = true)
         {
             // The dialog is hidden so the user can select cells in the sheet, and shown again
-            // after the callback has received the picked address.
+            // after the callback has received the picked address, or after either has failed.
             parameter.Hide();
-            var result = Atlas.Core.PickRange(label, absoluteReference);
-            callback(result);
-            parameter.Unhide();
+            try
+            {
+                var result = Atlas.Core.PickRange(label, absoluteReference);
+                callback(result);
+            }
+            finally
+            {
+                parameter.Unhide();
+            }
         }
 
         void OnSaveAndRun()

@@ -171,7 +171,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.FieldPropertiesEditor.Filter {
                         try {
                             Callback.OnBrowseFilterTable( this );
                         } catch (Exception ex) {
-                            Atlas.ShowErrorMessage("Unexpected error when browsing table", ex);
+                            Atlas?.ShowErrorMessage("Unexpected error when browsing table", ex);
                         }
                     },
                     () => Callback != null && Callback.CanBrowseFilterTable(this)
