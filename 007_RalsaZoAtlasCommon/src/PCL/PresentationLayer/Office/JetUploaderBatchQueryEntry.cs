@@ -34,14 +34,7 @@ namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Office
         {
             // A null title becomes an empty string, matching entries whose Id is empty. The value
             // is written as an XPath string literal, using concat() when it holds both quote kinds.
-            return "/" + xmlns + ":" + nameof(JetUploaderBatchQueryEntry) + "[" + xmlns + ":" + nameof(Id) + "=" + XPathLiteral(batchTitle ?? string.Empty) + "]";
-        }
-
-        private static string XPathLiteral(string value)
-        {
-            if (!value.Contains("\"")) return "\"" + value + "\"";
-            if (!value.Contains("'")) return "'" + value + "'";
-            return "concat(\"" + value.Replace("\"", "\",'\"',\"") + "\")";
+            return "/" + xmlns + ":" + nameof(JetUploaderBatchQueryEntry) + "[" + xmlns + ":" + nameof(Id) + "=" + JetUploaderProjectEntry.XPathLiteral(batchTitle) + "]";
         }
     }
 }

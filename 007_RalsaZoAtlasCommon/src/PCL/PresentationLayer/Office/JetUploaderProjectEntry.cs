@@ -28,7 +28,11 @@ namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Office
             return "/" + xmlns + ":" + nameof(JetUploaderProjectEntry) + "[" + xmlns + ":" + nameof(Details) + "/" + xmlns + ":" + nameof(Details.Id) + "=" + XPathLiteral(id) + "]";
         }
 
-        private static string XPathLiteral(string value)
+        /// <summary>
+        /// Writes a value as an XPath string literal (null as empty), using concat() when it holds
+        /// both quote kinds.
+        /// </summary>
+        internal static string XPathLiteral(string value)
         {
             value = value ?? string.Empty;
             if (!value.Contains("\"")) return "\"" + value + "\"";
