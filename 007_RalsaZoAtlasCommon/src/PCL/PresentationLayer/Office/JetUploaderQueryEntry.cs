@@ -32,8 +32,8 @@ namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Office
 
         public static string XPathSearchById(string xmlns, string id)
         {
-            // Matches on QueryDetails/Id; the id is inserted unescaped inside double quotes.
-            return "/" + xmlns + ":" + nameof(JetUploaderQueryEntry) + "[" + xmlns + ":" + nameof(QueryDetails) + "/" + xmlns + ":" + nameof(QueryDetails.Id) + "=\"" + id + "\"]";
+            // Matches on QueryDetails/Id; the id is inserted as an XPath literal.
+            return "/" + xmlns + ":" + nameof(JetUploaderQueryEntry) + "[" + xmlns + ":" + nameof(QueryDetails) + "/" + xmlns + ":" + nameof(QueryDetails.Id) + "=" + JetUploaderProjectEntry.XPathLiteral(id) + "]";
         }
 
         public static string XPathRoot(string xmlns)

@@ -36,12 +36,11 @@ namespace RalsaZo.Atlas.Common.PCL.PresentationLayer.Office
 		}
 
 		/// <summary>
-		/// The id is spliced into the XPath unescaped, so an id containing a double quote breaks
-		/// the expression.
+		/// The id is spliced into the XPath as a string literal, so an id may hold quotes.
 		/// </summary>
 		public static string XPathSearchById(string xmlns, string id)
 		{
-			return "/" + xmlns + ":JetUploaderUploadQueryEntry[" + xmlns + ":QueryDetails/" + xmlns + ":Id=\"" + id + "\"]";
+			return "/" + xmlns + ":JetUploaderUploadQueryEntry[" + xmlns + ":QueryDetails/" + xmlns + ":Id=" + JetUploaderProjectEntry.XPathLiteral(id) + "]";
 		}
     }
 }

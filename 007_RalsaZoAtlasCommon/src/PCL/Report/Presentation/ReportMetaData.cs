@@ -28,12 +28,11 @@ namespace RalsaZo.Atlas.Common.PCL.Report.Presentation
         public GroupMetaData Group { get; set; }
 
         /// <summary>
-        /// The id is placed inside double quotes without escaping, so an id that contains a quote
-        /// breaks the expression.
+        /// The id is placed in the expression as an XPath string literal, so an id may hold quotes.
         /// </summary>
         public static string XPathSearchById(string xmlns, string id)
         {
-            return $"/{xmlns}:" + nameof(ReportMetaData) + $"[{xmlns}:" + nameof(QueryId) + $"=\"{id}\"]";
+            return $"/{xmlns}:" + nameof(ReportMetaData) + $"[{xmlns}:" + nameof(QueryId) + "=" + PresentationLayer.Office.JetUploaderProjectEntry.XPathLiteral(id) + "]";
         }
 
         public static string XPathRoot(string xmlns)
