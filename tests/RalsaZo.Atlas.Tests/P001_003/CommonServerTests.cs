@@ -98,6 +98,13 @@ namespace RalsaZo.Atlas.Tests.P001_003
             Assert.Contains($"remove {clientSessionId}", LicensingDouble.Calls);
             Assert.Empty(sessions.GetValidUsers());
             Assert.Throws<FaultException<ExceptionDetail>>(() => sessions.GetServerSession(session.Id));
+
+            // A second logon of one client replaces its session and keeps its licence.
+            var other = Guid.NewGuid();
+            sessions.Logon(new LogonCredential { MachineUserName = "bo", ClientSessionId = other });
+            sessions.Logon(new LogonCredential { MachineUserName = "bo", ClientSessionId = other });
+            Assert.Equal(other, sessions.GetValidUsers().Single().Id);
+            Assert.DoesNotContain($"remove {other}", LicensingDouble.Calls);
         }
     }
 }

@@ -79,6 +79,8 @@ namespace RalsaZo.Atlas.Tests.P007
             var clientConfig = new ClientConfig { RememberUserName = true, RememberPassword = true, UserLanguage = "de-de" };
             clientConfig.ServiceLogonDetails.UserName = "alice";
             clientConfig.ServiceLogonDetails.Password = "s3cret-pw";
+            foreach (var user in new[] { "bo", "cy" })
+                clientConfig.ServiceLogonDetails.CloudStorageCredentialsDictionary[Guid.NewGuid()] = new LogonCredential { MachineUserName = user };
             clientConfig.Save();
 
             string clientFile = Path.Combine(AtlasFile.GetPath(AtlasFile.AtlasIOLocation.AppData), "ClientConfig.xml");
@@ -94,6 +96,7 @@ namespace RalsaZo.Atlas.Tests.P007
             Assert.Equal("alice", clientRead.ServiceLogonDetails.UserName);
             Assert.Equal("s3cret-pw", clientRead.ServiceLogonDetails.Password);
             Assert.Equal("de-de", clientRead.UserLanguage);
+            Assert.Equal(2, clientRead.ServiceLogonDetails.CloudStorageCredentialsDictionary.Count);
         }
 
         [Fact]

@@ -104,6 +104,7 @@ namespace RalsaZo.Atlas.Tests.P007
         [InlineData("Qty", "3, 7", "apple,cherry")]
         [InlineData("Qty", "*", "apple,Apricot,banana,cherry")]
         [InlineData("Item", "A*,!apple", "Apricot")]
+        [InlineData("Day", "2020-05-03 09:00..2020-05-04", "apple,cherry")]
         public void FilterSyntaxSelectsRows(string field, string filter, string expected)
         {
             Output("Item", "String");
