@@ -835,33 +835,33 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Upload
         /// </summary>
         public void RemoveEmptyRowsAndEmptyMandatoryColumn(List<List<string>> stringValues, List<string> fieldTypes, UploadTemplate query, TransactionLog log)
         {
-            List<int> list = new List<int>();
+            List<int> rowsToRemove = new List<int>();
             for (int i = 0; i < stringValues[0].Count; i++)
             {
-                bool flag = true;
-                using (List<List<string>>.Enumerator enumerator = stringValues.GetEnumerator())
+                bool isBlankRow = true;
+                using (List<List<string>>.Enumerator columnEnumerator = stringValues.GetEnumerator())
                 {
-                    while (enumerator.MoveNext())
+                    while (columnEnumerator.MoveNext())
                     {
-                        List<string> current = enumerator.Current;
-                        if (current.Count > i && !string.IsNullOrEmpty(current[i]))
+                        List<string> columnValues = columnEnumerator.Current;
+                        if (columnValues.Count > i && !string.IsNullOrEmpty(columnValues[i]))
                         {
-                            flag = false;
+                            isBlankRow = false;
                             break;
                         }
                     }
                 }
-                if (flag)
+                if (isBlankRow)
                 {
-                    list.Add(i);
+                    rowsToRemove.Add(i);
                 }
                 else
                 {
-                    List<bool> list2 = new List<bool>();
+                    List<bool> mandatoryColumns = new List<bool>();
                     List<UploadColumn> columns = query.Columns;
                     foreach (UploadColumn upload in columns)
                     {
-                        bool fa = false;
+                        bool isMandatory = false;
                         FieldOutputField field = this.GetUploadField(upload);
                         if (!field.Attributes.ContainsKey("DefaultValueFromParent") || string.IsNullOrEmpty(field.Attributes["DefaultValueFromParent"]))
                         {
@@ -869,106 +869,106 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Upload
                             // mandatory check, because its value is supplied from elsewhere.
                             if (!field.Attributes.ContainsKey("DefaultValueFromChild") || string.IsNullOrEmpty(field.Attributes["DefaultValueFromChild"]))
                             {
-                                fa = upload.IsMandatory;
+                                isMandatory = upload.IsMandatory;
                             }
                         }
-                        list2.Add(fa);
+                        mandatoryColumns.Add(isMandatory);
                     }
-                    bool flag2 = false;
+                    bool isMandatoryBlank = false;
                     int j = 0;
                     foreach (List<string> values in stringValues)
                     {
-                        if (string.IsNullOrEmpty(values[i]) && list2[j])
+                        if (string.IsNullOrEmpty(values[i]) && mandatoryColumns[j])
                         {
-                            flag2 = true;
+                            isMandatoryBlank = true;
                             if (log == null)
                             {
                                 break;
                             }
-                            string str = string.Empty;
+                            string fieldText = string.Empty;
                             if (j < columns.Count)
                             {
                                 FieldOutputField field2 = this.GetUploadField(columns[j]);
                                 string fieldKey = columns[j].FieldKey;
-                                str = string.Format(": {0} ({1})", field2.Name, fieldKey);
+                                fieldText = string.Format(": {0} ({1})", field2.Name, fieldKey);
                             }
-                            log.AddWarningMessage(-1, "Mandatory fields must be filled in to proceed " + str);
+                            log.AddWarningMessage(-1, "Mandatory fields must be filled in to proceed " + fieldText);
                             break;
                         }
                         j++;
                     }
-                    if (flag2)
+                    if (isMandatoryBlank)
                     {
-                        list.Add(i);
+                        rowsToRemove.Add(i);
                     }
                     else
                     {
-                        List<int> list3 = new List<int>();
+                        List<int> skipZeroColumns = new List<int>();
                         j = 0;
-                        using (List<UploadColumn>.Enumerator enumerator4 = columns.GetEnumerator())
+                        using (List<UploadColumn>.Enumerator columnEnumerator = columns.GetEnumerator())
                         {
-                            while (enumerator4.MoveNext())
+                            while (columnEnumerator.MoveNext())
                             {
-                                UploadColumn current3 = enumerator4.Current;
-                                if (current3.IsSkipZero)
+                                UploadColumn skipZeroColumn = columnEnumerator.Current;
+                                if (skipZeroColumn.IsSkipZero)
                                 {
-                                    list3.Add(j);
+                                    skipZeroColumns.Add(j);
                                 }
                                 j++;
                             }
                         }
-                        if (list3.Count > 0)
+                        if (skipZeroColumns.Count > 0)
                         {
-                            bool flag3 = true;
-                            foreach (int index in list3)
+                            bool isAllZero = true;
+                            foreach (int index in skipZeroColumns)
                             {
-                                string str2 = stringValues[index][i];
+                                string cellValue = stringValues[index][i];
                                 if (fieldTypes[index].Equals("Int64") || fieldTypes[index].Equals("Integer") || fieldTypes[index].Equals("Int16") || fieldTypes[index].Equals("Real"))
                                 {
                                     switch (fieldTypes[index])
                                     {
                                         case "Int16":
                                             short shortValue;
-                                            if (short.TryParse(str2, out shortValue) && !shortValue.Equals((short)0))
+                                            if (short.TryParse(cellValue, out shortValue) && !shortValue.Equals((short)0))
                                             {
-                                                flag3 = false;
+                                                isAllZero = false;
                                             }
                                             break;
                                         case "Int64":
                                             long longValue;
-                                            if (long.TryParse(str2, out longValue) && !longValue.Equals(0L))
+                                            if (long.TryParse(cellValue, out longValue) && !longValue.Equals(0L))
                                             {
-                                                flag3 = false;
+                                                isAllZero = false;
                                             }
                                             break;
                                         case "Integer":
                                             int intValue;
-                                            if (int.TryParse(str2, out intValue) && !intValue.Equals(0))
+                                            if (int.TryParse(cellValue, out intValue) && !intValue.Equals(0))
                                             {
-                                                flag3 = false;
+                                                isAllZero = false;
                                             }
                                             break;
                                         case "Real":
                                             double doubleValue;
-                                            if (double.TryParse(str2, out doubleValue) && !doubleValue.Equals(0.0))
+                                            if (double.TryParse(cellValue, out doubleValue) && !doubleValue.Equals(0.0))
                                             {
-                                                flag3 = false;
+                                                isAllZero = false;
                                             }
                                             break;
                                     }
                                 }
-                                else if (!string.IsNullOrEmpty(str2))
+                                else if (!string.IsNullOrEmpty(cellValue))
                                 {
-                                    flag3 = false;
+                                    isAllZero = false;
                                 }
-                                if (!flag3)
+                                if (!isAllZero)
                                 {
                                     break;
                                 }
                             }
-                            if (flag3)
+                            if (isAllZero)
                             {
-                                list.Add(i);
+                                rowsToRemove.Add(i);
                             }
                         }
                     }
@@ -976,15 +976,15 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Upload
             }
             // Removes indexes from the highest down, so each RemoveAt leaves the lower indexes
             // valid.
-            list.Reverse();
-            using (List<List<string>>.Enumerator enumerator6 = stringValues.GetEnumerator())
+            rowsToRemove.Reverse();
+            using (List<List<string>>.Enumerator columnEnumerator = stringValues.GetEnumerator())
             {
-                while (enumerator6.MoveNext())
+                while (columnEnumerator.MoveNext())
                 {
-                    List<string> current6 = enumerator6.Current;
-                    foreach (int index3 in list)
+                    List<string> columnValues = columnEnumerator.Current;
+                    foreach (int rowIndex in rowsToRemove)
                     {
-                        current6.RemoveAt(index3);
+                        columnValues.RemoveAt(rowIndex);
                     }
                 }
             }
