@@ -89,7 +89,8 @@ namespace RalsaZo.Atlas.CommonClient.AddIn.Common
 
         /// <summary>
         /// Same order as ParseAddIn with the Excel row-relative column form tried in between, so
-        /// "Orders.Amount" is never read as a relative column.
+        /// "Orders.Amount" is never read as a relative column; a text that is a row-relative column
+        /// ("[@Unit.Price]") is read as one even though it holds a dot.
         /// </summary>
         public static AtlasReference ParseExcel(string refersTo)
         {

@@ -2,8 +2,8 @@
  * Holds image content as a frozen bitmap, along with its stretch and alignment settings and the
  * source file name. Bytes are decoded on construction or through Load. A decode failure leaves no
  * image and sets an error message, which also drives HasError. FromModel reads enum settings from
- * their stored names with fallbacks, and ToModel always re-encodes the current bitmap as PNG
- * bytes.
+ * their stored names with fallbacks, and ToModel re-encodes the current bitmap as PNG bytes, or
+ * keeps the bytes last loaded when there is no bitmap or encoding fails.
  */
 using System.Windows;
 using System.Windows.Media;
