@@ -98,12 +98,12 @@ namespace RalsaZo.Atlas.Client.Shared.Proxy
             // defaults, so long queries and uploads are limited by that value.
             Proxy = new AtlasClientServiceClient(ClientService.NamedPipeBinding(_connectionSettings),
                 new EndpointAddress(serviceUri));
-            Proxy.InnerChannel.OperationTimeout = _connectionSettings.MaxOperationTimeout;
             // This raises the serializer's object-graph limit on the channel factory. Large query
-            // results and uploads need it, and it must be applied before the channel is first
-            // used.
+            // results and uploads need it, and it must be applied before InnerChannel is first
+            // read, because reading it opens the factory.
             DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(
                 Proxy.ChannelFactory);
+            Proxy.InnerChannel.OperationTimeout = _connectionSettings.MaxOperationTimeout;
             // ShieldInstance is the last step, so it only ever sees a fully configured client.
             ShieldInstance();
         }
