@@ -211,11 +211,8 @@ namespace RalsaZo.Atlas.Common.Query{
                 if(!IsSameServerQueries(lsq, rsq)) return false;
             }
 
-            // The count mismatch is recorded in Errors, but the result still comes only from
-            // IsSameRelations. Errors can therefore hold this message even when the method returns
-            // true.
             if(left.Columns.Count != right.Columns.Count){
-                Different("Different master query column count", left.Columns.Count, right.Columns.Count);
+                return Different("Different master query column count", left.Columns.Count, right.Columns.Count);
             }
             
             return IsSameRelations(left, right);

@@ -27,7 +27,7 @@ namespace RalsaZo.Atlas.Tests.P007
     public class CommonJobsTests : AtlasFileTest
     {
 
-        private static ServerQuery OrdersQuery(out FieldOutputField id, out FieldOutputField amount)
+        internal static ServerQuery OrdersQuery(out FieldOutputField id, out FieldOutputField amount)
         {
             var serverQuery = new ServerQuery();
             ((IServerQuery)serverQuery).DataConnection = new DataConnection { Name = "Sales" };

@@ -100,5 +100,23 @@ namespace RalsaZo.Atlas.Tests.P007
                 LicUtil.OfflineLicenseValidation(Licence("Customer", AtlasVersion.BUILD_DATE.AddDays(-1)), location));
             Assert.Null(LicUtil.OfflineLicenseValidation(Licence("Customer", AtlasVersion.BUILD_DATE.AddDays(1)), location));
         }
+
+        [Fact]
+        public void UnionQueryComparer_MasterQueriesWithDifferentColumnCountsDiffer()
+        {
+            UnionQuery Union(int columns)
+            {
+                var serverQuery = CommonJobsTests.OrdersQuery(out var id, out var amount);
+                var master = new MasterQuery(serverQuery);
+                master.Columns.Add(FieldColumn.Create(serverQuery, id, 0));
+                if (columns > 1) master.Columns.Add(FieldColumn.Create(serverQuery, amount, 1));
+                var union = new UnionQuery();
+                union.AddMasterQuery(master);
+                return union;
+            }
+
+            Assert.True(new UnionQueryComparer().IsSameUnionQuery(Union(1), Union(1)));
+            Assert.False(new UnionQueryComparer().IsSameUnionQuery(Union(1), Union(2)));
+        }
     }
 }
