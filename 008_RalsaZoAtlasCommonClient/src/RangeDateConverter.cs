@@ -165,11 +165,11 @@ namespace RalsaZo.Atlas.CommonClient
                         currentRange = currentRange.Substring(1);
                     }
                     // A date-only DateTime value is widened to cover the whole day. For example,
-                    // "5/3/2020" becomes "5/3/2020..5/3/2020 23:59" in the current culture before
+                    // "5/3/2020" becomes "5/3/2020..5/3/2020 23:59" in the client culture before
                     // parsing.
                     if (!IsContainTime(currentRange))
                     {
-                        currentRange = ProcessDateTimeString(currentRange);
+                        currentRange = ProcessDateTimeString(currentRange, clientCulture);
                     }
                     convertedRanges.Add(ParseFilterString(currentRange, clientCulture, targetCulture, dateTimePattern, true, notOperator));
                 }
@@ -182,7 +182,7 @@ namespace RalsaZo.Atlas.CommonClient
         /// forms that an earlier branch did not claim. An open-ended "x.." matches INC without MAX
         /// and is returned unchanged.
         /// </summary>
-        private static string ProcessDateTimeString(string dateString)
+        private static string ProcessDateTimeString(string dateString, CultureInfo clientCulture)
         {
             string newDateString = dateString;
             Regex r = new Regex(@"^(?<NOT>!)?(?:(?<INC>(?<MIN>.+)?\.\.(?<MAX>.+)?)|(?:\>(?<GT>.*))|(?:\<(?<LT>.*))|(?<EX>[^*?]*)|(?<STAR>\*)|(?<LIKE>.*))$");
@@ -190,7 +190,7 @@ namespace RalsaZo.Atlas.CommonClient
 
             if (match.Groups["EX"].Success)
             {
-                newDateString = dateString + ".." + ToEndofDateTimeString(dateString);
+                newDateString = dateString + ".." + ToEndofDateTimeString(dateString, clientCulture);
             }
             else if (match.Groups["INC"].Success)
             {
@@ -201,11 +201,11 @@ namespace RalsaZo.Atlas.CommonClient
                 {
                     // Only the upper bound is moved to 23:59:59. The lower bound stays at midnight
                     // as parsed.
-                    newDateString = datestr[0] + ".." + ToEndofDateTimeString(datestr[1]);
+                    newDateString = datestr[0] + ".." + ToEndofDateTimeString(datestr[1], clientCulture);
                 }
                 else if (gMax.Success && (!gMin.Success))
                 {
-                    newDateString = datestr[0] + ".." + ToEndofDateTimeString(datestr[1]);
+                    newDateString = datestr[0] + ".." + ToEndofDateTimeString(datestr[1], clientCulture);
                 }
             }
 
@@ -213,16 +213,17 @@ namespace RalsaZo.Atlas.CommonClient
         }
 
         /// <summary>
-        /// Parses and formats using the current thread culture, not the client culture. Seconds are
-        /// dropped by the short time format. Text that does not parse is returned unchanged.
+        /// Parses and formats in the client culture, the one the whole range is parsed in later.
+        /// Seconds are dropped by the short time format. Text that does not parse is returned
+        /// unchanged.
         /// </summary>
-        private static string ToEndofDateTimeString(string dateString)
+        private static string ToEndofDateTimeString(string dateString, CultureInfo clientCulture)
         {
             string newDateString;
             DateTime dt;
-            if(DateTime.TryParse(dateString,out dt)){
+            if(DateTime.TryParse(dateString, clientCulture, DateTimeStyles.None, out dt)){
                 dt = new DateTime(dt.Year, dt.Month, dt.Day,23,59,59);
-                newDateString = dt.ToShortDateString()+" " +dt.ToShortTimeString();
+                newDateString = dt.ToString("d", clientCulture) + " " + dt.ToString("t", clientCulture);
             }
             else
             {

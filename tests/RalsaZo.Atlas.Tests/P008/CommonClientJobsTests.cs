@@ -150,10 +150,24 @@ namespace RalsaZo.Atlas.Tests.P008
             var date = new FieldString(ds, "Day", "31/12/2020..15/01/2021, !01/02/2020, >010320");
             date.Attributes["Type"] = "Date";
             ds.RangeFields["Day"] = date;
-
-            RangeDateConverter.Convert_generic(query, "yyyy-MM-dd", "yyyy-MM-dd HH:mm", new CultureInfo("en-GB"), null, CultureInfo.InvariantCulture);
+            // A date-only DateTime filter covers its whole day in the client's culture, whatever the thread's.
+            var time = new FieldString(ds, "Time", "31/12/2020");
+            time.Attributes["Type"] = "DateTime";
+            ds.RangeFields["Time"] = time;
+            var threadCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                RangeDateConverter.Convert_generic(query, "yyyy-MM-dd", "yyyy-MM-dd HH:mm", new CultureInfo("en-GB"), null, CultureInfo.InvariantCulture);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = threadCulture;
+            }
 
             Assert.Equal("2020-12-31..2021-01-15,!2020-02-01,>2020-03-01", date.Value);
+            string Utc(int hour, int minute) => new DateTime(2020, 12, 31, hour, minute, 0, DateTimeKind.Local).ToUniversalTime().ToString("yyyy-MM-dd HH:mm");
+            Assert.Equal(Utc(0, 0) + ".." + Utc(23, 59), time.Value);
         }
 
         private const string Customer = "Table.Orders.Customer", Amount = "Table.Orders.Amount";
