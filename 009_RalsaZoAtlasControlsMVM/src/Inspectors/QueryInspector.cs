@@ -85,8 +85,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
         private Func<ClientQueryVM, bool> GetIsInsertingQuery { get; }
 
         /// <summary>
-        /// Set on every ShowInspector call, even when no reload happens. Saves pass it on as the
-        /// previous query.
+        /// Set when ShowInspector loads a query, so it names the query the inspector shows. Saves
+        /// pass it on as the previous query.
         /// </summary>
         private ClientQuery PreviousQuery { get; set; }
 
@@ -98,8 +98,6 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
                 return;
 
             _isShowingInspector = true;
-
-            PreviousQuery = query;
 
             try
             {
@@ -175,6 +173,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Inspectors
 
                 if (shouldLoadQuery)
                 {
+                    PreviousQuery = query;
                     var loader = NewQueryLoader.Create(Atlas);
 
                     // The snapshot is refreshed in step with the inspector, so a freshly loaded

@@ -84,7 +84,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
         /// <summary>
         /// Marks the output field as number-sequenced and stores the condition and sequence code on
         /// it. The sequence code goes into the field's Value. It also records the ledger journal
-        /// debit, credit and offset account field keys that go with the sequence.
+        /// debit, credit and offset account field keys that go with the sequence; the offset account
+        /// key is the 2012 one on the AX2012 platform.
         /// </summary>
         public static void SetNumberSequence(this UploadColumn column, NumberSequenceCondition condition, string sequenceCode, DataPlatform platform)
         {
@@ -95,7 +96,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads
 
             fieldOutput.Attributes["PositiveFieldKey"] = POSITIVE_FIELD_KEY;
             fieldOutput.Attributes["NegativeFieldKey"] = NEGATIVE_FIELD_KEY;
-            fieldOutput.Attributes["OffsetAccountKey"] = OFFSET_ACCOUNT_FIELD_KEY;
+            fieldOutput.Attributes["OffsetAccountKey"] = platform == DataPlatform.AX2012 ? AX_2012_OFFSET_ACCOUNT_FIELD_KEY : OFFSET_ACCOUNT_FIELD_KEY;
             // This has two arguments, so it calls the column's own SetNumberSequence rather than
             // recursing into this extension.
             column.SetNumberSequence(condition, sequenceCode);

@@ -125,8 +125,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Uploads.Inspectors
             {
                 Title = UploadQuery.Title;
             }
-            // Update queries disable the filter pane, while Append and every other type enable it.
-            if (query.UploadType == UploadQueryType.Update)
+            // Append queries disable the filter pane, while Update and every other type enable it.
+            if (query.UploadType == UploadQueryType.Append)
             {
                 EnableFilterPane = false;
             }

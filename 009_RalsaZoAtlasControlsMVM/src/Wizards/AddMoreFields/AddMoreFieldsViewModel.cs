@@ -419,7 +419,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.AddMoreFields
                     ParentDataSource = parentDataSource,
                     ParentFieldName = parentFieldName,
                     RelatedFieldName = relatedFieldName,
-                    JoinMode = joinMode
+                    JoinMode = joinMode,
+                    FetchMode = fetch
                 };
 
                 TableInfo table = new TableInfo(targetTable, ds)

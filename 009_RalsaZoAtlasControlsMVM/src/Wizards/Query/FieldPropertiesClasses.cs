@@ -154,9 +154,10 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
 
         /// <summary>
         /// The initializer assigns through the setters in the order written, so each assignment
-        /// raises notifications and applies the setters' side effects. Properties that are not
-        /// listed keep their defaults on the copy: the copy's GroupTotals starts empty and its two
-        /// flags start false.
+        /// raises notifications and applies the setters' side effects. IsMatrixTotalRow comes before
+        /// TotalAggregation, so its reset to Sum does not replace the copied aggregation.
+        /// Properties that are not listed keep their defaults on the copy: the copy's GroupTotals
+        /// starts empty and its two flags start false.
         /// </summary>
         public StyleFieldProperties Duplicate()
         {
@@ -164,8 +165,8 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.Query
             {
                 Format = Format,
                 IsVisible = IsVisible,
-                TotalAggregation = TotalAggregation,
                 IsMatrixTotalRow = IsMatrixTotalRow,
+                TotalAggregation = TotalAggregation,
                 IsMatrixTotalColumn = IsMatrixTotalColumn,
                 LookupReturnLocation = LookupReturnLocation
             };

@@ -54,10 +54,9 @@ namespace RalsaZo.Atlas.Controls.MVM.Wizards.SnippetsManager
             {
                 Title = snippetTitle
             };
-            // Reading atlas.CurrentWorkspace here means a controller is needed to construct the
-            // wizard.
+            // Without a controller, as in Sample, the context starts with no workspace.
             Context = new ImportSnippetContext() {
-                Workspace = atlas.CurrentWorkspace,
+                Workspace = atlas?.CurrentWorkspace,
                 SnippetTitle = snippetTitle
             };
             PropertyChangedEventManager.AddHandler(Context, OnSnippetExistStateChanged, GetPropertyName(() => Context.IsSnippetExists));

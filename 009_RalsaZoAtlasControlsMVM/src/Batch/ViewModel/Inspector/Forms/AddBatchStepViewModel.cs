@@ -33,6 +33,7 @@ namespace RalsaZo.Atlas.Controls.MVM.Batch.ViewModel.Inspector.Forms
 
         private AddBatchStepViewModel() //for Sample
         {
+            this.NewStatementBuilderFactory = new NewStatementBuilderFactory(null, null, null, null, null, StepBuilders.StatementBuilderHost.NullStatementBuilderHost.Sample);
             var stats = Statement.GetKnownStatementInstances();
             var buildersFactory = this.GetStatementBuilderFactory();
             var builders = stats.Select(stat => buildersFactory.BuildBuilder(stat));
