@@ -102,8 +102,9 @@ namespace Setup_VM
             {
                 _cancelEnabled = value;
                 // Raising change on the command makes bindings re-read it; the same cached
-                // RelayCommand object comes back.
+                // RelayCommand object comes back, so its CanExecute is raised as well.
                 RaisePropertyChanged(nameof(CancelCommand));
+                _cancelCommand?.RaiseCanExecuteChanged();
             }
         }
 
@@ -114,6 +115,7 @@ namespace Setup_VM
             {
                 _previousEnabled = value;
                 RaisePropertyChanged(nameof(MovePreviousCommand));
+                _movePreviousCommand?.RaiseCanExecuteChanged();
             }
         }
 
@@ -126,6 +128,7 @@ namespace Setup_VM
                 // Change notice goes out for NextCommand because that is the command bound to the
                 // Next button.
                 RaisePropertyChanged(nameof(NextCommand));
+                _nextCommand?.RaiseCanExecuteChanged();
             }
         }
 

@@ -90,8 +90,11 @@ namespace RalsaZo.Atlas.Tests.P010
             Next();
             Assert.IsType<InstallPageViewModel>(_wizard.CurrentPage);
             Assert.Equal("Install", _wizard.NextCaption);
+            var cancelRequeried = false;
+            _wizard.CancelCommand.CanExecuteChanged += (sender, e) => cancelRequeried = true;
             Next();
             WaitFor<FinishedPageViewModel>();
+            Assert.True(cancelRequeried, "Cancel was not disabled while installing");
             return folder;
         }
 
